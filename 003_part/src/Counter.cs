@@ -1,0 +1,71 @@
+using Sollevik.Core.Math;
+using UnityEngine;
+using UnityEngine.Events;
+
+public class Counter : MonoBehaviour
+{
+    public UnityEvent OnExact;
+    public UnityEvent OnBigger;
+    public UnityEvent OnLesser;
+    public UnityEvent OnNotExact;
+
+    public int InitialValue;
+    public int CurrentValue;
+    
+    public int TargetValue;
+
+
+    /// <summary>
+    /// Fires once on start, so listeners see the state of InitialValue.
+    /// </summary>
+    void Start()
+    {
+        CurrentValue = InitialValue;
+        Check();
+    }
+    public void Add(int Amount)
+    {
+        CurrentValue += Amount;
+        Check();
+    }
+    public void Subtract(int Amount)
+    {
+        CurrentValue -= Amount;
+        Check();
+    }
+    public void SetValue(int Amount)
+    {
+        CurrentValue = Amount;
+        Check();
+    }
+    public void ChangeTargetValue(int Value)
+    {
+        TargetValue = Value;
+        Check();
+    }
+
+    /// <summary>
+    /// Every call fires OnExact or OnNotExact, plus OnBigger or OnLesser when unequal, even if the
+    /// value did not change.
+    /// </summary>
+    void Check()
+    {
+        if (CurrentValue == TargetValue)
+        {
+            OnExact.Invoke();
+        }
+        else
+        {
+            OnNotExact.Invoke();
+        }
+
+        if (CurrentValue > TargetValue)
+        {
+            OnBigger.Invoke();
+        }
+        if (CurrentValue < TargetValue)
+        {
+            OnLesser.Invoke();
+        }
+    }
+}

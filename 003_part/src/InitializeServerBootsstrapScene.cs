@@ -1,0 +1,15 @@
+using Sollevik.MasterScene;
+using UnityEngine;
+
+public class InitializeServerBootsstrapScene : MonoBehaviour
+{
+    /// <summary>
+    /// Scene selector assigned in the inspector for the server bootstrap scene.
+    /// </summary>
+    public MasterScene_Selector ServerScene;
+
+    public void LaunchServer()
+    {
+    }
+  
+}

@@ -1,0 +1,19 @@
+using Unity.Collections;
+using UnityEngine;
+using static Sollevik.Metaball.Internal.MetaballExtensions;
+using static Sollevik.Core.Mathematics.Fmath;
+
+namespace Sollevik.Metaball.Internal
+{
+
+    /// <summary>
+    /// Points into one typed list: ObjectID is the index in the list selected by MetaObjectType.
+    /// </summary>
+    public struct MetaEntry
+    {
+        public int ObjectID;
+        public MetaType MetaObjectType;
+        
+    }
+
+}
