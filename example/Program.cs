@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// The start: plays the engine's part for one scene. Each scene builds its GameObjects from the project's real
+/// components, runs the stand-in's frame loop and prints what came out.
+/// </summary>
+public static class Program
+{
+    static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
+    {
+        ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
+    };
+
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0 || !Scenes.ContainsKey(args[0]))
+        {
+            if (args.Length > 0) Console.WriteLine("unknown scene: " + args[0]);
+            Console.WriteLine("usage: dotnet run --project example -- <scene>");
+            foreach (var s in Scenes.OrderBy(s => s.Key)) Console.WriteLine($"  {s.Key,-16} {s.Value.about}");
+            return args.Length == 0 ? 0 : 1;
+        }
+        Scenes[args[0]].run();
+        return 0;
+    }
+}

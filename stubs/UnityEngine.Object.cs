@@ -1,0 +1,360 @@
+// Stand-in of the Unity engine's object model (Object, GameObject, Component, Behaviour, MonoBehaviour,
+// ScriptableObject) for building and running the project outside Unity. The frame loop is in UnityEngine.Engine.cs.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
+        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+    }
+
+    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsInactive { Exclude, Include }
+
+    public partial class Object
+    {
+        static int nextInstanceID = 1;
+        readonly int instanceID = nextInstanceID++;
+        internal bool destroyed;
+        string objectName = "";
+
+        public virtual string name { get => objectName; set => objectName = value ?? ""; }
+        public HideFlags hideFlags { get; set; }
+
+        public int GetInstanceID() => instanceID;
+        public override string ToString() => name + " (" + GetType().FullName + ")";
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
+        public override int GetHashCode() => instanceID;
+
+        static bool IsNull(Object o) => o is null || o.destroyed;
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = IsNull(a), bn = IsNull(b);
+            if (an || bn) return an && bn;
+            return ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => !IsNull(o);
+
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+            => (T)Cloner.Clone(original, parent, worldPositionStays, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+            => (T)Cloner.Clone(original, null, false, (position, rotation));
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+            => (T)Cloner.Clone(original, parent, false, (position, rotation));
+        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null);
+
+        public static void Destroy(Object obj, float t = 0f)
+        {
+            if (IsNull(obj)) return;
+            Engine.QueueDestroy(obj, t);
+        }
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
+        {
+            if (IsNull(obj)) return;
+            obj.DestroyNow();
+        }
+        public static void DontDestroyOnLoad(Object target) { }
+
+        internal virtual void DestroyNow() { destroyed = true; }
+
+        static IEnumerable<Object> AllObjects(bool includeInactive)
+        {
+            foreach (var go in Engine.AllGameObjects())
+            {
+                if (!includeInactive && !go.activeInHierarchy) continue;
+                foreach (var c in go.components.ToArray())
+                    yield return c;
+            }
+        }
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
+        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
+        {
+            if (typeof(T) == typeof(GameObject))
+                return Engine.AllGameObjects().Where(g => includeInactive || g.activeInHierarchy).Cast<T>().ToArray();
+            return AllObjects(includeInactive).OfType<T>().ToArray();
+        }
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
+            => AllObjects(includeInactive).Where(type.IsInstanceOfType).ToArray();
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>();
+        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
+            => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
+        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
+        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
+    }
+
+    public partial class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Serialization.FillDefaults(so);
+            Messages.Send(so, "Awake");
+            Messages.Send(so, "OnEnable");
+            return so;
+        }
+    }
+
+    public partial class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        bool activeSelf_ = true;
+        int layer_;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, Type.EmptyTypes) { }
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            var t = new Transform();
+            t.gameObjectRef = this;
+            this.components.Add(t);
+            Engine.Register(this);
+            foreach (var type in components)
+                AddComponent(type);
+        }
+
+        public Transform transform => (Transform)components[0];
+        public GameObject gameObject => this;
+        public int layer { get => layer_; set => layer_ = value; }
+        public string tag { get; set; } = "Untagged";
+        public bool isStatic { get; set; }
+        public bool activeSelf => activeSelf_;
+        public bool activeInHierarchy => !destroyed && activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool CompareTag(string t) => tag == t;
+        public object scene => null;
+
+        public void SetActive(bool value)
+        {
+            if (activeSelf_ == value) return;
+            bool wasActive = activeInHierarchy;
+            activeSelf_ = value;
+            bool nowActive = activeInHierarchy;
+            if (wasActive != nowActive)
+                Engine.ActivationChanged(this, nowActive);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
+        {
+            if (type.GetCustomAttribute<DisallowMultipleComponent>(true) != null && GetComponent(type) != null)
+                return null;
+            foreach (var req in type.GetCustomAttributes<RequireComponent>(true))
+                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.gameObjectRef = this;
+            components.Add(c);
+            Serialization.FillDefaults(c);
+            Engine.ComponentAdded(c);
+            return c;
+        }
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+        public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => transform.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => transform.GetComponentsInChildren(includeInactive, results);
+        public T GetComponentInParent<T>(bool includeInactive = false) => transform.GetComponentInParent<T>(includeInactive);
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => transform.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (var c in components.ToArray())
+                if (c is MonoBehaviour) Messages.Send(c, methodName, value);
+        }
+        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (var c in GetComponentsInChildren<MonoBehaviour>(true))
+                Messages.Send(c, methodName, value);
+        }
+
+        public static GameObject Find(string name) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
+        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
+            go.AddComponent<MeshRenderer>();
+            return go;
+        }
+
+        internal override void DestroyNow()
+        {
+            if (destroyed) return;
+            foreach (Transform child in transform.children.ToArray())
+                child.gameObject.DestroyNow();
+            bool active = activeInHierarchy;
+            var t = transform;
+            foreach (var c in components.ToArray().Reverse())
+                if (c != t) c.DestroyComponent(active);
+            t.SetParent(null);
+            t.destroyed = true;
+            destroyed = true;
+            Engine.Unregister(this);
+        }
+    }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+
+    public partial class Component : Object
+    {
+        internal GameObject gameObjectRef;
+        internal bool awakened;
+
+        public GameObject gameObject => gameObjectRef;
+        public Transform transform => gameObjectRef?.transform;
+        public override string name { get => gameObjectRef?.name ?? ""; set { if (gameObjectRef != null) gameObjectRef.name = value; } }
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+        public bool CompareTag(string t) => gameObject.tag == t;
+
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => gameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
+        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildrenImpl<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildrenImpl<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>()); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            for (var t = transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                    list.AddRange(t.gameObject.GetComponents<T>());
+            return list.ToArray();
+        }
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+            => gameObject.SendMessage(methodName, value, options);
+
+        internal virtual void DestroyComponent(bool wasActive)
+        {
+            if (destroyed) return;
+            destroyed = true;
+            gameObjectRef.components.Remove(this);
+        }
+        internal override void DestroyNow()
+        {
+            if (this is Transform) { gameObject.DestroyNow(); return; }
+            DestroyComponent(gameObject.activeInHierarchy);
+        }
+    }
+
+    public partial class Behaviour : Component
+    {
+        internal bool enabled_ = true;
+        public bool enabled
+        {
+            get => enabled_;
+            set
+            {
+                if (enabled_ == value) return;
+                enabled_ = value;
+                if (gameObject != null && gameObject.activeInHierarchy && awakened)
+                    Messages.Run(this, value ? "OnEnable" : "OnDisable");
+            }
+        }
+        public bool isActiveAndEnabled => !destroyed && enabled_ && gameObject.activeInHierarchy;
+
+        internal override void DestroyComponent(bool wasActive)
+        {
+            if (destroyed) return;
+            if (wasActive && enabled_ && awakened) Messages.Run(this, "OnDisable");
+            if (awakened) Messages.Run(this, "OnDestroy");
+            if (this is MonoBehaviour mb) mb.StopAllCoroutines();
+            base.DestroyComponent(wasActive);
+        }
+    }
+
+    public partial class MonoBehaviour : Behaviour
+    {
+        internal bool started;
+        public bool useGUILayout { get; set; } = true;
+
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public Coroutine StartCoroutine(string methodName, object value = null)
+        {
+            var m = Messages.Find(GetType(), methodName);
+            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            return Engine.StartCoroutine(this, routine, methodName);
+        }
+        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
+        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
+        public void StopCoroutine(string methodName) => Engine.StopCoroutine(this, methodName);
+        public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
+
+        public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.Invoke(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Engine.CancelInvoke(this, null);
+        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
+        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
+        public bool IsInvoking() => Engine.IsInvoking(this, null);
+
+        public static void print(object message) => Debug.Log(message);
+    }
+
+    /// <summary>Finds and calls Unity's messages (private methods looked up by name through the base classes).</summary>
+    public static class Messages
+    {
+        static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
+        const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        public static MethodInfo Find(Type type, string name)
+        {
+            if (cache.TryGetValue((type, name), out var found)) return found;
+            MethodInfo m = null;
+            for (var t = type; t != null && m == null; t = t.BaseType)
+                m = t.GetMethods(Flags).FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1);
+            cache[(type, name)] = m;
+            return m;
+        }
+
+        /// <summary>Calls the message if the object has it; returns its result (an IEnumerator Start, say).</summary>
+        public static object Run(object target, string name, object arg = null)
+        {
+            var m = Find(target.GetType(), name);
+            if (m == null) return null;
+            try
+            {
+                return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+                if (Engine.RethrowExceptions) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                return null;
+            }
+        }
+
+        /// <summary>A message that starts a coroutine when it returns one (Start, OnTriggerEnter, ...).</summary>
+        public static void Send(object target, string name, object arg = null)
+        {
+            var result = Run(target, name, arg);
+            if (result is IEnumerator routine && target is MonoBehaviour mb)
+                mb.StartCoroutine(routine);
+        }
+    }
+}
