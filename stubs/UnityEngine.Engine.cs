@@ -34,6 +34,7 @@ namespace UnityEngine
             fixedAccumulator = 0; IsPlaying = true;
             Time.Reset();
             Debug.Logs.Clear();
+            Input.Reset();
             ResetHooks?.Invoke();
         }
         /// <summary>Other stand-in areas clear their static state here.</summary>
@@ -146,6 +147,7 @@ namespace UnityEngine
                 }
                 StepCoroutines(Phase.EndOfFrame);
                 RunDestroys();
+                Input.EndFrame();
             }
         }
 

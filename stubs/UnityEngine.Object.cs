@@ -155,7 +155,14 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObjectRef = this;
-            components.Add(c);
+            if (c is Transform t)
+            {
+                // A RectTransform takes the place of the plain Transform, as in Unity.
+                if (components[0].GetType() == type) return null;
+                transform.MoveTo(t);
+                components[0] = t;
+            }
+            else components.Add(c);
             Serialization.FillDefaults(c);
             Engine.ComponentAdded(c);
             return c;

@@ -146,6 +146,16 @@ namespace UnityEngine
         public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parent_) if (t == p) return true; return false; }
 
+        internal void MoveTo(Transform t)
+        {
+            t.localPosition_ = localPosition_; t.localRotation_ = localRotation_; t.localScale_ = localScale_;
+            t.parent_ = parent_;
+            if (parent_ != null) parent_.children[parent_.children.IndexOf(this)] = t;
+            foreach (var c in children) { c.parent_ = t; t.children.Add(c); }
+            children.Clear();
+            destroyed = true;
+        }
+
         internal IEnumerable<Transform> SelfAndDescendants(bool includeInactive)
         {
             if (!includeInactive && !gameObject.activeInHierarchy) yield break;

@@ -1,0 +1,136 @@
+// Stand-in of the Unity engine's UI (RectTransform, CanvasGroup, Sprite, SpriteRenderer and UnityEngine.UI) and of
+// TextMeshPro, for building and running the project outside Unity: components hold their values and raise their events;
+// nothing is drawn.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    public partial class RectTransform : Transform
+    {
+        public enum Axis { Horizontal, Vertical }
+        public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
+        public Vector2 anchoredPosition { get; set; }
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+            => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+    }
+
+    public sealed partial class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+
+    public sealed partial class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+    }
+
+    public partial class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+        public void Apply() { }
+    }
+
+    public sealed partial class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public partial class Graphic : Behaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public partial class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+        public float fillAmount { get; set; } = 1f;
+    }
+
+    public partial class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
+    }
+
+    public partial class Text : Graphic
+    {
+        public string text { get; set; } = "";
+    }
+
+    public partial class Selectable : Behaviour
+    {
+        public bool interactable { get; set; } = true;
+        public bool IsSelected { get; private set; }
+        public virtual void Select() => IsSelected = true;
+    }
+
+    public partial class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public partial class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        bool isOn_;
+        public bool isOn { get => isOn_; set { if (isOn_ == value) return; isOn_ = value; onValueChanged.Invoke(value); } }
+    }
+
+    public partial class Scrollbar : Selectable
+    {
+        public float value { get; set; }
+    }
+
+    public partial class ScrollRect : Behaviour
+    {
+        public RectTransform content { get; set; }
+        public bool vertical { get; set; } = true;
+        public bool horizontal { get; set; } = true;
+        public float verticalNormalizedPosition { get; set; } = 1f;
+    }
+}
+
+namespace TMPro
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public partial class TMP_Text : Graphic
+    {
+        public string text { get; set; } = "";
+        public float fontSize { get; set; } = 36f;
+    }
+
+    public partial class TextMeshProUGUI : TMP_Text { }
+
+    public partial class TMP_InputField : Selectable
+    {
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        string text_ = "";
+        public string text { get => text_; set { value ??= ""; if (text_ == value) return; text_ = value; onValueChanged.Invoke(value); } }
+        public bool isFocused { get; private set; }
+        public void ActivateInputField() => isFocused = true;
+        public void DeactivateInputField(bool clearSelection = false) => isFocused = false;
+    }
+}
