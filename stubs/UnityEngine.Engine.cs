@@ -35,6 +35,7 @@ namespace UnityEngine
             Time.Reset();
             Debug.Logs.Clear();
             Input.Reset();
+            Gizmos.DrawCalls = 0;
             ResetHooks?.Invoke();
         }
         /// <summary>Other stand-in areas clear their static state here.</summary>
