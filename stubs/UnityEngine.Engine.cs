@@ -344,6 +344,11 @@ namespace UnityEngine
         public static void Quit() { }
     }
 
+    public static partial class SystemInfo
+    {
+        public static int processorCount => Environment.ProcessorCount;
+    }
+
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug

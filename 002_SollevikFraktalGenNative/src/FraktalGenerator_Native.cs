@@ -139,8 +139,9 @@ namespace Sollevik.FraktalGen.Native
       }
       else
       {
-        // The output arrays are sized by meshCount, so a different count needs new allocations.
-        if (calculator.meshCount[0] != meshCount)
+        // The output arrays are sized by meshCount and the tables by the children and Iterations, so
+        // a change of any of them needs new allocations.
+        if (calculator.meshCount[0] != meshCount || calculator.childCount[0] != Children || calculator.iterationTable.Length != Iterations)
         {//Different Amount of meshes - Reinitialize
           calculator.CleanUp(true);
           lastMesh = pattern.sharedMesh;

@@ -3,6 +3,7 @@ using UnityEngine;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Burst;
+using Sollevik.Core.LMS;
 
 namespace Sollevik.FraktalGen.Native
 {
