@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using Sollevik.Core.Collections;
+using Unity.Collections;
+using UnityEngine;
+
+namespace Sollevik.Utility
+{
+    /// <summary>
+    /// A process-wide pool of persistent containers, so calculators reuse their buffers instead of allocating
+    /// new ones. A container is made on the first request and the same one is handed out for the same name and
+    /// core index afterwards.
+    /// </summary>
+    public static class ContainerStaticLibrary
+    {
+        /// <summary>
+        /// Set while one generator calculates with the pooled containers; others wait until it is cleared.
+        /// </summary>
+        public static bool AsyncLock { get; set; }
+
+        static readonly Dictionary<(Type, string, int), object> containers = new Dictionary<(Type, string, int), object>();
+
+        static T Get<T>(string name, int coreIndex, Func<T> create)
+        {
+            object container;
+            if (!containers.TryGetValue((typeof(T), name, coreIndex), out container))
+                containers[(typeof(T), name, coreIndex)] = container = create();
+            return (T)container;
+        }
+
+        /// <summary>
+        /// A float array of at least size items for this core; a larger one replaces it when size grows.
+        /// </summary>
+        public static NativeArray<float> GetArray_float(int size, int coreIndex)
+        {
+            NativeArray<float> array = Get("float", coreIndex, () => new NativeArray<float>(size, Allocator.Persistent));
+            if (array.Length < size)
+            {
+                array.Dispose();
+                array = new NativeArray<float>(size, Allocator.Persistent);
+                containers[(typeof(NativeArray<float>), "float", coreIndex)] = array;
+            }
+            return array;
+        }
+
+        public static FNativeList<Vector3> GetVector3FNativeList(string name, int coreIndex)
+        {
+            return Get(name, coreIndex, () => new FNativeList<Vector3>(Allocator.Persistent));
+        }
+
+        public static FNativeList<Vector2> GetVector2FNativeList(string name, int coreIndex)
+        {
+            return Get(name, coreIndex, () => new FNativeList<Vector2>(Allocator.Persistent));
+        }
+
+        public static FNativeList<Vector4> GetVector4FNativeList(string name, int coreIndex)
+        {
+            return Get(name, coreIndex, () => new FNativeList<Vector4>(Allocator.Persistent));
+        }
+
+        public static FNativeList<int> GetIntFNativeList(string name, int coreIndex)
+        {
+            return Get(name, coreIndex, () => new FNativeList<int>(Allocator.Persistent));
+        }
+
+        public static FNativeList<Color> GetColorNativeList(string name, int coreIndex)
+        {
+            return Get(name, coreIndex, () => new FNativeList<Color>(Allocator.Persistent));
+        }
+
+        public static FNativeMultiHashMap<Vector3, VertexEntry> GetFNativeVector3VertexEntryDict(string name, int coreIndex)
+        {
+            return Get(name, coreIndex, () => new FNativeMultiHashMap<Vector3, VertexEntry>(Allocator.Persistent));
+        }
+    }
+}
