@@ -10,6 +10,7 @@ public static class Program
 {
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
+        ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 

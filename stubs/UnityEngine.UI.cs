@@ -75,7 +75,7 @@ namespace UnityEngine.UI
     public partial class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public bool IsSelected { get; private set; }
+        public bool IsSelected { get; protected set; }
         public virtual void Select() => IsSelected = true;
     }
 
@@ -132,5 +132,6 @@ namespace TMPro
         public bool isFocused { get; private set; }
         public void ActivateInputField() => isFocused = true;
         public void DeactivateInputField(bool clearSelection = false) => isFocused = false;
+        public void ReleaseSelection() => IsSelected = false;
     }
 }

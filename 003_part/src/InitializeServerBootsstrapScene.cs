@@ -1,4 +1,5 @@
 using Sollevik.MasterScene;
+using Unity.Netcode;
 using UnityEngine;
 
 public class InitializeServerBootsstrapScene : MonoBehaviour
@@ -10,6 +11,8 @@ public class InitializeServerBootsstrapScene : MonoBehaviour
 
     public void LaunchServer()
     {
+        MasterScene_Manager.LoadLevel(ServerScene);
+        NetworkManager.Singleton.StartServer();
     }
   
 }

@@ -1,0 +1,10 @@
+// Stand-in of the Unity engine's audio, for building and running the project outside Unity: sources hold their state;
+// nothing is heard.
+namespace UnityEngine
+{
+    public partial class AudioSource : Behaviour
+    {
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+    }
+}
