@@ -3,13 +3,14 @@ using System.Linq;
 using Essentials.UI.UIElements;
 using Sollevik.MasterScene;
 using TMPro;
+using Unity.Multiplayer.Tools.NetworkSimulator.Runtime;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-/// <summary>The bootstrap launches the server (ServerScene: ServerManager with a ChatNode); the chat window then sends
-/// two messages and a blank one with Enter.</summary>
+/// <summary>The bootstrap (NetworkManager with a simulated latency) launches the server (ServerScene: ServerManager with
+/// a ChatNode); the chat window then sends two messages and a blank one with Enter.</summary>
 public static class ChatScene
 {
     public static void Run()
@@ -30,7 +31,17 @@ public static class ChatScene
             server.AddComponent<ServerManager>();
             Child(server.transform, "ChatNode").AddComponent<ChatNode>().ChatNetworkBridgePrefab = bridgePrefab.GetComponent<ChatNetworkBridge>();
         };
-        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        var networkManager = new GameObject("NetworkManager");
+        networkManager.SetActive(false);
+        networkManager.AddComponent<NetworkManager>();
+        var latency = networkManager.AddComponent<NetworkLatencyTest>();
+        latency.Simulator = networkManager.AddComponent<NetworkSimulator>();
+        latency.PacketDelayMS = 150;
+        latency.PacketDropPercentage = 2;
+        networkManager.SetActive(true);
+        var preset = latency.Simulator.ConnectionPreset;
+        Console.WriteLine($"network simulator: on {latency.Simulator.enabled}, delay {preset.PacketDelayMs} ms, " +
+                          $"jitter {preset.PacketJitterMs} ms, loss {preset.PacketLossPercent} %");
         var bootstrap = new GameObject("Bootstrap").AddComponent<InitializeServerBootsstrapScene>();
         bootstrap.ServerScene = new MasterScene_Selector { SceneName = "ServerScene" };
 

@@ -11,6 +11,7 @@ public static class Program
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
         ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
+        ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 
