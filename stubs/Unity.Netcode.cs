@@ -12,7 +12,6 @@ namespace Unity.Netcode
         public static NetworkManager Singleton { get; private set; }
 
         public bool IsServer { get; private set; }
-        public bool IsClient { get; private set; }
         public event Action OnServerStarted;
         public event Action<ulong> OnClientConnectedCallback;
 
@@ -24,7 +23,7 @@ namespace Unity.Netcode
         /// <summary>Starts the server; the local client (this process) connects to it at once.</summary>
         public bool StartServer()
         {
-            IsServer = IsClient = true;
+            IsServer = true;
             OnServerStarted?.Invoke();
             OnClientConnectedCallback?.Invoke(ServerClientId);
             return true;
