@@ -11,6 +11,7 @@ public static class Program
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
+        ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
     };
 
     public static int Main(string[] args)

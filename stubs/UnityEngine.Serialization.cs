@@ -23,7 +23,7 @@ namespace UnityEngine
                 }
         }
 
-        static bool IsSerializableClass(Type t) => t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t)
+        internal static bool IsSerializableClass(Type t) => t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t)
             && t.GetCustomAttribute<SerializableAttribute>() != null && !t.IsGenericTypeDefinition && !typeof(Delegate).IsAssignableFrom(t)
             && t.GetConstructor(Flags, null, Type.EmptyTypes, null) != null;
 
