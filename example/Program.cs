@@ -14,6 +14,7 @@ public static class Program
         ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
         ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
+        ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
     };
 
     public static int Main(string[] args)
