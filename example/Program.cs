@@ -11,6 +11,7 @@ public static class Program
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
+        ["voxel"] = ("voxel shapes written by a modifier into a multiblock of voxel generators", VoxelScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 
