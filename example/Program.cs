@@ -13,6 +13,7 @@ public static class Program
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
         ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
         ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
+        ["voxel"] = ("voxel shapes written by a modifier into a multiblock of voxel generators", VoxelScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
         ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
     };
