@@ -11,6 +11,8 @@ public static class Program
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
+        ["ornament"] = ("ornament generator: a cube laid out by a Circle and a Spiral through OrnamentCrystal", OrnamentScene.Run),
+        ["ornament-native"] = ("native ornament generator: NativeCircle and NativeStar with a pipe, animated by the updater", OrnamentNativeScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 

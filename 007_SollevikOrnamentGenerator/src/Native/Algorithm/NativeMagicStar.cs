@@ -141,8 +141,8 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
     
         /// <summary>
         /// The start point is computed at Iteration 0, where pow is 0. That gives x =
-        /// Radius·cos(0)… R = Radius and cos(0) = 1, so the point is (Radius, Ascension, 0). Here
-        /// count and oldPosition stay at zero.
+        /// Radius·cos(0)… R = Radius and cos(0) = 1, so the point is (Radius, Ascension, 0). It
+        /// seeds oldPosition, and count is set to MeshLineDensity so the first copy starts a segment.
         /// </summary>
         public void Initialize(OrnamentGenerator_Native generator)
         {
@@ -162,8 +162,9 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
             pos.currentPosition.x = R * Mathf.Cos(pow);
             pos.currentPosition.z = R * Mathf.Sin(pow);
             pos.currentPosition.y = pos.Ascension * a;
-        
-        
+            pos.oldPosition = pos.currentPosition;
+            pos.count = pos.MeshLineDensity;
+
             data[0] = pos;
 
             gdata[0] = new NativeGenerator_Data(generator);
@@ -176,8 +177,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
         
             for (int i = 0; i < positionData.Length; i++)
             {
-                // Count starts at 0, so the first copy keeps the zero step. A new corner is
-                // computed only after MeshLineDensity copies have been placed.
+                // A new corner is computed after every MeshLineDensity copies, and at the first.
                 if (pos.count >= pos.MeshLineDensity)
                 {
                     pos.Iteration += pos.Step * Mathf.Deg2Rad;

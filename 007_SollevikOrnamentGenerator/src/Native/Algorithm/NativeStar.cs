@@ -117,7 +117,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
         public NativeArray<Vector3> scaleData;
     
         /// <summary>
-        /// Unlike the magic star, this seeds oldPosition with the start point (0, 0, Radius) and
+        /// As in the magic star, this seeds oldPosition with the start point (0, 0, Radius) and
         /// sets count to MeshLineDensity. The first copy therefore triggers a corner at once and
         /// starts a real segment.
         /// </summary>
