@@ -38,6 +38,15 @@ public static class OrnamentNativeScene
             Print($"updater, time {Time.time:0.00}: NativeCircle radius {circle.Radius:0.00}", generator);
         }
 
+        // Edit mode: the selected generator rebuilds at once on each redraw while AutoUpdate is on.
+        Engine.IsPlaying = false;
+        Engine.Selection.Add(go);
+        generator.AutoUpdate = true;
+        generator.TargetMeshCount = 120;
+        Engine.RunFrames(1);
+        Print("edit mode, AutoUpdate, 120 copies", generator);
+        Engine.IsPlaying = true;
+
         generator.BasicShape = null;
         generator.CreatePattern();
         Console.WriteLine("no shape, errors: " + generator.Errors.Trim());
