@@ -13,6 +13,8 @@ public static class Program
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
         ["ornament"] = ("ornament generator: a cube laid out by a Circle and a Spiral through OrnamentCrystal", OrnamentScene.Run),
         ["ornament-native"] = ("native ornament generator: NativeCircle and NativeStar with a pipe, animated by the updater", OrnamentNativeScene.Run),
+        ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
+        ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 
