@@ -67,6 +67,12 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
     }
 
+    public partial class AspectRatioFitter : Behaviour
+    {
+        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+        public AspectMode aspectMode { get; set; }
+    }
+
     public partial class Text : Graphic
     {
         public string text { get; set; } = "";
