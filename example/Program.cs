@@ -10,6 +10,8 @@ public static class Program
 {
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
+        ["gem"] = ("three gem tokens: key, rarity, tooltip, generated model and card, JSON round trip; palette, drop", GemScene.Run),
+        ["inventory"] = ("an inventory: items added, dragged to an empty and to a taken slot, one attached to a model", InventoryScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 
