@@ -13,6 +13,7 @@ public static class Program
         ["gem"] = ("three gem tokens: key, rarity, tooltip, generated model and card, JSON round trip; palette, drop", GemScene.Run),
         ["inventory"] = ("an inventory: items added, dragged to an empty and to a taken slot, one attached to a model", InventoryScene.Run),
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
+        ["ship"] = ("gem carriers on a ship: preview, place, clear; gem attack firing; item meshes merged", ShipScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 
