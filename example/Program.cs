@@ -14,6 +14,8 @@ public static class Program
         ["inventory"] = ("an inventory: items added, dragged to an empty and to a taken slot, one attached to a model", InventoryScene.Run),
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
         ["ship"] = ("gem carriers on a ship: preview, place, clear; gem attack firing; item meshes merged", ShipScene.Run),
+        ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
+        ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 
