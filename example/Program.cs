@@ -10,9 +10,12 @@ public static class Program
 {
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
+        ["gem"] = ("three gem tokens: key, rarity, tooltip, generated model and card, JSON round trip; palette, drop", GemScene.Run),
+        ["inventory"] = ("an inventory: items added, dragged to an empty and to a taken slot, one attached to a model", InventoryScene.Run),
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
         ["ornament"] = ("ornament generator: a cube laid out by a Circle and a Spiral through OrnamentCrystal", OrnamentScene.Run),
         ["ornament-native"] = ("native ornament generator: NativeCircle and NativeStar with a pipe, animated by the updater", OrnamentNativeScene.Run),
+        ["ship"] = ("gem carriers on a ship: preview, place, clear; gem attack firing; item meshes merged", ShipScene.Run),
         ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
         ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
         ["voxel"] = ("voxel shapes written by a modifier into a multiblock of voxel generators", VoxelScene.Run),
