@@ -209,16 +209,19 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (destroyed) return;
-            foreach (Transform child in transform.children.ToArray())
-                child.gameObject.DestroyNow();
-            bool active = activeInHierarchy;
-            var t = transform;
-            foreach (var c in components.ToArray().Reverse())
-                if (c != t) c.DestroyComponent(active);
-            t.SetParent(null);
-            t.destroyed = true;
-            destroyed = true;
-            Engine.Unregister(this);
+            // As in Unity, the whole hierarchy still stands while its OnDisable and OnDestroy messages run.
+            var all = transform.SelfAndDescendants(true).Select(x => (go: x.gameObject, active: x.gameObject.activeInHierarchy)).ToArray();
+            foreach (var (go, active) in all)
+                foreach (var c in go.components.ToArray())
+                    if (c is Behaviour b) b.RunDestroyMessages(active);
+            transform.SetParent(null);
+            foreach (var (go, _) in all)
+            {
+                foreach (var c in go.components.ToArray()) c.DestroyComponent(false);
+                go.transform.destroyed = true;
+                go.destroyed = true;
+                Engine.Unregister(go);
+            }
         }
     }
 
@@ -259,7 +262,7 @@ namespace UnityEngine
 
         internal virtual void DestroyComponent(bool wasActive)
         {
-            if (destroyed) return;
+            if (destroyed || this is Transform) return;
             destroyed = true;
             gameObjectRef.components.Remove(this);
         }
@@ -286,12 +289,19 @@ namespace UnityEngine
         }
         public bool isActiveAndEnabled => !destroyed && enabled_ && gameObject.activeInHierarchy;
 
-        internal override void DestroyComponent(bool wasActive)
+        bool destroyMessagesRun;
+        internal void RunDestroyMessages(bool wasActive)
         {
-            if (destroyed) return;
+            if (destroyed || destroyMessagesRun) return;
+            destroyMessagesRun = true;
             if (wasActive && enabled_ && awakened) Messages.Run(this, "OnDisable");
             if (awakened) Messages.Run(this, "OnDestroy");
             if (this is MonoBehaviour mb) mb.StopAllCoroutines();
+        }
+        internal override void DestroyComponent(bool wasActive)
+        {
+            if (destroyed) return;
+            RunDestroyMessages(wasActive);
             base.DestroyComponent(wasActive);
         }
     }
