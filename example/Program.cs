@@ -10,6 +10,7 @@ public static class Program
 {
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
+        ["metaball"] = ("metaball generator with a sphere and a box: chunks, extracted hull, re-meshing after a move", MetaballScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };
 

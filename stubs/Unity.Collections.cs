@@ -1,5 +1,6 @@
 // Stand-in of Unity.Collections (and its LowLevel.Unsafe attributes), for building and running the project outside
-// Unity. A NativeArray is a struct over shared managed storage: a copied struct sees the same data; Dispose frees it.
+// Unity. NativeArray and NativeList are structs over shared managed storage: a copied struct sees the same data;
+// Dispose frees it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,6 +68,48 @@ namespace Unity.Collections
         public override int GetHashCode() => storage == null ? 0 : storage.GetHashCode();
         public static bool operator ==(NativeArray<T> a, NativeArray<T> b) => a.Equals(b);
         public static bool operator !=(NativeArray<T> a, NativeArray<T> b) => !a.Equals(b);
+    }
+
+    /// <summary>A growable native list; like NativeArray, copies of the struct share one buffer.</summary>
+    public partial struct NativeList<T> : IDisposable where T : struct
+    {
+        sealed class Storage { public T[] items; public int length; }
+        Storage storage;
+
+        public NativeList(int initialCapacity, Allocator allocator)
+        {
+            storage = new Storage { items = new T[Math.Max(1, initialCapacity)] };
+        }
+
+        T[] Items
+        {
+            get
+            {
+                if (storage == null || storage.items == null) throw new ObjectDisposedException("The NativeList has been deallocated, it is not allowed to access it");
+                return storage.items;
+            }
+        }
+
+        public bool IsCreated => storage != null && storage.items != null;
+        public int Length => IsCreated ? storage.length : throw new ObjectDisposedException("The NativeList has been deallocated, it is not allowed to access it");
+        public T this[int index] { get => ElementAt(index); set => ElementAt(index) = value; }
+        public ref T ElementAt(int index)
+        {
+            if ((uint)index >= (uint)Length) throw new IndexOutOfRangeException($"Index {index} is out of range in NativeList of '{Length}' Length.");
+            return ref Items[index];
+        }
+        public void Add(in T value)
+        {
+            if (storage.length == Items.Length) Array.Resize(ref storage.items, storage.length * 2);
+            storage.items[storage.length++] = value;
+        }
+        public void Clear() { _ = Items; storage.length = 0; }
+        public void Dispose()
+        {
+            if (!IsCreated) throw new ObjectDisposedException("The NativeList can not be Disposed because it was not allocated with a valid allocator.");
+            storage.items = null;
+            storage.length = 0;
+        }
     }
 }
 

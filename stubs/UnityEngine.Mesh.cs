@@ -239,6 +239,8 @@ namespace UnityEngine
 
         public void MarkDynamic() { }
         public void Optimize() { }
+        public void OptimizeIndexBuffers() { }
+        public void OptimizeReorderVertexBuffer() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
 
         internal Mesh Copy()

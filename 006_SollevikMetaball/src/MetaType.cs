@@ -8,6 +8,7 @@ namespace Sollevik.Metaball
     {
         Disabled = 0,
         Sphere = 1,
+        Blob = Sphere,
         Ellypse = 2,
         Diamond = 3,
         Box = 4,

@@ -527,12 +527,11 @@ namespace Sollevik.Metaball
                 LayoutDirty = false;
             }
 
-            // HotExtensions is rebuilt from the chunks queued by MakeChunkHot. Chunks made hot
-            // directly through WorldPositionToGenerator(s) are dropped here unless they are queued
-            // too.
+            // HotExtensions is rebuilt from the chunks queued by MakeChunkHot. Chunks made hot since
+            // the last pass, or still waiting to be re-meshed, are kept.
             if (GeneratorsToActivate.Count > 0)
             {
-                HotExtensions.Clear();
+                HotExtensions.RemoveAll(chunk => !HotObjects[chunk.CurrentHash] && !chunk.IsDirty);
                 for (int i = 0; i < GeneratorsToActivate.Count; i++)
                 {
                     int HashIndex = GeneratorsToActivate[i].CurrentHash;
@@ -735,8 +734,8 @@ namespace Sollevik.Metaball
             for (int i = 0; i < Filters.Count; i++)
             {
                 combine[i].mesh = Filters[i].sharedMesh;
-                // Each filter's worldToLocalMatrix is used as the combine transform.
-                combine[i].transform = Filters[i].transform.worldToLocalMatrix;
+                // Each filter's mesh is brought into the generator's space, so the pivot is the generator.
+                combine[i].transform = transform.worldToLocalMatrix * Filters[i].transform.localToWorldMatrix;
             }
             combinedMesh.CombineMeshes(combine);
             // Centering subtracts the average of all vertices. An empty mesh is skipped, which

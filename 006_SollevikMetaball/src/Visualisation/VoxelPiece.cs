@@ -1,0 +1,80 @@
+using Sollevik.Core.Collections;
+using Unity.Collections;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+namespace Sollevik.Metaball.Visualisation
+{
+    /// <summary>
+    /// The mesh of one cell of a hull, on a child object with a MeshFilter and a MeshRenderer. The Set methods copy
+    /// the lists, because calculators reuse them for the next cell.
+    /// </summary>
+    public class VoxelPiece : MonoBehaviour
+    {
+        public MeshFilter meshFilter;
+
+        /// <summary>
+        /// Whether the piece takes part in collision.
+        /// </summary>
+        public bool HasCollision;
+
+        Mesh mesh { get { return meshFilter.sharedMesh; } }
+
+        internal static VoxelPiece Create(Transform parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.hideFlags = HideFlags.DontSave;
+            go.transform.SetParent(parent, false);
+            VoxelPiece piece = go.AddComponent<VoxelPiece>();
+            piece.meshFilter = go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            piece.meshFilter.sharedMesh = new Mesh { name = name, indexFormat = IndexFormat.UInt32 };
+            return piece;
+        }
+
+        public void Clear()
+        {
+            mesh.Clear();
+        }
+
+        public void EnableCollision(bool enable)
+        {
+            HasCollision = enable;
+        }
+
+        public void SetVertices(FNativeList<Vector3> vertices)
+        {
+            mesh.SetVertices((NativeArray<Vector3>)vertices);
+        }
+
+        public void SetTriangles(FNativeList<int> triangles)
+        {
+            mesh.SetTriangles((NativeArray<int>)triangles, 0);
+        }
+
+        public void SetNormals(FNativeList<Vector3> normals)
+        {
+            mesh.SetNormals((NativeArray<Vector3>)normals);
+        }
+
+        public void SetTangents(FNativeList<Vector4> tangents)
+        {
+            mesh.SetTangents((NativeArray<Vector4>)tangents);
+        }
+
+        public void SetUVs(int channel, FNativeList<Vector2> uvs)
+        {
+            mesh.SetUVs(channel, (NativeArray<Vector2>)uvs);
+        }
+
+        public void SetUVs(int channel, FNativeList<Vector4> uvs)
+        {
+            mesh.SetUVs(channel, (NativeArray<Vector4>)uvs);
+        }
+
+        public void SetColors(FNativeList<Color> colors)
+        {
+            mesh.SetColors((NativeArray<Color>)colors);
+        }
+    }
+}
