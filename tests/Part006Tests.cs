@@ -105,6 +105,16 @@ public class Part006Tests : SceneTest
         Assert.Equal(255f, gen.GetChunk(0, 0, 0).Data[0]._PeekVoxelId(-1, 1, 1), 3);
         Assert.True(gen.IsIdle);
         Assert.Null(gen.GetChunk(0, 1, 0));
+
+        // CleanUp tears the chunks down and stops the loop; generating again rebuilds them.
+        gen.CleanUp();
+        Assert.False(gen.Initialized);
+        Assert.Null(gen.transform.Find("__CHUNKROOT"));
+        Assert.Empty(sphere.FetchedGenerators);
+        gen._Generate();
+        Engine.RunFrames(6);
+        Assert.Equal(2, Chunks(gen).Length);
+        Assert.True(gen.ExtractHull(0).vertexCount > 0);
     }
 
     [Fact]
