@@ -338,10 +338,8 @@ public class Part006Tests : SceneTest
     public void MarchingCubesMeshesAClosedSphereWithItsVertexData()
     {
         var c = new Vector3(2, 2, 2);
-        MetaMarchingCubes_CPU_V2 hull = null;
         var gen = Generator(Vector3Int.zero, Vector3Int.zero, (g, h) =>
         {
-            hull = h;
             g.ChunkTemplate.FourthDimensionLength = 2;
             Shape(g, MetaType.Sphere, c, 2.5f);
             var paint = Shape(g, MetaType.Sphere, c + new Vector3(2, 0, 0), 2f, 100);
@@ -424,6 +422,22 @@ public class Part006Tests : SceneTest
             }
             Assert.All(Enumerable.Range(0, v.Length), i => Assert.True(Vector3.Dot(n[i], (v[i] - c).normalized) > 0.9f));
         }
+    }
+
+    [Fact]
+    public void PiecesCollideUnlessTheHullSaysNoCollision()
+    {
+        var c = new Vector3(2, 2, 2);
+        var gen = Generator(Vector3Int.zero, Vector3Int.zero, (g, h) => Shape(g, MetaType.Sphere, c, 2.5f));
+        Start(gen);
+        Assert.True(Physics.Raycast(new Vector3(2, 2, -5), Vector3.forward, out var hit));
+        Near(2 - 0.707f * 2.5f, hit.point.z);
+
+        // The hull of the chunk (a copy of the template's) is told to drop collision; a change re-meshes it.
+        gen.GetChunk(0, 0, 0).GetComponentInChildren<MetaMarchingCubes_CPU_V2>().NoCollision = true;
+        gen.MetaObjectsRoot.GetChild(0).position = c + new Vector3(0, 0.1f, 0);
+        Engine.RunFrames(6);
+        Assert.False(Physics.Raycast(new Vector3(2, 2, -5), Vector3.forward));
     }
 
     [Fact]

@@ -6,17 +6,13 @@ using UnityEngine.Rendering;
 namespace Sollevik.Metaball.Visualisation
 {
     /// <summary>
-    /// The mesh of one cell of a hull, on a child object with a MeshFilter and a MeshRenderer. The Set methods copy
-    /// the lists, because calculators reuse them for the next cell.
+    /// The mesh of one cell of a hull, on a child object with a MeshFilter and a MeshRenderer, and a MeshCollider
+    /// once collision is enabled. The Set methods copy the lists, because calculators reuse them for the next cell.
     /// </summary>
     public class VoxelPiece : MonoBehaviour
     {
         public MeshFilter meshFilter;
-
-        /// <summary>
-        /// Whether the piece takes part in collision.
-        /// </summary>
-        public bool HasCollision;
+        public MeshCollider meshCollider;
 
         Mesh mesh { get { return meshFilter.sharedMesh; } }
 
@@ -37,9 +33,18 @@ namespace Sollevik.Metaball.Visualisation
             mesh.Clear();
         }
 
+        /// <summary>
+        /// Switches the collider on or off; switching it on also hands it the current mesh.
+        /// </summary>
         public void EnableCollision(bool enable)
         {
-            HasCollision = enable;
+            if (enable && !meshCollider)
+                meshCollider = gameObject.AddComponent<MeshCollider>();
+            if (meshCollider)
+            {
+                meshCollider.sharedMesh = mesh;
+                meshCollider.enabled = enable;
+            }
         }
 
         public void SetVertices(FNativeList<Vector3> vertices)
