@@ -19,6 +19,7 @@ public static class Program
         ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
         ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
         ["voxel"] = ("voxel shapes written by a modifier into a multiblock of voxel generators", VoxelScene.Run),
+        ["level"] = ("a level generated from two seeds over the shared metaball and voxel engines, with difficulty modifiers", LevelScene.Run),
         ["metaball"] = ("metaball generator with a sphere and a box: chunks, extracted hull, re-meshing after a move", MetaballScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
         ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
