@@ -21,6 +21,7 @@ public static class Program
         ["voxel"] = ("voxel shapes written by a modifier into a multiblock of voxel generators", VoxelScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
         ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
+        ["wallet"] = ("wallet gem viewer fed by its local replacement: slots after the reply, the gem shown after a click", WalletScene.Run),
     };
 
     public static int Main(string[] args)
