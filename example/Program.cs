@@ -22,6 +22,7 @@ public static class Program
         ["metaball"] = ("metaball generator with a sphere and a box: chunks, extracted hull, re-meshing after a move", MetaballScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
         ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
+        ["wallet"] = ("wallet gem viewer fed by its local replacement: slots after the reply, the gem shown after a click", WalletScene.Run),
     };
 
     public static int Main(string[] args)
