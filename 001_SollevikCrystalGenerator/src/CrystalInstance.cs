@@ -11,6 +11,10 @@ namespace Sollevik.CrystalGenerator
         public Vector3 position;
         public Quaternion rotation;
         public Vector3 scale;
+        /// <summary>
+        /// The crystal's up axis.
+        /// </summary>
+        public Vector3 up { get { return rotation * Vector3.up; } }
 
      
         Vector3 startscale;

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Sollevik.CrystalGenerator.Positioning
 {
     //Class represents the possible positions a new crystal may be generated in
-    public class CrystalPosition : MonoBehaviour
+    public partial class CrystalPosition : MonoBehaviour
     {
         /// <summary>
         /// This method is called in crystal generator if one requests a preview for 
@@ -16,18 +16,6 @@ namespace Sollevik.CrystalGenerator.Positioning
             // Drawn at the generator's world position plus the local offset, unrotated and
             // uniformly scaled by NewCrystalSize.
             Gizmos.DrawMesh(Generator.CrystalShape, Generator.transform.position + CalculatePosition(Generator), Quaternion.identity, Vector3.one * Generator.NewCrystalSize);
-        }
-        /// <summary>
-        /// This method is called in crystal generator and CrystalPositioning script defines position in space. 
-        /// </summary>
-        /// <param name="Generator"></param>
-        /// <returns></returns>
-        public virtual Vector3 CalculatePosition(CrystalGenerator Generator)
-        {
-            // Base placement always returns the generator's origin. Subclasses replace it.
-            Vector3 LocalCrystalPosition = new Vector3(0, 0, 0);
-
-            return LocalCrystalPosition;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Sollevik.CrystalGenerator.Positioning
     /// <summary>
     /// Basic Positioning module.
     /// </summary>
-	public class CrystalPosition : MonoBehaviour
+	public partial class CrystalPosition : MonoBehaviour
 	{
 		public bool UsePositionNoise = false;
         public PerlinNoiseSettings PositionNoise;
@@ -45,15 +45,6 @@ namespace Sollevik.CrystalGenerator.Positioning
             // applies to every positioning mode.
             return pos;
           
-        }
-
-        /// <summary>
-        /// Draws a preview of the positioning in the scene view.
-        /// </summary>
-        /// <param name="generator">The generator from which this script was invoked.</param>
-        public virtual void Preview(CrystalGenerator generator)
-        {
-         
         }
 
         

@@ -4,7 +4,7 @@ using Sollevik.Core.Math;
 namespace Sollevik.CrystalGenerator.Positioning
 {
     //Defines a cylinder in which new crystals are generated
-    public class CrystalPosition_Beam : CrystalPosition
+    public partial class CrystalPosition_Beam : CrystalPosition
     {
         //Range the cylinder reaches in front of this object (local space)
         public float Range = 100;
@@ -77,6 +77,7 @@ namespace Sollevik.CrystalGenerator.Positioning
         /// <returns></returns>
         public override Vector3 CalculatePosition(CrystalGenerator Generator)
         {
+            if (Volume) return CalculateVolumePosition(Generator);
             // The int overload returns a whole number of degrees from 0 to 359.
             float GenAngle = UnityEngine.Random.Range(0, 360);
          

@@ -5,14 +5,18 @@ namespace Sollevik.CrystalGenerator.Positioning
     /// <summary>
     /// Positioning module with a beam (straight line) as anchor 
     /// </summary>
-	public class CrystalPosition_Beam : CrystalPosition
+	public partial class CrystalPosition_Beam : CrystalPosition
 	{
         public float MaxSize = 5;
         public Vector3 Direction = new Vector3(-1, 0, 0);
+        /// <summary>
+        /// Places crystals along Direction within ±MaxSize instead of casting rays through the cylinder.
+        /// </summary>
+        public bool Volume;
 
         /// <param name="generator">The generator from which this script was invoked.</param>
         /// <returns>Returns position alog a beam (straight line).</returns>
-        public override Vector3 CalculatePosition(CrystalGenerator generator)
+        public Vector3 CalculateVolumePosition(CrystalGenerator generator)
         {
 
             Vector3 pos = base.CalculatePosition(generator);

@@ -4,7 +4,7 @@ using Sollevik.Core.Math;
 namespace Sollevik.CrystalGenerator.Positioning
 {
     //Defines a crystal area in form of a box
-    public class CrystalPosition_Box : CrystalPosition
+    public partial class CrystalPosition_Box : CrystalPosition
     {
         //The size of the boundary
         public Vector3 BOX_Size = new Vector3(20, 20, 100);
@@ -56,6 +56,7 @@ namespace Sollevik.CrystalGenerator.Positioning
         /// <returns></returns>
         public override Vector3 CalculatePosition(CrystalGenerator Generator)
         {
+            if (Volume) return CalculateVolumePosition(Generator);
             //Calculate the projection of a point in range boundary
             Vector3 vectorProjRange = new Vector3(0, 0, 0);
             vectorProjRange.x += BOX_Size.x * UnityEngine.Random.Range(-0.5f, +0.5f);

@@ -7,7 +7,7 @@ namespace Sollevik.CrystalGenerator.Positioning
     //Defines a boundary sphere for positions
     //Calculates the next possible position by projecting a new position from
     //the last position
-    public class CrystalPosition_Dendrite : CrystalPosition
+    public partial class CrystalPosition_Dendrite : CrystalPosition
     {
         /// <summary>
         /// NewLastPoint = LastPoints[Count - 1 - setIndex]. Subtract uses setIndex = x. Divide uses
@@ -90,6 +90,9 @@ namespace Sollevik.CrystalGenerator.Positioning
         /// <param name="Generator"></param>
         public override void Preview(CrystalGenerator Generator)
         {
+#if UNITY_EDITOR
+            if (AxisRays) { PreviewAxisRays(Generator); return; }
+#endif
             //Show the boundary of this crystal
             Gizmos.DrawWireSphere(transform.position, Boundary);
 
@@ -174,6 +177,7 @@ namespace Sollevik.CrystalGenerator.Positioning
         /// <returns></returns>
         public override Vector3 CalculatePosition(CrystalGenerator Generator)
         {
+            if (AxisRays) return CalculateAxisRayPosition(Generator);
             // With no crystal list, the origin is returned and the path is left untouched.
             if (Generator.Crystals == null)
             {

@@ -7,16 +7,20 @@ namespace Sollevik.CrystalGenerator.Positioning
     /// <summary>
     /// Positioning module which utilizes a raycast. The direction of the ray is based on the normal of the target surface.
     /// </summary>
-    public class CrystalPosition_Dendrite : CrystalPosition
+    public partial class CrystalPosition_Dendrite : CrystalPosition
     {
         public float MaxSize = 5;
         public bool OutwardDirection = true;
         public Vector3 MinDir, MaxDir;
         public GameObject DirectionObject;
+        /// <summary>
+        /// Grows from the surfaces hit by rays along the axes of a random crystal instead of the random walk.
+        /// </summary>
+        public bool AxisRays;
 
         /// <param name="generator">The generator from which this script was invoked.</param>
         /// <returns>Returns a position gathered with a ray casting towards the target surface.</returns>
-        public override Vector3 CalculatePosition(CrystalGenerator generator)
+        public Vector3 CalculateAxisRayPosition(CrystalGenerator generator)
         {
             Vector3 offset = base.CalculatePosition(generator);
 
@@ -180,7 +184,7 @@ namespace Sollevik.CrystalGenerator.Positioning
 
 #if UNITY_EDITOR
         
-        public override void Preview(CrystalGenerator generator)
+        public void PreviewAxisRays(CrystalGenerator generator)
         {
             if (generator.Crystals.Count > 0)
             {
@@ -196,12 +200,12 @@ namespace Sollevik.CrystalGenerator.Positioning
                 Vector3 direction = generator.Crystals[index].position;
 
                 Gizmos.color = Color.cyan;
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * MaxSize * Vector3.up);
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * MaxSize * Vector3.up);
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * MaxSize * Vector3.forward);
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * MaxSize * Vector3.forward);
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * MaxSize * Vector3.right);
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * MaxSize * Vector3.right);
+                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * (MaxSize * Vector3.up));
+                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * (MaxSize * Vector3.up));
+                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * (MaxSize * Vector3.forward));
+                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * (MaxSize * Vector3.forward));
+                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * (MaxSize * Vector3.right));
+                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * (MaxSize * Vector3.right));
             }
             
         }

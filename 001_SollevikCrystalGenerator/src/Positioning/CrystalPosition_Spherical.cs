@@ -5,13 +5,13 @@ namespace Sollevik.CrystalGenerator.Positioning
     /// <summary>
     /// Positioning module with a sphere as limited area. All crsytal are aligned with the sphere normal.
     /// </summary>
-	public class CrystalPosition_Spherical : CrystalPosition
+	public partial class CrystalPosition_Spherical : CrystalPosition
 	{
         public float MaxSize = 5;
    
         /// <param name="generator">The generator from which this script was invoked.</param>
         /// <returns>Returns position in a sphere. The crystals are aligned with the sphere normal at the position.</returns>
-        public override Vector3 CalculatePosition(CrystalGenerator generator)
+        public Vector3 CalculateSurfacePosition(CrystalGenerator generator)
         {
             Vector3 pos = base.CalculatePosition(generator);
 

@@ -10,7 +10,7 @@ namespace Sollevik.CrystalGenerator.Positioning
     /// Picks a random point inside a sphere of radius Boundary around this object, within the angle
     /// ranges set by HitAngle_MIN and HitAngle_MAX.
     /// </summary>
-    public class
+    public partial class
 	CrystalPosition_RandomSphere : CrystalPosition
     {
         public Vector2 HitAngle_MIN = new Vector2(0, 0);
@@ -65,6 +65,7 @@ namespace Sollevik.CrystalGenerator.Positioning
         }
         public override Vector3 CalculatePosition(CrystalGenerator Generator)
         {
+            if (Volume) return CalculateVolumePosition(Generator);
             Vector3 direction = GetDirection();
              
             // Random.value is between 0 and 1, so the point lies anywhere from the centre out to

@@ -7,13 +7,13 @@ using System.Linq;
 
 namespace Sollevik.CrystalGenerator.Positioning
 {
-    public enum SphericalType { Invard, Outward }
+    public enum SphericalType { Invard, Outward, Surface }
 
     /// <summary>
     /// Places crystals where a ray in a random direction within the angle range hits a collider,
     /// then adds a random spread on each axis.
     /// </summary>
-    public class CrystalPosition_Spherical : CrystalPosition
+    public partial class CrystalPosition_Spherical : CrystalPosition
     {
         public Vector2 HitAngle_MIN = new Vector2(0, 0);
         public Vector2 HitAngle_MAX = new Vector2(360, 360);
@@ -73,6 +73,8 @@ namespace Sollevik.CrystalGenerator.Positioning
         }
         public override Vector3 CalculatePosition(CrystalGenerator Generator)
         {
+            // Surface: a point on the MaxSize sphere, the crystal pointing to the centre, no raycast.
+            if (PositionType == SphericalType.Surface) return CalculateSurfacePosition(Generator);
             // With SelfOnly set and no crystals yet, there is no surface of its own to hit, so it
             // returns the origin offset.
             if (SelfOnly && Generator.Crystals == null)
