@@ -10,6 +10,9 @@ public static class Program
 {
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
+        ["crystal"] = ("crystal generator with a Box module over a plane collider, grown by CrystalGrowing; paint and extreme generators", CrystalScene.Run),
+        ["crystal-modules"] = ("each crystal positioning module over a plane collider: where crystals land", CrystalScene.Modules),
+        ["crystal-native"] = ("native crystal generator: regions created, grown, removed and shattered by the destroyer", CrystalNativeScene.Run),
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
     };

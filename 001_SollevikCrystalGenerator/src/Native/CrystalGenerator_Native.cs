@@ -652,7 +652,8 @@ namespace Sollevik.CrystalGenerator.Native
                 nativeMeshCombiner.pieces[bankIDs[hash]] = null; //remove, so nothing will be scaled to 0
 
                 // The region stays in the dictionary with no crystals, so its rebuild produces an
-                // empty mesh; CrystalCount is not lowered.
+                // empty mesh.
+                CrystalCount -= ultracrystals[hash].Count;
                 ultracrystals[hash].Clear();
                 setregiondirty(hash);
 

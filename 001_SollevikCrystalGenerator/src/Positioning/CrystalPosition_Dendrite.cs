@@ -133,21 +133,21 @@ namespace Sollevik.CrystalGenerator.Positioning
                     {
                         generator.CreateCrystal();
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
-                        return hit.point + offset;
+                        return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.left) * MaxSize, QRotation * Vector3.left);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         generator.CreateCrystal();
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
-                        return hit.point + offset;
+                        return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.back) * MaxSize, QRotation * Vector3.back);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         generator.CreateCrystal();
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
-                        return hit.point + offset;
+                        return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.forward) * MaxSize, QRotation * Vector3.forward);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
@@ -155,21 +155,21 @@ namespace Sollevik.CrystalGenerator.Positioning
                         generator.CreateCrystal();
 
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
-                        return hit.point + offset;
+                        return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.up) * MaxSize, QRotation * Vector3.up);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         generator.CreateCrystal();
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
-                        return hit.point + offset;
+                        return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.down) * MaxSize, QRotation * Vector3.down);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         generator.CreateCrystal();
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
-                        return hit.point + offset;
+                        return hit.point - generator.transform.position + offset;
                     }
                     
 
