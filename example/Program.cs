@@ -13,8 +13,18 @@ public static class Program
         ["crystal"] = ("crystal generator with a Box module over a plane collider, grown by CrystalGrowing; paint and extreme generators", CrystalScene.Run),
         ["crystal-modules"] = ("each crystal positioning module over a plane collider: where crystals land", CrystalScene.Modules),
         ["crystal-native"] = ("native crystal generator: regions created, grown, removed and shattered by the destroyer", CrystalNativeScene.Run),
+        ["gem"] = ("three gem tokens: key, rarity, tooltip, generated model and card, JSON round trip; palette, drop", GemScene.Run),
+        ["inventory"] = ("an inventory: items added, dragged to an empty and to a taken slot, one attached to a model", InventoryScene.Run),
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
+        ["ornament"] = ("ornament generator: a cube laid out by a Circle and a Spiral through OrnamentCrystal", OrnamentScene.Run),
+        ["ornament-native"] = ("native ornament generator: NativeCircle and NativeStar with a pipe, animated by the updater", OrnamentNativeScene.Run),
+        ["ship"] = ("gem carriers on a ship: preview, place, clear; gem attack firing; item meshes merged", ShipScene.Run),
+        ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
+        ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
+        ["voxel"] = ("voxel shapes written by a modifier into a multiblock of voxel generators", VoxelScene.Run),
+        ["metaball"] = ("metaball generator with a sphere and a box: chunks, extracted hull, re-meshing after a move", MetaballScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
+        ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
     };
 
     public static int Main(string[] args)

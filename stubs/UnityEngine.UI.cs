@@ -67,6 +67,12 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
     }
 
+    public partial class AspectRatioFitter : Behaviour
+    {
+        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+        public AspectMode aspectMode { get; set; }
+    }
+
     public partial class Text : Graphic
     {
         public string text { get; set; } = "";
@@ -75,7 +81,7 @@ namespace UnityEngine.UI
     public partial class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public bool IsSelected { get; private set; }
+        public bool IsSelected { get; protected set; }
         public virtual void Select() => IsSelected = true;
     }
 
@@ -132,5 +138,6 @@ namespace TMPro
         public bool isFocused { get; private set; }
         public void ActivateInputField() => isFocused = true;
         public void DeactivateInputField(bool clearSelection = false) => isFocused = false;
+        public void ReleaseSelection() => IsSelected = false;
     }
 }
