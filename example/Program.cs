@@ -10,6 +10,9 @@ public static class Program
 {
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
+        ["crystal"] = ("crystal generator with a Box module over a plane collider, grown by CrystalGrowing; paint and extreme generators", CrystalScene.Run),
+        ["crystal-modules"] = ("each crystal positioning module over a plane collider: where crystals land", CrystalScene.Modules),
+        ["crystal-native"] = ("native crystal generator: regions created, grown, removed and shattered by the destroyer", CrystalNativeScene.Run),
         ["gem"] = ("three gem tokens: key, rarity, tooltip, generated model and card, JSON round trip; palette, drop", GemScene.Run),
         ["inventory"] = ("an inventory: items added, dragged to an empty and to a taken slot, one attached to a model", InventoryScene.Run),
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
