@@ -21,6 +21,7 @@ public static class Program
         ["ship"] = ("gem carriers on a ship: preview, place, clear; gem attack firing; item meshes merged", ShipScene.Run),
         ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
         ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
+        ["lobby"] = ("PvP lobby client: bridge spawned, kill messages and a seed sent: kill feed, level built, state on the server", LobbyScene.Run),
         ["voxel"] = ("voxel shapes written by a modifier into a multiblock of voxel generators", VoxelScene.Run),
         ["level"] = ("a level generated from two seeds over the shared metaball and voxel engines, with difficulty modifiers", LevelScene.Run),
         ["metaball"] = ("metaball generator with a sphere and a box: chunks, extracted hull, re-meshing after a move", MetaballScene.Run),

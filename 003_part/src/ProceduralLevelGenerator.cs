@@ -13,10 +13,16 @@ public class ProceduralLevelGenerator : MonoBehaviour
     /// </summary>
     public string Seed = "";
 
+    /// <summary>
+    /// True once every element has generated the level of the last Initialize.
+    /// </summary>
+    public bool IsFinished { get; private set; }
+
     private System.Random random = new System.Random(0);
 
     public void Initialize()
     {
+        IsFinished = false;
         // A stable hash of the seed text: string.GetHashCode differs between runs.
         int seed = 0;
         for (int i = 0; i < Seed.Length; i++)
@@ -40,6 +46,7 @@ public class ProceduralLevelGenerator : MonoBehaviour
     {
         for (int i = 0; i < elements.Length; i++)
             yield return elements[i]._Generate(this);
+        IsFinished = true;
     }
 
     /// <summary>
