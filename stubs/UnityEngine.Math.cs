@@ -2113,6 +2113,16 @@ namespace UnityEngine
         }
     }
 
+    public static class ColorUtility
+    {
+        /// <summary>The colour as "RRGGBB" hex, each channel rounded to a byte.</summary>
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
+        }
+    }
+
     // ------------------------------------------------------------------------------------------------------------
     // Bounds, Ray, Plane
     // ------------------------------------------------------------------------------------------------------------
