@@ -11,6 +11,7 @@ public static class Program
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
+        ["spawn"] = ("swarm spawner entered, timer spawner, impact effects: objects spawned, effects active and recycled", SpawnScene.Run),
     };
 
     public static int Main(string[] args)
