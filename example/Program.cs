@@ -12,6 +12,7 @@ public static class Program
     {
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
+        ["events"] = ("a counter and a code lock driven by an event sequence: the events fired in order", EventsScene.Run),
         ["spawn"] = ("swarm spawner entered, timer spawner, impact effects: objects spawned, effects active and recycled", SpawnScene.Run),
     };
 

@@ -7,6 +7,112 @@ using Xunit;
 public class Part003EventsTests : SceneTest
 {
     [Fact]
+    public void BrachnerFiresTheBranchItsValueSelects()
+    {
+        var fired = new List<int>();
+        var b = Spawn<Brachner>("branch", x => x.Value = 2);
+        var events = new[] { b.OnValue_0, b.OnValue_1, b.OnValue_2, b.OnValue_3, b.OnValue_4 };
+        for (int i = 0; i < events.Length; i++) { int n = i; events[i].AddListener(() => fired.Add(n)); }
+        b.TriggerIt();
+        b.TriggerBranch(4);
+        Assert.Equal(2, b.Value);
+        b.TriggerLesserEqual();
+        b.AddValue(1);
+        b.TriggerIt();
+        b.SetValue(7);
+        b.TriggerIt();
+        Assert.Equal(new[] { 2, 4, 0, 1, 3 }, fired);
+    }
+
+    [Fact]
+    public void CounterFiresExactBiggerAndLesser()
+    {
+        var fired = new List<string>();
+        var c = Spawn<Counter>("counter", x => { x.InitialValue = 1; x.TargetValue = 3; });
+        c.OnExact.AddListener(() => fired.Add("exact"));
+        c.OnNotExact.AddListener(() => fired.Add("not"));
+        c.OnBigger.AddListener(() => fired.Add("bigger"));
+        c.OnLesser.AddListener(() => fired.Add("lesser"));
+        Engine.RunFrames(1);
+        c.Add(2);
+        c.Add(1);
+        c.Subtract(3);
+        c.SetValue(3);
+        c.ChangeTargetValue(2);
+        Assert.Equal(new[] { "not", "lesser", "exact", "not", "bigger", "not", "lesser", "exact", "not", "bigger" }, fired);
+    }
+
+    [Fact]
+    public void CodeSequenceFiresCorrectOrWrongForAFullCode()
+    {
+        var fired = new List<string>();
+        var code = Spawn<CodeSequence>("lock", x => x.CorrectEntry = new[] { 3, 1, 2 });
+        code.OnCorrect.AddListener(() => fired.Add("correct"));
+        code.OnWrong.AddListener(() => fired.Add("wrong"));
+        foreach (var v in new[] { 2, 1 }) code.AddValue(v);
+        Assert.Empty(fired);
+        code.AddValue(3);
+        // In order: a full wrong entry clears; the next entry starts over.
+        code.ignoreOrder = false;
+        foreach (var v in new[] { 1, 3, 2, 3, 1, 2 }) code.AddValue(v);
+        // Unique values only: a repeated digit is dropped.
+        code.UniqueValuesOnly = true;
+        code.entries.Clear();
+        foreach (var v in new[] { 3, 3, 1, 2 }) code.AddValue(v);
+        Assert.Equal(new[] { "correct", "wrong", "correct", "correct" }, fired);
+    }
+
+    [Fact]
+    public void DistanceMeasurementSendsClosenessOfTheNearestTargetEachFixedStep()
+    {
+        var sent = new List<float>();
+        var near = new GameObject("near").transform;
+        near.position = new Vector3(0, 25, 0);
+        var far = new GameObject("far").transform;
+        far.position = new Vector3(60, 0, 0);
+        var m = Spawn<DistanceMeasurement>("probe", x => { x.targets = new[] { far, null, near }; x.Distance_Multiplier = 2; x.Distance_Additor = 1; });
+        m.OnMeasure.AddListener(sent.Add);
+        Engine.RunFrames(6);
+        Assert.Equal(5, sent.Count);
+        Assert.All(sent, v => Assert.Equal(2.5f, v, 4));
+        near.position = new Vector3(0, 500, 0);
+        far.position = new Vector3(0, 0, 200);
+        Engine.RunFrames(3);
+        Assert.Equal(1f, sent.Last(), 4);
+    }
+
+    [Fact]
+    public void SchalterSlotPullsATaggedBodyInAndSwitches()
+    {
+        var slot = Spawn<Schalter_Slot>("slot", x => { x.AllowedTag = "Gem"; x.SnapSpeed = 0.5f; });
+        var schalter = slot.gameObject.AddComponent<Schalter>();
+        Engine.RunFrames(1);
+        Collider2D Body(string tag)
+        {
+            var go = new GameObject(tag) { tag = tag };
+            go.transform.position = new Vector3(1, 0, 0);
+            go.AddComponent<Rigidbody2D>();
+            return go.AddComponent<Collider2D>();
+        }
+        var stone = Body("Stone");
+        var gem = Body("Gem");
+        slot.SendMessage("OnTriggerStay2D", stone);
+        Assert.Equal(1f, stone.transform.position.x);
+        var steps = new List<bool>();
+        for (int i = 0; i < 4; i++)
+        {
+            slot.SendMessage("OnTriggerStay2D", gem);
+            steps.Add(schalter.State);
+        }
+        Assert.Equal(0.0625f, gem.transform.position.x, 4);
+        Assert.Equal(new[] { false, false, false, true }, steps);
+        slot.SendMessage("OnTriggerExit2D", stone);
+        Assert.True(schalter.State);
+        slot.SendMessage("OnTriggerExit2D", gem);
+        Assert.False(schalter.State);
+    }
+
+    [Fact]
     public void DateBasedEventFiresBeforeOrAfterItsDateAtStart()
     {
         var fired = new List<string>();

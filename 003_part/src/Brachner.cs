@@ -83,6 +83,6 @@ public class Brachner : MonoBehaviour
     }
     public void AddValue(int Value)
     {
-        this.Value=Value;
+        this.Value+=Value;
     }
 }
