@@ -11,6 +11,8 @@ public static class Program
     static readonly Dictionary<string, (string about, Action run)> Scenes = new Dictionary<string, (string, Action)>
     {
         ["fraktal"] = ("native fractal generator: combined mesh of a cube pattern, rebuilt by the updater", FraktalScene.Run),
+        ["chat"] = ("server launched, chat messages sent with Enter: the chat entries", ChatScene.Run),
+        ["killfeed"] = ("kill feed: five kills, their texts and voice lines, then the entries fade and go", KillFeedScene.Run),
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
         ["events"] = ("a counter and a code lock driven by an event sequence: the events fired in order", EventsScene.Run),
         ["spawn"] = ("swarm spawner entered, timer spawner, impact effects: objects spawned, effects active and recycled", SpawnScene.Run),

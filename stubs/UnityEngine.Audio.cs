@@ -1,5 +1,5 @@
-// Stand-in of the Unity engine's AudioSource, for building and running the project outside Unity: it holds its pitch
-// and whether it plays; no sound is made.
+// Stand-in of the Unity engine's audio, for building and running the project outside Unity: sources hold their state;
+// nothing is heard.
 namespace UnityEngine
 {
     public partial class AudioSource : Behaviour

@@ -2115,11 +2115,10 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        /// <summary>The colour as "RRGGBB" hex, each channel rounded to a byte.</summary>
         public static string ToHtmlStringRGB(Color color)
         {
             Color32 c = color;
-            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
+            return $"{c.r:X2}{c.g:X2}{c.b:X2}";
         }
     }
 
