@@ -10,6 +10,8 @@ public static class SpawnScene
         Swarm();
         Engine.Reset();
         TimerSpawner();
+        Engine.Reset();
+        ImpactEffects();
     }
 
     static void Swarm()
@@ -117,4 +119,59 @@ public static class SpawnScene
     }
 
     static string Shown(SpawnEffect e) => e.transform.GetChild(0).gameObject.activeSelf ? "shown" : "hidden";
+
+    static void ImpactEffects()
+    {
+        Console.WriteLine("impact effects (pool of 3, quality lowest at 4 active, 30 fixed steps of life), one produced every 0.1 s, tinted orange:");
+        var manager = new GameObject("ImpactEffectPoolManager").AddComponent<ImpactEffectPoolManager>();
+        manager.root = new GameObject("Pool");
+
+        var prefab = new GameObject("Spark");
+        prefab.SetActive(false);
+        var main = prefab.AddComponent<ParticleSystem>();
+        var emission = main.emission;
+        emission.rateOverTime = 40f;
+        emission.burstCount = 1;
+        emission.SetBurst(0, new ParticleSystem.Burst(0f, 20));
+        var colour = main.main;
+        colour.startColor = new ParticleSystem.MinMaxGradient(Color.white, Color.yellow);
+        prefab.AddComponent<AudioSource>();
+        var effect = prefab.AddComponent<ImpactEffect>();
+        effect.ImpactEffectDuration = 30;
+        effect.MainParticleSystem = main;
+        effect.MainGameObject = prefab;
+        effect.MainTransform = prefab.transform;
+        effect.MainAudioSource = prefab.AddComponent<RandomPitch>();
+
+        var container = ScriptableObject.CreateInstance<ImpactEffectContainer>();
+        container.OriginalEffectPrefab = effect;
+        container.QualityMaxImpacts = 4;
+        container.TotalMaximumImpacts = 3;
+        var tint = new ImpactEffectOptions { OverrideTint = true, TintColor1 = new Color(1f, 0.5f, 0f), TintColor2 = new Color(1f, 0.5f, 0f) };
+
+        var names = new System.Collections.Generic.Dictionary<ImpactEffect, string>();
+        for (int i = 0; i < 5; i++)
+        {
+            manager._ProduceImpactEffect(container, new Vector3(i, 0, 0), Quaternion.identity, Vector3.one, 8, tint);
+            var shot = container.ActiveEffectsList.Last();
+            if (!names.ContainsKey(shot)) names[shot] = "effect " + (names.Count + 1);
+            var ps = shot.MainParticleSystem;
+            var c = ps.main.startColor;
+            Console.WriteLine($"  t={Time.time:0.00}s produced at x={i}: {names[shot]}, rate {ps.emission.rateOverTime.constant:0.0}, burst {ps.emission.GetBurst(0).minCount}, "
+                + $"start colours {ColorUtility.ToHtmlStringRGB(c.colorMin)}..{ColorUtility.ToHtmlStringRGB(c.colorMax)}, pitch {shot.GetComponent<AudioSource>().pitch:0.000}; "
+                + $"active {container.ActiveImpactEffects}, inactive {container.InactiveEffectsList.Count}");
+            Engine.RunFrames(6);
+        }
+        for (int step = 0; step < 3; step++)
+        {
+            Engine.RunFrames(12);
+            Console.WriteLine($"  t={Time.time:0.00}s playing: " + string.Join(", ", names.Select(n => n.Value + " " + n.Key.MainParticleSystem.isPlaying))
+                + $"; active {container.ActiveImpactEffects}, inactive {container.InactiveEffectsList.Count}");
+        }
+        manager._ProduceImpactEffect(container, Vector3.zero, Quaternion.identity, Vector3.one, 8, null);
+        var reused = container.ActiveEffectsList.Last();
+        Console.WriteLine($"  t={Time.time:0.00}s produced untinted: {names[reused]} reused, rate {reused.MainParticleSystem.emission.rateOverTime.constant:0.0}, "
+            + $"start colours {ColorUtility.ToHtmlStringRGB(reused.MainParticleSystem.main.startColor.colorMin)}..{ColorUtility.ToHtmlStringRGB(reused.MainParticleSystem.main.startColor.colorMax)}; "
+            + $"instances under the pool {manager.root.transform.childCount}");
+    }
 }

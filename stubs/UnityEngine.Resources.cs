@@ -13,5 +13,6 @@ namespace UnityEngine
 
         /// <summary>Null when nothing of type T is registered under the path.</summary>
         public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out var asset) ? asset as T : null;
+        public static Object Load(string path) => Load<Object>(path);
     }
 }

@@ -79,6 +79,7 @@ public class ImpactEffectContainer : ScriptableObject
         {
             // If none are available, recycle the oldest active effect
             effect = ActiveEffectsList.Dequeue();
+            ImpactEffectPoolManager.RemoveEffect(effect);
         }
         else
         {
