@@ -27,7 +27,7 @@ public static class Program
         ["occlusion"] = ("occlusion camera, manager and meshes: IDs and renderer visibility", OcclusionScene.Run),
         ["servers"] = ("server browser against its local replacement: availability, list, read, seat, reservation", ServersScene.Run),
         ["wallet"] = ("wallet gem viewer fed by its local replacement: slots after the reply, the gem shown after a click", WalletScene.Run),
-        ["events"] = ("a counter and a code lock driven by an event sequence: the events fired in order", EventsScene.Run),
+        ["events"] = ("a counter and a code lock driven by an event sequence: the events fired in order; the small components", EventsScene.Run),
         ["spawn"] = ("swarm spawner entered, timer spawner, impact effects: objects spawned, effects active and recycled", SpawnScene.Run),
     };
 
