@@ -4,6 +4,7 @@ namespace UnityEngine
 {
     public partial class AudioSource : Behaviour
     {
+        public float pitch { get; set; } = 1f;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
     }
