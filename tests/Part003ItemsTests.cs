@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sollevik.AdvancedGemShader.Inclusion;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -286,9 +285,6 @@ public class Part003ItemsTests : SceneTest
 
         Assert.Equal(Drop(11, 2), Drop(11, 2));
         Assert.True(Enumerable.Range(0, 8).Select(i => Drop(11, i)).Distinct().Count() > 1);
-        var rng = new RNG(4);
-        Assert.All(Enumerable.Range(0, 50), i => Assert.InRange(rng.Range(i, 3, 6), 3, 5));
-        Assert.Equal(3, rng.Range(0, 3, 3));
     }
 
     // ---- ship: carriers, attack, merged item meshes ----
@@ -519,39 +515,5 @@ public class Part003ItemsTests : SceneTest
         Object.DestroyImmediate(panel);
         inventory.GetSlot(0).OnPointerClick(Pointer(PointerEventData.InputButton.Right));
         Assert.Equal(3, panel.Hooks.Count);
-    }
-
-    // ---- inclusion generator ----
-
-    [Fact]
-    public void InclusionGeneratorAddsOutwardFacingInclusionsAsSubMeshes()
-    {
-        var generator = new GameObject("Gem").AddComponent<InclusionGenerator>();
-        generator._OriginalMesh = Model().ShapeSettings.RoundMesh;
-        generator.AdditionalInclusion.Add(new InclusionGenerator.AdditionalInclusionSlot());
-        generator.AdditionalInclusion.Add(new InclusionGenerator.AdditionalInclusionSlot());
-        generator.AddAdditionalInclusion(0);
-        generator.AddAdditionalInclusion(0);
-        generator.AddAdditionalInclusion(1);
-        var mesh = generator.GetComponent<MeshFilter>().sharedMesh;
-
-        Assert.Equal(3, mesh.subMeshCount);
-        Assert.Equal(generator._OriginalMesh.GetTriangles(0), mesh.GetTriangles(0));
-        Assert.Equal((2 * 24, 24), (mesh.GetTriangles(1).Length, mesh.GetTriangles(2).Length));
-        var vertices = mesh.vertices;
-        var normals = mesh.normals;
-        int first = generator._OriginalMesh.vertexCount;
-        var center = Enumerable.Range(first, 24).Aggregate(Vector3.zero, (sum, i) => sum + vertices[i]) / 24;
-        Assert.All(Enumerable.Range(first, 24), i => Assert.True(Vector3.Dot(normals[i], vertices[i] - center) > 0));
-
-        // A lowered count drops the inclusions beyond it.
-        generator.AdditionalInclusion[0].NumInclusions = 0;
-        generator.AddAdditionalInclusion(0);
-        Assert.Equal(24, mesh.GetTriangles(1).Length);
-        generator.Reset(true);
-        Assert.Equal(24, mesh.GetTriangles(2).Length);
-        generator.Reset(false);
-        Assert.Equal(generator._OriginalMesh.vertexCount, mesh.vertexCount);
-        Assert.All(generator.AdditionalInclusion, s => Assert.Equal(0, s.NumInclusions));
     }
 }

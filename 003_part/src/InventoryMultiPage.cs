@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -8,7 +7,6 @@ using UnityEngine;
 public class InventoryMultiPage : MonoBehaviour
 {
     public Inventory PagePrefab;
-    public List<Inventory> Pages = new List<Inventory>();
 
     /// <summary>
     /// Raised with each new page, so that its slots can be hooked up.
@@ -18,7 +16,6 @@ public class InventoryMultiPage : MonoBehaviour
     public Inventory CreateInventory()
     {
         Inventory page = Instantiate(PagePrefab, transform);
-        Pages.Add(page);
         OnInventoryCreated?.Invoke(page);
         return page;
     }

@@ -12,14 +12,10 @@ public class RNG
     }
 
     /// <summary>
-    /// The number at position start, from min (inclusive) to max (exclusive). Returns min when the range is empty.
+    /// The number at position start, from min (inclusive) to max (exclusive).
     /// </summary>
     public int Range(int start, int min, int max)
     {
-        if (max <= min)
-        {
-            return min;
-        }
         return min + (int)(Value(start) % (ulong)((long)max - min));
     }
 

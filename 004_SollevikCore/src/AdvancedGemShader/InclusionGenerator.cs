@@ -52,14 +52,10 @@ namespace Sollevik.AdvancedGemShader.Inclusion
         /// <summary>
         /// Adds one inclusion to the slot, at a random place between the mesh centre and one of its vertices, with a
         /// random rotation and size (UnityEngine.Random, so the caller's seed decides), and rebuilds the mesh.
-        /// NumInclusions is the slot's count: a caller that lowers it drops the inclusions beyond it.
         /// </summary>
         public void AddAdditionalInclusion(int slotIndex)
         {
             AdditionalInclusionSlot slot = AdditionalInclusion[slotIndex];
-            int keep = Mathf.Clamp(slot.NumInclusions, 0, slot.Placements.Count);
-            slot.Placements.RemoveRange(keep, slot.Placements.Count - keep);
-
             Vector3 center = Vector3.zero;
             Vector3 towards = Vector3.zero;
             if (_OriginalMesh)
