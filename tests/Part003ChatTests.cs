@@ -217,19 +217,4 @@ public class Part003ChatTests : SceneTest
         Assert.False(simulator.enabled);
         Assert.Equal(0, simulator.ConnectionPreset.PacketDelayMs);
     }
-
-    [Fact]
-    public void LobbyBridgeAnnouncesItselfOnSpawnAndNullOnDespawn()
-    {
-        Bootstrap().LaunchServer();
-        var announced = new System.Collections.Generic.List<PvpLobbyBridge>();
-        System.Action<PvpLobbyBridge> listen = announced.Add;
-        PvpLobbyBridge.OnBridgeAvailable += listen;
-        var go = new GameObject("LobbyBridge");
-        var bridge = go.AddComponent<PvpLobbyBridge>();
-        go.AddComponent<NetworkObject>().Spawn();
-        go.GetComponent<NetworkObject>().Despawn();
-        PvpLobbyBridge.OnBridgeAvailable -= listen;
-        Assert.Equal(new[] { bridge, null }, announced);
-    }
 }

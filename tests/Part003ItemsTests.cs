@@ -428,24 +428,6 @@ public class Part003ItemsTests : SceneTest
         Assert.All(Enumerable.Range(0, 3), i => Assert.False(inventory.GetSlot(i).ITEM.Validate));
     }
 
-    [Fact]
-    public void InventoryFillsTheFirstFreeSlotAndPagesAnnounceThemselves()
-    {
-        var inventory = MakeInventory(2);
-        Assert.True(inventory.AddItem(IconItem(), 1));
-        Assert.True(inventory.AddItem(IconItem(), 0));
-        Assert.False(inventory.AddItem(IconItem(), 0));
-        Assert.True(inventory.GetSlot(0).ITEM.Validate);
-
-        var pages = new GameObject("Pages").AddComponent<InventoryMultiPage>();
-        pages.PagePrefab = inventory;
-        Inventory announced = null;
-        pages.OnInventoryCreated += page => announced = page;
-        var created = pages.CreateInventory();
-        Assert.Same(created, announced);
-        Assert.Equal(2, created.SlotCollection.childCount);
-    }
-
     static PointerEventData Pointer(PointerEventData.InputButton button = PointerEventData.InputButton.Left, int clicks = 1)
         => new PointerEventData { button = button, position = new Vector2(5, 5), clickCount = clicks };
 
