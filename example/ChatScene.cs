@@ -16,21 +16,6 @@ public static class ChatScene
     public static void Run()
     {
         Debug.Echo = true;
-        // Prefabs lie under an inactive holder, as assets outside the scene.
-        var prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        var bridgePrefab = Child(prefabs.transform, "ChatNetworkBridge");
-        bridgePrefab.AddComponent<NetworkObject>();
-        bridgePrefab.AddComponent<ChatNetworkBridge>();
-        var entryPrefab = Child(prefabs.transform, "ChatEntry").AddComponent<ChatEntry>();
-        entryPrefab.MessageField = entryPrefab.gameObject.AddComponent<TextMeshProUGUI>();
-
-        SceneManager.Builders["ServerScene"] = () =>
-        {
-            var server = new GameObject("ServerManager");
-            server.AddComponent<ServerManager>();
-            Child(server.transform, "ChatNode").AddComponent<ChatNode>().ChatNetworkBridgePrefab = bridgePrefab.GetComponent<ChatNetworkBridge>();
-        };
         var networkManager = new GameObject("NetworkManager");
         networkManager.SetActive(false);
         networkManager.AddComponent<NetworkManager>();
@@ -42,10 +27,9 @@ public static class ChatScene
         var preset = latency.Simulator.ConnectionPreset;
         Console.WriteLine($"network simulator: on {latency.Simulator.enabled}, delay {preset.PacketDelayMs} ms, " +
                           $"jitter {preset.PacketJitterMs} ms, loss {preset.PacketLossPercent} %");
-        var bootstrap = new GameObject("Bootstrap").AddComponent<InitializeServerBootsstrapScene>();
-        bootstrap.ServerScene = new MasterScene_Selector { SceneName = "ServerScene" };
+        var bootstrap = Bootstrap();
 
-        var chat = BuildChat(entryPrefab);
+        var chat = BuildChat();
         bootstrap.LaunchServer();
         Engine.RunFrames(2);
         Console.WriteLine($"server started: {NetworkManager.Singleton.IsServer}, chat bridge: {ChatNetworkBridge.Instance?.name}");
@@ -67,8 +51,32 @@ public static class ChatScene
             Console.WriteLine("  " + entry.GetComponent<ChatEntry>().MessageField.text);
     }
 
-    static ChatManager BuildChat(ChatEntry entryPrefab)
+    /// <summary>A server bootstrap whose ServerScene holds a ServerManager with a ChatNode.</summary>
+    public static InitializeServerBootsstrapScene Bootstrap()
     {
+        // Prefabs lie under an inactive holder, as assets outside the scene.
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var bridgePrefab = Child(prefabs.transform, "ChatNetworkBridge");
+        bridgePrefab.AddComponent<NetworkObject>();
+        bridgePrefab.AddComponent<ChatNetworkBridge>();
+        SceneManager.Builders["ServerScene"] = () =>
+        {
+            var server = new GameObject("ServerManager");
+            server.AddComponent<ServerManager>();
+            Child(server.transform, "ChatNode").AddComponent<ChatNode>().ChatNetworkBridgePrefab = bridgePrefab.GetComponent<ChatNetworkBridge>();
+        };
+        var bootstrap = new GameObject("Bootstrap").AddComponent<InitializeServerBootsstrapScene>();
+        bootstrap.ServerScene = new MasterScene_Selector { SceneName = "ServerScene" };
+        return bootstrap;
+    }
+
+    public static ChatManager BuildChat()
+    {
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var entryPrefab = Child(prefabs.transform, "ChatEntry").AddComponent<ChatEntry>();
+        entryPrefab.MessageField = entryPrefab.gameObject.AddComponent<TextMeshProUGUI>();
         var go = new GameObject("Chat");
         go.SetActive(false);
         var chat = go.AddComponent<ChatManager>();
@@ -88,7 +96,7 @@ public static class ChatScene
         return chat;
     }
 
-    static void Enter()
+    public static void Enter()
     {
         Input.SetKey(KeyCode.Return, true);
         Engine.RunFrames(1);

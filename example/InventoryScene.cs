@@ -13,20 +13,7 @@ public static class InventoryScene
     public static void Run()
     {
         GemAssets.Create();
-        var root = new GameObject("InventoryCanvas").AddComponent<InventoryRoot>();
-        root.gameObject.layer = 5;
-        root.ItemDragSlot = new GameObject("DragSlot").transform;
-        root.ItemDragSlot.SetParent(root.transform);
-        var inventory = new GameObject("Inventory").AddComponent<Inventory>();
-        inventory.transform.SetParent(root.transform);
-        inventory.SlotCollection = new GameObject("Slots").transform;
-        inventory.SlotCollection.SetParent(inventory.transform);
-        for (int i = 0; i < 4; i++)
-        {
-            var slot = new GameObject("Slot " + i).AddComponent<InventorySlot>();
-            slot.transform.SetParent(inventory.SlotCollection);
-            slot.PickUpsound = slot.gameObject.AddComponent<AudioSource>();
-        }
+        var inventory = Build(4);
 
         var potion = ScriptableObject.CreateInstance<BasicItem>();
         potion.name = potion.itemName = "Potion";
@@ -47,6 +34,32 @@ public static class InventoryScene
         var gem = model.GetComponentInChildren<IXRATORGemstoneObject>();
         Console.WriteLine($"attached to {model.name}: {model.Item.itemName} as {model.GetComponentInChildren<ItemAttachment>().name}, "
             + $"{gem.GemManipulator.GetComponent<MeshFilter>().sharedMesh.vertexCount} vertices, seed {gem.InitialSeed}");
+    }
+
+    /// <summary>An inventory of the given number of slots under an inventory root on the UI layer.</summary>
+    public static Inventory Build(int slots)
+    {
+        var root = new GameObject("InventoryCanvas").AddComponent<InventoryRoot>();
+        root.gameObject.layer = 5;
+        root.ItemDragSlot = new GameObject("DragSlot").transform;
+        root.ItemDragSlot.SetParent(root.transform);
+        return Page(root.transform, slots);
+    }
+
+    /// <summary>An inventory page under parent: its slots, each with a pick-up sound.</summary>
+    public static Inventory Page(Transform parent, int slots)
+    {
+        var inventory = new GameObject("Inventory").AddComponent<Inventory>();
+        inventory.transform.SetParent(parent);
+        inventory.SlotCollection = new GameObject("Slots").transform;
+        inventory.SlotCollection.SetParent(inventory.transform);
+        for (int i = 0; i < slots; i++)
+        {
+            var slot = new GameObject("Slot " + i).AddComponent<InventorySlot>();
+            slot.transform.SetParent(inventory.SlotCollection);
+            slot.PickUpsound = slot.gameObject.AddComponent<AudioSource>();
+        }
+        return inventory;
     }
 
     static void Drag(InventorySlot from, InventorySlot to)

@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>A kill feed with five voice lines gets five kills; its entries fade out and go.</summary>
 public static class KillFeedScene
 {
-    public static void Run()
+    /// <summary>A kill feed with the given number of voice lines, its entries under itself.</summary>
+    public static KillFeedManager Build(int voices)
     {
         // The entry prefab lies under an inactive holder, as an asset outside the scene.
         var prefabs = new GameObject("Prefabs");
@@ -21,8 +22,15 @@ public static class KillFeedScene
         var feed = go.AddComponent<KillFeedManager>();
         feed.EntryPrefab = entryPrefab;
         feed.EntryContainer = go.transform;
-        feed.KillSounds = Enumerable.Range(1, 5).Select(i => new GameObject("Voice_" + i).AddComponent<VoiceSound>()).ToArray();
+        feed.KillSounds = Enumerable.Range(1, voices).Select(i => new GameObject("Voice_" + i).AddComponent<VoiceSound>()).ToArray();
         go.SetActive(true);
+        return feed;
+    }
+
+    public static void Run()
+    {
+        var feed = Build(5);
+        var go = feed.gameObject;
 
         var kills = new[]
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Sollevik.MasterScene;
-using TMPro;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -29,20 +28,10 @@ public static class LobbyScene
         var lobby = new Lobby();
         new GameObject("NetworkManager").AddComponent<NetworkManager>().StartServer();
 
-        // Prefabs lie under an inactive holder, as assets outside the scene.
+        lobby.Feed = KillFeedScene.Build(1);
+        // The level's pieces lie under an inactive holder, as prefabs outside the scene.
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
-        var entry = new GameObject("KillFeedEntry", typeof(CanvasGroup));
-        entry.transform.SetParent(prefabs.transform);
-        var entryPrefab = entry.AddComponent<KillFeedEntry>();
-        entryPrefab.Text = entry.AddComponent<TextMeshProUGUI>();
-        var feed = new GameObject("KillFeed");
-        feed.SetActive(false);
-        lobby.Feed = feed.AddComponent<KillFeedManager>();
-        lobby.Feed.EntryPrefab = entryPrefab;
-        lobby.Feed.EntryContainer = feed.transform;
-        lobby.Feed.KillSounds = new[] { new GameObject("Voice_1").AddComponent<VoiceSound>() };
-        feed.SetActive(true);
 
         SceneManager.Builders[lobby.Arena.SceneName] = () =>
         {

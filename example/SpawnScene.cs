@@ -123,30 +123,7 @@ public static class SpawnScene
     static void ImpactEffects()
     {
         Console.WriteLine("impact effects (pool of 3, quality lowest at 4 active, 30 fixed steps of life), one produced every 0.1 s, tinted orange:");
-        var manager = new GameObject("ImpactEffectPoolManager").AddComponent<ImpactEffectPoolManager>();
-        manager.root = new GameObject("Pool");
-
-        var prefab = new GameObject("Spark");
-        prefab.SetActive(false);
-        var main = prefab.AddComponent<ParticleSystem>();
-        var emission = main.emission;
-        emission.rateOverTime = 40f;
-        emission.burstCount = 1;
-        emission.SetBurst(0, new ParticleSystem.Burst(0f, 20));
-        var colour = main.main;
-        colour.startColor = new ParticleSystem.MinMaxGradient(Color.white, Color.yellow);
-        prefab.AddComponent<AudioSource>();
-        var effect = prefab.AddComponent<ImpactEffect>();
-        effect.ImpactEffectDuration = 30;
-        effect.MainParticleSystem = main;
-        effect.MainGameObject = prefab;
-        effect.MainTransform = prefab.transform;
-        effect.MainAudioSource = prefab.AddComponent<RandomPitch>();
-
-        var container = ScriptableObject.CreateInstance<ImpactEffectContainer>();
-        container.OriginalEffectPrefab = effect;
-        container.QualityMaxImpacts = 4;
-        container.TotalMaximumImpacts = 3;
+        var (manager, container) = ImpactPool();
         var tint = new ImpactEffectOptions { OverrideTint = true, TintColor1 = new Color(1f, 0.5f, 0f), TintColor2 = new Color(1f, 0.5f, 0f) };
 
         var names = new System.Collections.Generic.Dictionary<ImpactEffect, string>();
@@ -173,5 +150,36 @@ public static class SpawnScene
         Console.WriteLine($"  t={Time.time:0.00}s produced untinted: {names[reused]} reused, rate {reused.MainParticleSystem.emission.rateOverTime.constant:0.0}, "
             + $"start colours {ColorUtility.ToHtmlStringRGB(reused.MainParticleSystem.main.startColor.colorMin)}..{ColorUtility.ToHtmlStringRGB(reused.MainParticleSystem.main.startColor.colorMax)}; "
             + $"instances under the pool {manager.root.transform.childCount}");
+    }
+
+    /// <summary>An impact effect pool manager and the container of a spark effect (rate 40, a burst of 20, start colours
+    /// white to yellow, a random pitch): a pool of 3, quality lowest at 4 active, 30 fixed steps of life.</summary>
+    public static (ImpactEffectPoolManager manager, ImpactEffectContainer container) ImpactPool()
+    {
+        var manager = new GameObject("ImpactEffectPoolManager").AddComponent<ImpactEffectPoolManager>();
+        manager.root = new GameObject("Pool");
+
+        var prefab = new GameObject("Spark");
+        prefab.SetActive(false);
+        var main = prefab.AddComponent<ParticleSystem>();
+        var emission = main.emission;
+        emission.rateOverTime = 40f;
+        emission.burstCount = 1;
+        emission.SetBurst(0, new ParticleSystem.Burst(0f, 20));
+        var colour = main.main;
+        colour.startColor = new ParticleSystem.MinMaxGradient(Color.white, Color.yellow);
+        prefab.AddComponent<AudioSource>();
+        var effect = prefab.AddComponent<ImpactEffect>();
+        effect.ImpactEffectDuration = 30;
+        effect.MainParticleSystem = main;
+        effect.MainGameObject = prefab;
+        effect.MainTransform = prefab.transform;
+        effect.MainAudioSource = prefab.AddComponent<RandomPitch>();
+
+        var container = ScriptableObject.CreateInstance<ImpactEffectContainer>();
+        container.OriginalEffectPrefab = effect;
+        container.QualityMaxImpacts = 4;
+        container.TotalMaximumImpacts = 3;
+        return (manager, container);
     }
 }

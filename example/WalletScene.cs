@@ -27,7 +27,7 @@ public static class WalletScene
             root.gameObject.layer = 5;
             var viewer = new GameObject("HODLNFTViewer").AddComponent<HODLNFTViewer>();
             viewer.transform.SetParent(root.transform);
-            viewer.GemstoneInventory = Page(viewer.transform, 4);
+            viewer.GemstoneInventory = InventoryScene.Page(viewer.transform, 4);
             viewer.MultiPageInventory = new GameObject("Pages").AddComponent<InventoryMultiPage>();
             viewer.ViewerSlot = new GameObject("ViewerSlot").AddComponent<InventorySlot>();
             viewer.ViewerSlot.transform.SetParent(viewer.transform);
@@ -76,16 +76,5 @@ public static class WalletScene
         {
             service.StopAsync().Wait();
         }
-    }
-
-    static Inventory Page(Transform parent, int slots)
-    {
-        var inventory = new GameObject("Inventory").AddComponent<Inventory>();
-        inventory.transform.SetParent(parent);
-        inventory.SlotCollection = new GameObject("Slots").transform;
-        inventory.SlotCollection.SetParent(inventory.transform);
-        for (int i = 0; i < slots; i++)
-            new GameObject("Slot " + i).AddComponent<InventorySlot>().transform.SetParent(inventory.SlotCollection);
-        return inventory;
     }
 }

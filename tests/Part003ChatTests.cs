@@ -1,74 +1,16 @@
 using System.Linq;
-using Essentials.UI.UIElements;
-using Sollevik.MasterScene;
-using TMPro;
 using Unity.Multiplayer.Tools.NetworkSimulator.Runtime;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 public class Part003ChatTests : SceneTest
 {
-    // Prefabs lie under an inactive holder, as assets outside the scene.
-    static GameObject Prefab(string name)
-    {
-        var holder = GameObject.Find("Prefabs") ?? new GameObject("Prefabs");
-        holder.SetActive(false);
-        var go = new GameObject(name);
-        go.transform.SetParent(holder.transform);
-        return go;
-    }
-
-    static GameObject Child(Component parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go;
-    }
-
-    /// <summary>A bootstrap with a NetworkManager whose ServerScene holds a ServerManager with a ChatNode.</summary>
+    /// <summary>A NetworkManager and a bootstrap whose ServerScene holds a ServerManager with a ChatNode.</summary>
     static InitializeServerBootsstrapScene Bootstrap()
     {
-        var bridgePrefab = Prefab("Bridge");
-        bridgePrefab.AddComponent<NetworkObject>();
-        bridgePrefab.AddComponent<ChatNetworkBridge>();
-        SceneManager.Builders["ServerScene"] = () =>
-        {
-            var server = new GameObject("Server").AddComponent<ServerManager>();
-            Child(server, "ChatNode").AddComponent<ChatNode>().ChatNetworkBridgePrefab = bridgePrefab.GetComponent<ChatNetworkBridge>();
-        };
         new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        var bootstrap = new GameObject("Bootstrap").AddComponent<InitializeServerBootsstrapScene>();
-        bootstrap.ServerScene = new MasterScene_Selector { SceneName = "ServerScene" };
-        return bootstrap;
-    }
-
-    static ChatManager Chat()
-    {
-        var entry = Prefab("Entry").AddComponent<ChatEntry>();
-        entry.MessageField = entry.gameObject.AddComponent<TextMeshProUGUI>();
-        return Spawn<ChatManager>("Chat", c =>
-        {
-            c.ChatEntryPrefab = entry;
-            c.ChatWindow = c.gameObject.AddComponent<RectTransform>();
-            c.ScrollRect = c.gameObject.AddComponent<ScrollRect>();
-            c.ChatBackground = c.gameObject.AddComponent<Image>();
-            c.ChatEntryContainer = Child(c, "Content").transform;
-            c.Scrollbar = Child(c, "Scrollbar").AddComponent<Scrollbar>();
-            c.Scrollbar_background = c.Scrollbar.gameObject.AddComponent<Image>();
-            c.InputArea = Child(c, "Input").AddComponent<AlphaFade>();
-            c.SendMessageField = c.InputArea.gameObject.AddComponent<TMP_InputField>();
-            c.SendMessageButton = Child(c, "Send").AddComponent<Button>();
-        });
-    }
-
-    static void Enter()
-    {
-        Input.SetKey(KeyCode.Return, true);
-        Engine.RunFrames(1);
-        Input.SetKey(KeyCode.Return, false);
+        return ChatScene.Bootstrap();
     }
 
     static string[] Entries(ChatManager chat)
@@ -94,16 +36,16 @@ public class Part003ChatTests : SceneTest
     {
         Bootstrap().LaunchServer();
         ServerManager.Instance.GetClient(0).UserInformation.Username = "Alice";
-        var chat = Chat();
+        var chat = ChatScene.BuildChat();
         Engine.RunFrames(2);
         int blocked = Player.BlockInputs;
 
-        Enter();
+        ChatScene.Enter();
         Assert.Equal(blocked + 1, Player.BlockInputs);
         Assert.Equal(1f, chat.InputArea.GetComponent<CanvasGroup>().alpha);
         Assert.Equal(chat.ExpandedHeight, chat.ChatWindow.sizeDelta.y);
         chat.SendMessageField.text = "hi <b>all";
-        Enter();
+        ChatScene.Enter();
         Engine.RunFrames(2);
 
         Assert.Equal(blocked, Player.BlockInputs);
@@ -118,15 +60,15 @@ public class Part003ChatTests : SceneTest
     {
         Bootstrap().LaunchServer();
         var node = ServerManager.Instance.GetComponentInChildren<ChatNode>();
-        var chat = Chat();
+        var chat = ChatScene.BuildChat();
         Engine.RunFrames(2);
         int received = 0;
         System.Action<string, string> count = (u, m) => received++;
         ChatNetworkBridge.OnChatMessageReceived += count;
 
-        Enter();
+        ChatScene.Enter();
         chat.SendMessageField.text = " \t ";
-        Enter();
+        ChatScene.Enter();
         node.ReceiveMessage(0, "   ");
         node.ReceiveMessage(0, "ok");
         Engine.RunFrames(2);
@@ -135,20 +77,6 @@ public class Part003ChatTests : SceneTest
         Assert.Equal(" \t ", chat.SendMessageField.text);
         Assert.Equal(1, received);
         Assert.Equal(new[] { "<b><color=#FFFFFF>Player 0</color></b>: <color=#FFFFFF>ok</color>" }, Entries(chat));
-    }
-
-    static KillFeedManager KillFeed()
-    {
-        var entry = Prefab("Entry");
-        entry.AddComponent<CanvasGroup>();
-        var entryPrefab = entry.AddComponent<KillFeedEntry>();
-        entryPrefab.Text = entry.AddComponent<TextMeshProUGUI>();
-        return Spawn<KillFeedManager>("KillFeed", f =>
-        {
-            f.EntryPrefab = entryPrefab;
-            f.EntryContainer = f.transform;
-            f.KillSounds = Enumerable.Range(1, 3).Select(i => new GameObject("Voice" + i).AddComponent<VoiceSound>()).ToArray();
-        });
     }
 
     static string Kill(KillFeedManager feed, string killer, string type, float damage, int streak = 0)
@@ -160,7 +88,7 @@ public class Part003ChatTests : SceneTest
     [Fact]
     public void KillFeedShowsColouredKillLinePlaysStreakVoiceAndFadesOut()
     {
-        var feed = KillFeed();
+        var feed = KillFeedScene.Build(3);
 
         Assert.Equal("<b><color=#4CE6FF>Ann</color></b> incinerated <b><color=#FF6666>Bob</color></b>", Kill(feed, "Ann", "Fire", 50, 1));
         Assert.Equal(new[] { false, true, false }, feed.KillSounds.Select(v => v.GetComponent<AudioSource>().isPlaying));
@@ -175,7 +103,7 @@ public class Part003ChatTests : SceneTest
     [Fact]
     public void KillLineFollowsDamageBeforeKillTypeAndEmptyKiller()
     {
-        var feed = KillFeed();
+        var feed = KillFeedScene.Build(3);
         Assert.EndsWith(" deleted <b><color=#FF6666>Bob</color></b>", Kill(feed, "Ann", "fire", 1e5f));
         Assert.Contains(" vaporized ", Kill(feed, "Ann", "ice", 5e4f));
         Assert.Contains(" obliterated ", Kill(feed, "Ann", "ice", 1e4f));
@@ -188,7 +116,7 @@ public class Part003ChatTests : SceneTest
     [Fact]
     public void KillStreakVoiceIsClampedToTheVoiceLines()
     {
-        var feed = KillFeed();
+        var feed = KillFeedScene.Build(3);
         Kill(feed, "Ann", "fire", 1, 9);
         Assert.Equal(new[] { false, false, true }, feed.KillSounds.Select(v => v.GetComponent<AudioSource>().isPlaying));
         Kill(feed, "Ann", "fire", 1, -4);

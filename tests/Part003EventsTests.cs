@@ -377,25 +377,8 @@ public class Part003EventsTests : SceneTest
     [Fact]
     public void ImpactEffectPoolReusesRecyclesScalesTintsAndExpires()
     {
-        var manager = Spawn<ImpactEffectPoolManager>("pool manager", m => m.root = new GameObject("pool"));
-        var prefab = new GameObject("spark");
-        prefab.SetActive(false);
-        var ps = prefab.AddComponent<ParticleSystem>();
-        var emission = ps.emission;
-        emission.rateOverTime = 100f;
-        emission.burstCount = 1;
-        emission.SetBurst(0, new ParticleSystem.Burst(0f, 40));
-        var main = ps.main;
-        main.startColor = new Color(1f, 1f, 1f, 1f);
-        var effect = prefab.AddComponent<ImpactEffect>();
-        effect.ImpactEffectDuration = 10;
-        effect.MainParticleSystem = ps;
-        effect.MainGameObject = prefab;
-        effect.MainTransform = prefab.transform;
-        var container = ScriptableObject.CreateInstance<ImpactEffectContainer>();
-        container.OriginalEffectPrefab = effect;
-        container.QualityMaxImpacts = 4;
-        container.TotalMaximumImpacts = 3;
+        var (manager, container) = SpawnScene.ImpactPool();
+        container.OriginalEffectPrefab.ImpactEffectDuration = 10;
 
         var gradient = new Gradient();
         var options = new ImpactEffectOptions { OverrideColor = true, ParticleGradient = gradient };
@@ -413,17 +396,17 @@ public class Part003EventsTests : SceneTest
         Assert.Equal(new Vector3(1, 2, 3), first.transform.position);
         Assert.Equal(9, first.gameObject.layer);
         // Fewer particles the more effects are active: 1/4, 2/4 and 3/4 of the way to 1 %.
-        Assert.Equal(new short[] { 30, 20, 10 }, new[] { first, second, third }.Select(e => e.MainParticleSystem.emission.GetBurst(0).maxCount));
-        Assert.Equal(75.25f, first.MainParticleSystem.emission.rateOverTime.constant, 3);
-        Assert.Equal(new Color(0.5f, 0f, 0f), first.MainParticleSystem.main.startColor.color);
+        Assert.Equal(new short[] { 15, 10, 5 }, new[] { first, second, third }.Select(e => e.MainParticleSystem.emission.GetBurst(0).maxCount));
+        Assert.Equal(30.1f, first.MainParticleSystem.emission.rateOverTime.constant, 3);
+        Assert.Equal(new Color(0.5f, 0f, 0f), first.MainParticleSystem.main.startColor.colorMin);
         Assert.Same(gradient, second.MainParticleSystem.main.startColor.gradient);
-        Assert.Equal(Color.white, third.MainParticleSystem.main.startColor.color);
+        Assert.Equal(Color.white, third.MainParticleSystem.main.startColor.colorMin);
 
         // Full pool: the oldest active effect is recycled, with its full life again.
         Engine.RunFrames(3);
         var recycled = Produce(null);
         Assert.Same(first, recycled);
-        Assert.Equal(Color.white, recycled.MainParticleSystem.main.startColor.color);
+        Assert.Equal(Color.white, recycled.MainParticleSystem.main.startColor.colorMin);
         Assert.Equal(3, manager.root.transform.childCount);
         Engine.RunFrames(9);
         Assert.False(second.MainParticleSystem.isPlaying || third.MainParticleSystem.isPlaying);
@@ -437,6 +420,6 @@ public class Part003EventsTests : SceneTest
         Assert.Contains(reused, new[] { first, second, third });
         Assert.Equal(3, manager.root.transform.childCount);
         Assert.Equal(1, container.ActiveImpactEffects);
-        Assert.Equal(30, reused.MainParticleSystem.emission.GetBurst(0).minCount);
+        Assert.Equal(15, reused.MainParticleSystem.emission.GetBurst(0).minCount);
     }
 }

@@ -384,29 +384,10 @@ public class Part003ItemsTests : SceneTest
 
     // ---- inventory ----
 
-    static Inventory MakeInventory(int slots)
-    {
-        var root = new GameObject("Canvas").AddComponent<InventoryRoot>();
-        root.gameObject.layer = 5;
-        root.ItemDragSlot = new GameObject("DragSlot").transform;
-        root.ItemDragSlot.SetParent(root.transform);
-        var inventory = new GameObject("Inventory").AddComponent<Inventory>();
-        inventory.transform.SetParent(root.transform);
-        inventory.SlotCollection = new GameObject("Slots").transform;
-        inventory.SlotCollection.SetParent(inventory.transform);
-        for (int i = 0; i < slots; i++)
-        {
-            var slot = new GameObject("Slot " + i).AddComponent<InventorySlot>();
-            slot.transform.SetParent(inventory.SlotCollection);
-            slot.PickUpsound = slot.gameObject.AddComponent<AudioSource>();
-        }
-        return inventory;
-    }
-
     [Fact]
     public void SlotShowsARenderedModelOrTheIcon()
     {
-        var inventory = MakeInventory(3);
+        var inventory = InventoryScene.Build(3);
         inventory.AddItem(Gem("1"), 0);
         inventory.AddItem(IconItem(), 0);
         inventory.AddItem(ScriptableObject.CreateInstance<BasicItem>(), 0);
@@ -444,7 +425,7 @@ public class Part003ItemsTests : SceneTest
     [Fact]
     public void DragMovesToAFreeSlotAndARefusedDropReturnsTheItem()
     {
-        var inventory = MakeInventory(3);
+        var inventory = InventoryScene.Build(3);
         BasicItem gem = Gem("1"), potion = IconItem();
         inventory.AddItem(gem, 0);
         inventory.AddItem(potion, 0);
@@ -481,7 +462,7 @@ public class Part003ItemsTests : SceneTest
     [Fact]
     public void SlotBehaviourHooksFollowItsSlotsUntilDestroyed()
     {
-        var inventory = MakeInventory(2);
+        var inventory = InventoryScene.Build(2);
         var panel = inventory.gameObject.AddComponent<Panel>();
         var left = new List<string>();
         inventory.GetSlot(0)._onLeftClick += s => left.Add(s.name);

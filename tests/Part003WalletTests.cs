@@ -40,10 +40,10 @@ public class Part003WalletTests : SceneTest, IDisposable
         viewer = Spawn<HODLNFTViewer>("viewer", v =>
         {
             v.transform.SetParent(root.transform);
-            v.GemstoneInventory = Page(v.transform);
+            v.GemstoneInventory = InventoryScene.Page(v.transform, 3);
             v.MultiPageInventory = new GameObject("Pages").AddComponent<InventoryMultiPage>();
             v.MultiPageInventory.transform.SetParent(v.transform);
-            v.MultiPageInventory.PagePrefab = Page(GemAssets.Folder);
+            v.MultiPageInventory.PagePrefab = InventoryScene.Page(GemAssets.Folder, 3);
             v.ViewerSlot = new GameObject("ViewerSlot").AddComponent<InventorySlot>();
             v.ViewerSlot.transform.SetParent(v.transform);
             v.ViewerPoint = new GameObject("ViewerPoint").AddComponent<ItemSlot>();
@@ -64,16 +64,6 @@ public class Part003WalletTests : SceneTest, IDisposable
     }
 
     void Replied(IXRATORRestService.RequestResponse response) => reply = response;
-
-    static Inventory Page(Transform parent)
-    {
-        var page = new GameObject("Page").AddComponent<Inventory>();
-        page.transform.SetParent(parent);
-        page.SlotCollection = new GameObject("Slots").transform;
-        page.SlotCollection.SetParent(page.transform);
-        for (int i = 0; i < 3; i++) new GameObject("Slot " + i).AddComponent<InventorySlot>().transform.SetParent(page.SlotCollection);
-        return page;
-    }
 
     void Retrieve(string wallet, string assetType)
     {
