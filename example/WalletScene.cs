@@ -23,18 +23,7 @@ public static class WalletScene
         try
         {
             GemAssets.Create();
-            var root = new GameObject("ViewerCanvas").AddComponent<InventoryRoot>();
-            root.gameObject.layer = 5;
-            var viewer = new GameObject("HODLNFTViewer").AddComponent<HODLNFTViewer>();
-            viewer.transform.SetParent(root.transform);
-            viewer.GemstoneInventory = InventoryScene.Page(viewer.transform, 4);
-            viewer.MultiPageInventory = new GameObject("Pages").AddComponent<InventoryMultiPage>();
-            viewer.ViewerSlot = new GameObject("ViewerSlot").AddComponent<InventorySlot>();
-            viewer.ViewerSlot.transform.SetParent(viewer.transform);
-            viewer.ViewerPoint = new GameObject("ViewerPoint").AddComponent<ItemSlot>();
-            viewer.Highlighting = new GameObject("Highlight").AddComponent<AlphaFade>();
-            viewer.NoGemLayer = new GameObject("NoGemLayer").AddComponent<AlphaFade>();
-            viewer.NoGemLayer.Hide();
+            var viewer = BuildViewer();
 
             var rest = new GameObject("RestService").AddComponent<IXRATORRestService>();
             rest.RestServiceBaseUrl = service.Urls.First();
@@ -76,5 +65,26 @@ public static class WalletScene
         {
             service.StopAsync().Wait();
         }
+    }
+
+    /// <summary>A viewer of four slots, whose later pages copy a page of four, under an inventory root on the UI layer.
+    /// The gem assets must exist.</summary>
+    public static HODLNFTViewer BuildViewer()
+    {
+        var root = new GameObject("ViewerCanvas").AddComponent<InventoryRoot>();
+        root.gameObject.layer = 5;
+        var viewer = new GameObject("HODLNFTViewer").AddComponent<HODLNFTViewer>();
+        viewer.transform.SetParent(root.transform);
+        viewer.GemstoneInventory = InventoryScene.Page(viewer.transform, 4);
+        viewer.MultiPageInventory = new GameObject("Pages").AddComponent<InventoryMultiPage>();
+        viewer.MultiPageInventory.transform.SetParent(viewer.transform);
+        viewer.MultiPageInventory.PagePrefab = InventoryScene.Page(GemAssets.Folder, 4);
+        viewer.ViewerSlot = new GameObject("ViewerSlot").AddComponent<InventorySlot>();
+        viewer.ViewerSlot.transform.SetParent(viewer.transform);
+        viewer.ViewerPoint = new GameObject("ViewerPoint").AddComponent<ItemSlot>();
+        viewer.Highlighting = new GameObject("Highlight").AddComponent<AlphaFade>();
+        viewer.NoGemLayer = new GameObject("NoGemLayer").AddComponent<AlphaFade>();
+        viewer.NoGemLayer.Hide();
+        return viewer;
     }
 }

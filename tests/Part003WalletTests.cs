@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using Essentials.UI.UIElements;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -36,21 +35,7 @@ public class Part003WalletTests : SceneTest, IDisposable
         File.WriteAllText(file, Tokens);
         service = WalletAssetService.Start(new[] { "--port", "0", "--assets", file });
         rest = Spawn<IXRATORRestService>("rest", r => r.RestServiceBaseUrl = service.Urls.First());
-        var root = new GameObject("Canvas").AddComponent<InventoryRoot>();
-        viewer = Spawn<HODLNFTViewer>("viewer", v =>
-        {
-            v.transform.SetParent(root.transform);
-            v.GemstoneInventory = InventoryScene.Page(v.transform, 3);
-            v.MultiPageInventory = new GameObject("Pages").AddComponent<InventoryMultiPage>();
-            v.MultiPageInventory.transform.SetParent(v.transform);
-            v.MultiPageInventory.PagePrefab = InventoryScene.Page(GemAssets.Folder, 3);
-            v.ViewerSlot = new GameObject("ViewerSlot").AddComponent<InventorySlot>();
-            v.ViewerSlot.transform.SetParent(v.transform);
-            v.ViewerPoint = new GameObject("ViewerPoint").AddComponent<ItemSlot>();
-            v.Highlighting = new GameObject("Highlight").AddComponent<AlphaFade>();
-            v.NoGemLayer = new GameObject("NoGem").AddComponent<AlphaFade>();
-            v.NoGemLayer.Hide();
-        });
+        viewer = WalletScene.BuildViewer();
         IXRATORRestService.OnRetrieveWalletData += Replied;
         Engine.RunFrames(1);
     }
