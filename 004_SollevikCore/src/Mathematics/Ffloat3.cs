@@ -35,7 +35,6 @@ namespace Sollevik.Core.Mathematics
         public static Ffloat3 operator +(Ffloat3 a, float b) { return new Ffloat3(a.x + b, a.y + b, a.z + b); }
         public static Ffloat3 operator +(float a, Ffloat3 b) { return new Ffloat3(a + b.x, a + b.y, a + b.z); }
         public static Ffloat3 operator -(Ffloat3 a, float b) { return new Ffloat3(a.x - b, a.y - b, a.z - b); }
-        public static Ffloat3 operator -(float a, Ffloat3 b) { return new Ffloat3(a - b.x, a - b.y, a - b.z); }
         public static Ffloat3 operator *(Ffloat3 a, float b) { return new Ffloat3(a.x * b, a.y * b, a.z * b); }
         public static Ffloat3 operator *(float a, Ffloat3 b) { return new Ffloat3(a * b.x, a * b.y, a * b.z); }
         public static Ffloat3 operator /(Ffloat3 a, float b) { return new Ffloat3(a.x / b, a.y / b, a.z / b); }
@@ -47,6 +46,5 @@ namespace Sollevik.Core.Mathematics
         public bool Equals(Ffloat3 other) { return x == other.x && y == other.y && z == other.z; }
         public override bool Equals(object obj) { return obj is Ffloat3 other && Equals(other); }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-        public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
     }
 }

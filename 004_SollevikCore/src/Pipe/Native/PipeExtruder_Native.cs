@@ -31,7 +31,6 @@ namespace Sollevik.Core.Pipe.Native
             if (!job.points.IsCreated || job.points.Length != positions.Length || job.sides != Sides)
             {
                 CleanMemory();
-                IsWorking = true;
                 int ring = Sides + 1;
                 int rings = positions.Length;
                 job.points = new NativeArray<Vector3>(rings, Allocator.Persistent);
@@ -72,7 +71,6 @@ namespace Sollevik.Core.Pipe.Native
         {
             handle.Complete();
             job.CleanUp();
-            IsWorking = false;
         }
     }
 
