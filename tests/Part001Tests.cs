@@ -442,9 +442,20 @@ public class Part001Tests : SceneTest
             Assert.All(g.Crystals, c => Assert.InRange(c.scale.x, 1f, 2f));
             g.UpdateFinalMesh();
         }
-        Assert.Equal(6 * 24, Assert.Single(Pieces(g.GetComponent<LargeMeshCombiner>())).sharedMesh.vertexCount);
+        var lmc = g.GetComponent<LargeMeshCombiner>();
+        Assert.Equal(6 * 24, Assert.Single(Pieces(lmc)).sharedMesh.vertexCount);
         Assert.Equal(6, g.CrystalCount);
         Assert.Equal(10, g.IterationCount);
+
+        // A full piece takes no more; new pieces hold at most MaxVertex vertices, and with SupressMerges each
+        // batch starts its own.
+        lmc.MaxVertex = 48;
+        for (int i = 0; i < 3; i++) g.CrystalGrowth();
+        g.UpdateFinalMesh();
+        lmc.SupressMerges = true;
+        g.CrystalGrowth();
+        g.UpdateFinalMesh();
+        Assert.Equal(new[] { 144, 48, 24, 24 }, Pieces(lmc).Select(p => p.sharedMesh.vertexCount));
     }
 
     // ---- Job 4: errors and hints

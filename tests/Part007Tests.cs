@@ -198,6 +198,7 @@ public class Part007Tests : SceneTest
         });
         g.ClampRange = true;
         g.IterStep = 2 * Mathf.PI;
+        g.ScaleMultiplier = 2;
         g.CreatePattern();
         Assert.False(g.isWorking);
 
@@ -206,6 +207,8 @@ public class Part007Tests : SceneTest
         Assert.Equal(32 * 24, mesh.vertexCount);
         Assert.Equal(g.BasicShape.triangles[0] + 24 * 7, mesh.triangles[36 * 7]);
         Near(new Vector3(5, 0, 0), Copy(mesh, 8).center);
+        // Every copy starts from the generator's ScaleMultiplier.
+        Assert.Equal(2, Copy(mesh, 8).scale, 3);
         Assert.Same(g.transform, g.combiner.pieces[0].transform.parent);
 
         // One ring of 8 sides (9 vertices, the seam twice) at radius 0.1 around each copy.
