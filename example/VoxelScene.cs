@@ -79,7 +79,7 @@ public static class VoxelScene
         var outside = position + Vector3.right * (shape.Radius * modifier.ShapeScale + voxelsize);
         Console.WriteLine($"  {step}: {cells} cells into {target.name} (stored there {target.Voxels.Count}, in the other block {engine.Generators.Where(g => g != target).Sum(g => g.Voxels.Count)}), "
             + $"{target.Voxels.Values.Count(v => v.ID > 0)} above 0, highest {target.Voxels.Values.Max(v => v.ID)}");
-        Console.WriteLine($"    centre's voxel {target.GetVoxelID(position, modifier.Depth)} (preview at its sample point {sample}: {shape.EvaluatePreview(modifier, sample):0.##}), "
+        Console.WriteLine($"    centre's voxel {target.GetVoxelID(position, modifier.Depth)} (preview at its sample point {sample}, clamped to 0..255 as the cells are: {Mathf.Clamp(shape.EvaluatePreview(modifier, sample), 0, 255):0.##}), "
             + $"just outside at {outside}: {target.GetVoxelID(outside, modifier.Depth)}");
     }
 }
