@@ -31,34 +31,7 @@ namespace UnityEngine
         public float x;
         public float y;
 
-        public const float kEpsilon = 0.00001F;
-        public const float kEpsilonNormalSqrt = 1e-15f;
-
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY) { x = newX; y = newY; }
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {
@@ -66,30 +39,7 @@ namespace UnityEngine
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
         }
 
-        public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-        {
-            float toX = target.x - current.x, toY = target.y - current.y;
-            float sqDist = toX * toX + toY * toY;
-            if (sqDist == 0 || (maxDistanceDelta >= 0 && sqDist <= maxDistanceDelta * maxDistanceDelta)) return target;
-            float dist = (float)Math.Sqrt(sqDist);
-            return new Vector2(current.x + toX / dist * maxDistanceDelta, current.y + toY / dist * maxDistanceDelta);
-        }
-
-        public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
-
-        public void Normalize()
-        {
-            float mag = magnitude;
-            if (mag > kEpsilon) this = this / mag; else this = zero;
-        }
-
-        public Vector2 normalized { get { var v = new Vector2(x, y); v.Normalize(); return v; } }
-
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";
@@ -100,93 +50,18 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
 
-        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-        {
-            float factor = -2F * Dot(inNormal, inDirection);
-            return new Vector2(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y);
-        }
-
-        public static Vector2 Perpendicular(Vector2 inDirection) => new Vector2(-inDirection.y, inDirection.x);
-        public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
-
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public float sqrMagnitude => x * x + y * y;
 
-        public static float Angle(Vector2 from, Vector2 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < kEpsilonNormalSqrt) return 0F;
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1F, 1F);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector2 from, Vector2 to)
-        {
-            float unsignedAngle = Angle(from, to);
-            float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
-            return unsignedAngle * sign;
-        }
-
-        public static float Distance(Vector2 a, Vector2 b)
-        {
-            float diffX = a.x - b.x, diffY = a.y - b.y;
-            return (float)Math.Sqrt(diffX * diffX + diffY * diffY);
-        }
-
-        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-        {
-            float sqrMagnitude = vector.sqrMagnitude;
-            if (sqrMagnitude > maxLength * maxLength)
-            {
-                float mag = (float)Math.Sqrt(sqrMagnitude);
-                return new Vector2(vector.x / mag * maxLength, vector.y / mag * maxLength);
-            }
-            return vector;
-        }
-
-        public static float SqrMagnitude(Vector2 a) => a.x * a.x + a.y * a.y;
-        public float SqrMagnitude() => x * x + y * y;
-
-        public static Vector2 Min(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y));
-        public static Vector2 Max(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y));
-
-        public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            float vx = currentVelocity.x, vy = currentVelocity.y;
-            var r = new Vector2(
-                Mathf.SmoothDamp(current.x, target.x, ref vx, smoothTime, maxSpeed, deltaTime),
-                Mathf.SmoothDamp(current.y, target.y, ref vy, smoothTime, maxSpeed, deltaTime));
-            currentVelocity = new Vector2(vx, vy);
-            return r;
-        }
-
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-
-        public static bool operator ==(Vector2 lhs, Vector2 rhs)
-        {
-            float diffX = lhs.x - rhs.x, diffY = lhs.y - rhs.y;
-            return (diffX * diffX + diffY * diffY) < kEpsilon * kEpsilon;
-        }
-        public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
 
         public static Vector2 zero => new Vector2(0F, 0F);
         public static Vector2 one => new Vector2(1F, 1F);
-        public static Vector2 up => new Vector2(0F, 1F);
-        public static Vector2 down => new Vector2(0F, -1F);
-        public static Vector2 left => new Vector2(-1F, 0F);
-        public static Vector2 right => new Vector2(1F, 0F);
-        public static Vector2 positiveInfinity => new Vector2(float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector2 negativeInfinity => new Vector2(float.NegativeInfinity, float.NegativeInfinity);
     }
 
     // ------------------------------------------------------------------------------------------------------------
@@ -229,122 +104,10 @@ namespace UnityEngine
             }
         }
 
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
             t = Mathf.Clamp01(t);
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
-
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
-            => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-
-        /// <summary>Spherical interpolation: the direction turns on the great circle, the length is lerped.</summary>
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
-            float lenA = a.magnitude, lenB = b.magnitude;
-            if (lenA < kEpsilon || lenB < kEpsilon) return LerpUnclamped(a, b, t);
-            Vector3 na = a / lenA, nb = b / lenB;
-            float length = lenA + (lenB - lenA) * t;
-            float dot = Mathf.Clamp(Dot(na, nb), -1F, 1F);
-            Vector3 dir;
-            if (dot > 1F - 1e-6F)
-            {
-                dir = LerpUnclamped(na, nb, t).normalized;
-            }
-            else
-            {
-                Vector3 axis;
-                if (dot < -1F + 1e-6F)
-                {
-                    axis = Cross(na, Vector3.right);
-                    if (axis.sqrMagnitude < 1e-6F) axis = Cross(na, Vector3.up);
-                    axis = axis.normalized;
-                }
-                else axis = Cross(na, nb).normalized;
-                float angle = (float)Math.Acos(dot) * t;
-                dir = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis) * na;
-            }
-            return dir * length;
-        }
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            float toX = target.x - current.x, toY = target.y - current.y, toZ = target.z - current.z;
-            float sqdist = toX * toX + toY * toY + toZ * toZ;
-            if (sqdist == 0 || (maxDistanceDelta >= 0 && sqdist <= maxDistanceDelta * maxDistanceDelta)) return target;
-            float dist = (float)Math.Sqrt(sqdist);
-            return new Vector3(current.x + toX / dist * maxDistanceDelta, current.y + toY / dist * maxDistanceDelta, current.z + toZ / dist * maxDistanceDelta);
-        }
-
-        /// <summary>Turns current towards target by at most maxRadiansDelta and changes its length by at most maxMagnitudeDelta.</summary>
-        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-        {
-            float lenC = current.magnitude, lenT = target.magnitude;
-            if (lenC < kEpsilon || lenT < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
-            Vector3 nc = current / lenC, nt = target / lenT;
-            float dot = Mathf.Clamp(Dot(nc, nt), -1F, 1F);
-            float angle = (float)Math.Acos(dot);
-            float newLen = Mathf.MoveTowards(lenC, lenT, maxMagnitudeDelta);
-            if (angle <= maxRadiansDelta || angle < 1e-6F) return nt * newLen;
-            Vector3 axis;
-            if (dot < -1F + 1e-6F)
-            {
-                axis = Cross(nc, Vector3.right);
-                if (axis.sqrMagnitude < 1e-6F) axis = Cross(nc, Vector3.up);
-                axis = axis.normalized;
-            }
-            else axis = Cross(nc, nt).normalized;
-            return (Quaternion.AngleAxis(maxRadiansDelta * Mathf.Rad2Deg, axis) * nc) * newLen;
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Mathf.Max(0.0001F, smoothTime);
-            float omega = 2F / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1F / (1F + x + 0.48F * x * x + 0.235F * x * x * x);
-
-            float changeX = current.x - target.x, changeY = current.y - target.y, changeZ = current.z - target.z;
-            Vector3 originalTo = target;
-
-            float maxChange = maxSpeed * smoothTime;
-            float maxChangeSq = maxChange * maxChange;
-            float sqrmag = changeX * changeX + changeY * changeY + changeZ * changeZ;
-            if (sqrmag > maxChangeSq)
-            {
-                var mag = (float)Math.Sqrt(sqrmag);
-                changeX = changeX / mag * maxChange; changeY = changeY / mag * maxChange; changeZ = changeZ / mag * maxChange;
-            }
-
-            target.x = current.x - changeX; target.y = current.y - changeY; target.z = current.z - changeZ;
-
-            float tempX = (currentVelocity.x + omega * changeX) * deltaTime;
-            float tempY = (currentVelocity.y + omega * changeY) * deltaTime;
-            float tempZ = (currentVelocity.z + omega * changeZ) * deltaTime;
-
-            currentVelocity.x = (currentVelocity.x - omega * tempX) * exp;
-            currentVelocity.y = (currentVelocity.y - omega * tempY) * exp;
-            currentVelocity.z = (currentVelocity.z - omega * tempZ) * exp;
-
-            float outX = target.x + (changeX + tempX) * exp;
-            float outY = target.y + (changeY + tempY) * exp;
-            float outZ = target.z + (changeZ + tempZ) * exp;
-
-            float origMinusCurrentX = originalTo.x - current.x, origMinusCurrentY = originalTo.y - current.y, origMinusCurrentZ = originalTo.z - current.z;
-            float outMinusOrigX = outX - originalTo.x, outMinusOrigY = outY - originalTo.y, outMinusOrigZ = outZ - originalTo.z;
-
-            if (origMinusCurrentX * outMinusOrigX + origMinusCurrentY * outMinusOrigY + origMinusCurrentZ * outMinusOrigZ > 0)
-            {
-                outX = originalTo.x; outY = originalTo.y; outZ = originalTo.z;
-                currentVelocity.x = (outX - originalTo.x) / deltaTime;
-                currentVelocity.y = (outY - originalTo.y) / deltaTime;
-                currentVelocity.z = (outZ - originalTo.z) / deltaTime;
-            }
-            return new Vector3(outX, outY, outZ);
         }
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
@@ -356,12 +119,6 @@ namespace UnityEngine
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
         public override bool Equals(object other) => other is Vector3 v && Equals(v);
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            float factor = -2F * Dot(inNormal, inDirection);
-            return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
-        }
 
         public static Vector3 Normalize(Vector3 value)
         {
@@ -380,22 +137,6 @@ namespace UnityEngine
 
         public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            if (sqrMag < Mathf.Epsilon) return zero;
-            float dot = Dot(vector, onNormal);
-            return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqrMag = Dot(planeNormal, planeNormal);
-            if (sqrMag < Mathf.Epsilon) return vector;
-            float dot = Dot(vector, planeNormal);
-            return new Vector3(vector.x - planeNormal.x * dot / sqrMag, vector.y - planeNormal.y * dot / sqrMag, vector.z - planeNormal.z * dot / sqrMag);
-        }
-
         /// <summary>Unsigned angle in degrees between the two vectors (0..180).</summary>
         public static float Angle(Vector3 from, Vector3 to)
         {
@@ -405,36 +146,14 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float unsignedAngle = Angle(from, to);
-            float crossX = from.y * to.z - from.z * to.y;
-            float crossY = from.z * to.x - from.x * to.z;
-            float crossZ = from.x * to.y - from.y * to.x;
-            float sign = Mathf.Sign(axis.x * crossX + axis.y * crossY + axis.z * crossZ);
-            return unsignedAngle * sign;
-        }
-
         public static float Distance(Vector3 a, Vector3 b)
         {
             float diffX = a.x - b.x, diffY = a.y - b.y, diffZ = a.z - b.z;
             return (float)Math.Sqrt(diffX * diffX + diffY * diffY + diffZ * diffZ);
         }
 
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqrmag = vector.sqrMagnitude;
-            if (sqrmag > maxLength * maxLength)
-            {
-                float mag = (float)Math.Sqrt(sqrmag);
-                return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
-            }
-            return vector;
-        }
-
         public static float Magnitude(Vector3 vector) => (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z);
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
-        public static float SqrMagnitude(Vector3 vector) => vector.x * vector.x + vector.y * vector.y + vector.z * vector.z;
         public float sqrMagnitude => x * x + y * y + z * z;
 
         public static Vector3 Min(Vector3 lhs, Vector3 rhs) => new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z));
@@ -445,16 +164,6 @@ namespace UnityEngine
         {
             normal = OrthoFirst(normal);
             tangent = OrthoNext(tangent, normal, normal);
-        }
-
-        /// <summary>Makes the three vectors unit length and mutually perpendicular, in that order.</summary>
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent, ref Vector3 binormal)
-        {
-            normal = OrthoFirst(normal);
-            tangent = OrthoNext(tangent, normal, normal);
-            Vector3 b = binormal - Project(binormal, normal) - Project(binormal, tangent);
-            float mag = b.magnitude;
-            binormal = mag > kEpsilon ? b / mag : Cross(normal, tangent).normalized;
         }
 
         static Vector3 OrthoFirst(Vector3 v)
@@ -523,90 +232,12 @@ namespace UnityEngine
         public float w;
 
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0F; }
-        public Vector4(float x, float y) { this.x = x; this.y = y; z = 0F; w = 0F; }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-
-        public static Vector4 Lerp(Vector4 a, Vector4 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t)
-            => new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-
-        public static Vector4 MoveTowards(Vector4 current, Vector4 target, float maxDistanceDelta)
-        {
-            Vector4 to = target - current;
-            float sqdist = Dot(to, to);
-            if (sqdist == 0 || (maxDistanceDelta >= 0 && sqdist <= maxDistanceDelta * maxDistanceDelta)) return target;
-            float dist = (float)Math.Sqrt(sqdist);
-            return current + to / dist * maxDistanceDelta;
-        }
-
-        public static Vector4 Scale(Vector4 a, Vector4 b) => new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-        public void Scale(Vector4 scale) { x *= scale.x; y *= scale.y; z *= scale.z; w *= scale.w; }
 
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
         public override bool Equals(object other) => other is Vector4 v && Equals(v);
         public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
 
-        public static Vector4 Normalize(Vector4 a)
-        {
-            float mag = Magnitude(a);
-            if (mag > kEpsilon) return a / mag;
-            return zero;
-        }
-
-        public void Normalize() { this = Normalize(this); }
-        public Vector4 normalized => Normalize(this);
-
-        public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        public static Vector4 Project(Vector4 a, Vector4 b) => b * (Dot(a, b) / Dot(b, b));
-        public static float Distance(Vector4 a, Vector4 b) => Magnitude(a - b);
-        public static float Magnitude(Vector4 a) => (float)Math.Sqrt(Dot(a, a));
-        public float magnitude => (float)Math.Sqrt(Dot(this, this));
-        public static float SqrMagnitude(Vector4 a) => Dot(a, a);
-        public float SqrMagnitude() => Dot(this, this);
-        public float sqrMagnitude => Dot(this, this);
-
-        public static Vector4 Min(Vector4 lhs, Vector4 rhs) => new Vector4(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z), Mathf.Min(lhs.w, rhs.w));
-        public static Vector4 Max(Vector4 lhs, Vector4 rhs) => new Vector4(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z), Mathf.Max(lhs.w, rhs.w));
-
         public static Vector4 zero => new Vector4(0F, 0F, 0F, 0F);
-        public static Vector4 one => new Vector4(1F, 1F, 1F, 1F);
-        public static Vector4 positiveInfinity => new Vector4(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector4 negativeInfinity => new Vector4(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
-
-        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-        public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        public static Vector4 operator -(Vector4 a) => new Vector4(-a.x, -a.y, -a.z, -a.w);
-        public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        public static Vector4 operator *(float d, Vector4 a) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
 
         public static bool operator ==(Vector4 lhs, Vector4 rhs)
         {
@@ -622,7 +253,6 @@ namespace UnityEngine
         public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";
@@ -642,84 +272,18 @@ namespace UnityEngine
 
         public Vector2Int(int x, int y) { this.x = x; this.y = y; }
 
-        public void Set(int x, int y) { this.x = x; this.y = y; }
-
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException(string.Format("Invalid Vector2Int index addressed: {0}!", index));
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException(string.Format("Invalid Vector2Int index addressed: {0}!", index));
-                }
-            }
-        }
-
-        public float magnitude => (float)Math.Sqrt(x * x + y * y);
-        public int sqrMagnitude => x * x + y * y;
-
-        public static float Distance(Vector2Int a, Vector2Int b)
-        {
-            float diffX = a.x - b.x, diffY = a.y - b.y;
-            return (float)Math.Sqrt(diffX * diffX + diffY * diffY);
-        }
-
-        public static Vector2Int Min(Vector2Int lhs, Vector2Int rhs) => new Vector2Int(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y));
-        public static Vector2Int Max(Vector2Int lhs, Vector2Int rhs) => new Vector2Int(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y));
-        public static Vector2Int Scale(Vector2Int a, Vector2Int b) => new Vector2Int(a.x * b.x, a.y * b.y);
-        public void Scale(Vector2Int scale) { x *= scale.x; y *= scale.y; }
-        public void Clamp(Vector2Int min, Vector2Int max)
-        {
-            x = Math.Max(min.x, x); x = Math.Min(max.x, x);
-            y = Math.Max(min.y, y); y = Math.Min(max.y, y);
-        }
-
         public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-        public static explicit operator Vector3Int(Vector2Int v) => new Vector3Int(v.x, v.y, 0);
-
-        public static Vector2Int FloorToInt(Vector2 v) => new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y));
-        public static Vector2Int CeilToInt(Vector2 v) => new Vector2Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y));
-        public static Vector2Int RoundToInt(Vector2 v) => new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
-
-        public static Vector2Int operator -(Vector2Int v) => new Vector2Int(-v.x, -v.y);
-        public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
-        public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-        public static Vector2Int operator *(Vector2Int a, Vector2Int b) => new Vector2Int(a.x * b.x, a.y * b.y);
-        public static Vector2Int operator *(int a, Vector2Int b) => new Vector2Int(a * b.x, a * b.y);
-        public static Vector2Int operator *(Vector2Int a, int b) => new Vector2Int(a.x * b, a.y * b);
-        public static Vector2Int operator /(Vector2Int a, int b) => new Vector2Int(a.x / b, a.y / b);
-        public static bool operator ==(Vector2Int lhs, Vector2Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y;
-        public static bool operator !=(Vector2Int lhs, Vector2Int rhs) => !(lhs == rhs);
 
         public override bool Equals(object other) => other is Vector2Int v && Equals(v);
         public bool Equals(Vector2Int other) => x == other.x && y == other.y;
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             var p = MathFormat.Provider(formatProvider);
             return "(" + x.ToString(format, p) + ", " + y.ToString(format, p) + ")";
         }
-
-        public static Vector2Int zero => new Vector2Int(0, 0);
-        public static Vector2Int one => new Vector2Int(1, 1);
-        public static Vector2Int up => new Vector2Int(0, 1);
-        public static Vector2Int down => new Vector2Int(0, -1);
-        public static Vector2Int left => new Vector2Int(-1, 0);
-        public static Vector2Int right => new Vector2Int(1, 0);
     }
 
     [Serializable]
@@ -729,52 +293,12 @@ namespace UnityEngine
         public int y;
         public int z;
 
-        public Vector3Int(int x, int y) { this.x = x; this.y = y; z = 0; }
         public Vector3Int(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
 
-        public void Set(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
-
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new IndexOutOfRangeException(string.Format("Invalid Vector3Int index addressed: {0}!", index));
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException(string.Format("Invalid Vector3Int index addressed: {0}!", index));
-                }
-            }
-        }
-
-        public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
-        public int sqrMagnitude => x * x + y * y + z * z;
-
-        public static float Distance(Vector3Int a, Vector3Int b) => (a - b).magnitude;
         public static Vector3Int Min(Vector3Int lhs, Vector3Int rhs) => new Vector3Int(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z));
         public static Vector3Int Max(Vector3Int lhs, Vector3Int rhs) => new Vector3Int(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z));
-        public static Vector3Int Scale(Vector3Int a, Vector3Int b) => new Vector3Int(a.x * b.x, a.y * b.y, a.z * b.z);
-        public void Scale(Vector3Int scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
-        public void Clamp(Vector3Int min, Vector3Int max)
-        {
-            x = Math.Max(min.x, x); x = Math.Min(max.x, x);
-            y = Math.Max(min.y, y); y = Math.Min(max.y, y);
-            z = Math.Max(min.z, z); z = Math.Min(max.z, z);
-        }
 
         public static implicit operator Vector3(Vector3Int v) => new Vector3(v.x, v.y, v.z);
-        public static explicit operator Vector2Int(Vector3Int v) => new Vector2Int(v.x, v.y);
 
         public static Vector3Int FloorToInt(Vector3 v) => new Vector3Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y), Mathf.FloorToInt(v.z));
         public static Vector3Int CeilToInt(Vector3 v) => new Vector3Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y), Mathf.CeilToInt(v.z));
@@ -782,11 +306,7 @@ namespace UnityEngine
 
         public static Vector3Int operator +(Vector3Int a, Vector3Int b) => new Vector3Int(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3Int operator *(Vector3Int a, Vector3Int b) => new Vector3Int(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3Int operator -(Vector3Int a) => new Vector3Int(-a.x, -a.y, -a.z);
         public static Vector3Int operator *(Vector3Int a, int b) => new Vector3Int(a.x * b, a.y * b, a.z * b);
-        public static Vector3Int operator *(int a, Vector3Int b) => new Vector3Int(a * b.x, a * b.y, a * b.z);
-        public static Vector3Int operator /(Vector3Int a, int b) => new Vector3Int(a.x / b, a.y / b, a.z / b);
         public static bool operator ==(Vector3Int lhs, Vector3Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y && lhs.z == rhs.z;
         public static bool operator !=(Vector3Int lhs, Vector3Int rhs) => !(lhs == rhs);
 
@@ -800,7 +320,6 @@ namespace UnityEngine
         }
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             var p = MathFormat.Provider(formatProvider);
@@ -808,13 +327,6 @@ namespace UnityEngine
         }
 
         public static Vector3Int zero => new Vector3Int(0, 0, 0);
-        public static Vector3Int one => new Vector3Int(1, 1, 1);
-        public static Vector3Int up => new Vector3Int(0, 1, 0);
-        public static Vector3Int down => new Vector3Int(0, -1, 0);
-        public static Vector3Int left => new Vector3Int(-1, 0, 0);
-        public static Vector3Int right => new Vector3Int(1, 0, 0);
-        public static Vector3Int forward => new Vector3Int(0, 0, 1);
-        public static Vector3Int back => new Vector3Int(0, 0, -1);
     }
 
     // ------------------------------------------------------------------------------------------------------------
@@ -831,34 +343,6 @@ namespace UnityEngine
         public const float kEpsilon = 0.000001F;
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
 
         public static Quaternion identity => new Quaternion(0F, 0F, 0F, 1F);
 
@@ -895,10 +379,6 @@ namespace UnityEngine
 
         static bool IsEqualUsingDot(float dot) => dot > 1.0f - kEpsilon;
 
-        /// <summary>Unity's approximate equality: the rotations are (almost) the same.</summary>
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => IsEqualUsingDot(Dot(lhs, rhs));
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
-
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         /// <summary>Angle in degrees between the two rotations.</summary>
@@ -915,9 +395,6 @@ namespace UnityEngine
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-        public void Normalize() { this = Normalize(this); }
-        public Quaternion normalized => Normalize(this);
-
         /// <summary>The conjugate, which is the inverse of a unit quaternion (as in Unity).</summary>
         public static Quaternion Inverse(Quaternion rotation) => new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
 
@@ -930,18 +407,6 @@ namespace UnityEngine
             float half = angle * Mathf.Deg2Rad * 0.5F;
             float s = (float)Math.Sin(half);
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = this;
-            if (q.w < 0) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            q = Normalize(q);
-            float w = Mathf.Clamp(q.w, -1F, 1F);
-            angle = 2F * (float)Math.Acos(w) * Mathf.Rad2Deg;
-            float s = (float)Math.Sqrt(1F - w * w);
-            if (s < 0.00001F) axis = Vector3.right;
-            else axis = new Vector3(q.x / s, q.y / s, q.z / s);
         }
 
         /// <summary>Euler rotation in degrees, applied as Unity does: z first, then x, then y (q = qy * qx * qz).</summary>
@@ -1026,9 +491,6 @@ namespace UnityEngine
             return FromAxes(xAxis, yAxis, z);
         }
 
-        public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-
         /// <summary>The shortest rotation that turns fromDirection onto toDirection.</summary>
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
@@ -1046,43 +508,6 @@ namespace UnityEngine
             }
             Vector3 c = Vector3.Cross(f, t);
             return Normalize(new Quaternion(c.x, c.y, c.z, 1F + dot));
-        }
-
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            float dot = Dot(a, b);
-            if (dot < 0F) { dot = -dot; b = new Quaternion(-b.x, -b.y, -b.z, -b.w); }
-            if (dot < 0.95F)
-            {
-                float angle = (float)Math.Acos(dot);
-                float sinadiv = 1F / (float)Math.Sin(angle);
-                float sinat = (float)Math.Sin(angle * t);
-                float sinaomt = (float)Math.Sin(angle * (1F - t));
-                return new Quaternion((a.x * sinaomt + b.x * sinat) * sinadiv, (a.y * sinaomt + b.y * sinat) * sinadiv,
-                    (a.z * sinaomt + b.z * sinat) * sinadiv, (a.w * sinaomt + b.w * sinat) * sinadiv);
-            }
-            return LerpUnclamped(a, b, t);
-        }
-
-        /// <summary>Normalised linear interpolation along the shorter way.</summary>
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0F) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            var r = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-            return Normalize(r);
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0.0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1.0f, maxDegreesDelta / angle));
         }
 
         /// <summary>Quaternion of an orthonormal, right-handed basis given by its three axes (matrix columns).</summary>
@@ -1121,7 +546,6 @@ namespace UnityEngine
         public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";
@@ -1279,44 +703,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetRow(int index)
-        {
-            switch (index)
-            {
-                case 0: return new Vector4(m00, m01, m02, m03);
-                case 1: return new Vector4(m10, m11, m12, m13);
-                case 2: return new Vector4(m20, m21, m22, m23);
-                case 3: return new Vector4(m30, m31, m32, m33);
-                default: throw new IndexOutOfRangeException("Invalid row index!");
-            }
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
-
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-
-        /// <summary>Transforms a point, with the projective divide.</summary>
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            Vector3 res;
-            float w;
-            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1F / w;
-            res.x *= w; res.y *= w; res.z *= w;
-            return res;
-        }
-
         /// <summary>Transforms a point by the affine part only (fast, no projection).</summary>
         public Vector3 MultiplyPoint3x4(Vector3 point)
         {
@@ -1337,29 +723,10 @@ namespace UnityEngine
             return res;
         }
 
-        public Plane TransformPlane(Plane plane)
-        {
-            var ittrans = inverse;
-            float x = plane.normal.x, y = plane.normal.y, z = plane.normal.z, w = plane.distance;
-            // Planes transform by the inverse transpose.
-            float xx = ittrans.m00 * x + ittrans.m10 * y + ittrans.m20 * z + ittrans.m30 * w;
-            float xy = ittrans.m01 * x + ittrans.m11 * y + ittrans.m21 * z + ittrans.m31 * w;
-            float xz = ittrans.m02 * x + ittrans.m12 * y + ittrans.m22 * z + ittrans.m32 * w;
-            float xw = ittrans.m03 * x + ittrans.m13 * y + ittrans.m23 * z + ittrans.m33 * w;
-            return new Plane(new Vector3(xx, xy, xz), xw);
-        }
-
         public static Matrix4x4 Scale(Vector3 vector)
         {
             Matrix4x4 m = zero;
             m.m00 = vector.x; m.m11 = vector.y; m.m22 = vector.z; m.m33 = 1F;
-            return m;
-        }
-
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
             return m;
         }
 
@@ -1388,22 +755,6 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
         }
-
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-        /// <summary>True when the matrix is finite and its 3x3 part has no zero-length axis.</summary>
-        public bool ValidTRS()
-        {
-            for (int i = 0; i < 16; i++)
-                if (float.IsNaN(this[i]) || float.IsInfinity(this[i])) return false;
-            if (m30 != 0F || m31 != 0F || m32 != 0F || m33 != 1F) return false;
-            Vector3 c0 = GetColumn(0), c1 = GetColumn(1), c2 = GetColumn(2);
-            return c0.sqrMagnitude > 1e-12F && c1.sqrMagnitude > 1e-12F && c2.sqrMagnitude > 1e-12F;
-        }
-
-        public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
-        public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
-        public static float Determinant(Matrix4x4 m) => m.determinant;
 
         /// <summary>General 4x4 inverse by cofactors; a singular matrix gives the zero matrix.</summary>
         public Matrix4x4 inverse
@@ -1465,28 +816,6 @@ namespace UnityEngine
                 return r;
             }
         }
-
-        public float determinant
-        {
-            get
-            {
-                double b00 = (double)m00 * m11 - (double)m01 * m10;
-                double b01 = (double)m00 * m12 - (double)m02 * m10;
-                double b02 = (double)m00 * m13 - (double)m03 * m10;
-                double b03 = (double)m01 * m12 - (double)m02 * m11;
-                double b04 = (double)m01 * m13 - (double)m03 * m11;
-                double b05 = (double)m02 * m13 - (double)m03 * m12;
-                double b06 = (double)m20 * m31 - (double)m21 * m30;
-                double b07 = (double)m20 * m32 - (double)m22 * m30;
-                double b08 = (double)m20 * m33 - (double)m23 * m30;
-                double b09 = (double)m21 * m32 - (double)m22 * m31;
-                double b10 = (double)m21 * m33 - (double)m23 * m31;
-                double b11 = (double)m22 * m33 - (double)m23 * m32;
-                return (float)(b00 * b11 - b01 * b10 + b02 * b09 + b03 * b08 - b04 * b07 + b05 * b06);
-            }
-        }
-
-        public bool isIdentity => this == identity;
 
         /// <summary>Rotation part of the matrix (the 3x3 part orthonormalised, scale removed).</summary>
         public Quaternion rotation
@@ -1550,25 +879,10 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = zero;
-            float x = 2.0F * zNear / (right - left), y = 2.0F * zNear / (top - bottom);
-            float a = (right + left) / (right - left), b = (top + bottom) / (top - bottom);
-            float c = -(zFar + zNear) / (zFar - zNear), d = -(2.0F * zFar * zNear) / (zFar - zNear);
-            m.m00 = x; m.m02 = a; m.m11 = y; m.m12 = b; m.m22 = c; m.m23 = d; m.m32 = -1.0F;
-            return m;
-        }
-
-        /// <summary>Object-to-world matrix placed at from, its z axis looking at to.</summary>
-        public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
-            => TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
-
         public static Matrix4x4 zero => new Matrix4x4(new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0));
         public static Matrix4x4 identity => new Matrix4x4(new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(0, 0, 1, 0), new Vector4(0, 0, 0, 1));
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";
@@ -1591,68 +905,24 @@ namespace UnityEngine
     public static partial class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI * 2F / 360F;
         public const float Rad2Deg = 1F / Deg2Rad;
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Tan(float f) => (float)Math.Tan(f);
         public static float Asin(float f) => (float)Math.Asin(f);
-        public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
 
         public static float Min(float a, float b) => a < b ? a : b;
-        public static float Min(params float[] values)
-        {
-            int len = values.Length;
-            if (len == 0) return 0;
-            float m = values[0];
-            for (int i = 1; i < len; i++) if (values[i] < m) m = values[i];
-            return m;
-        }
         public static int Min(int a, int b) => a < b ? a : b;
-        public static int Min(params int[] values)
-        {
-            int len = values.Length;
-            if (len == 0) return 0;
-            int m = values[0];
-            for (int i = 1; i < len; i++) if (values[i] < m) m = values[i];
-            return m;
-        }
 
         public static float Max(float a, float b) => a > b ? a : b;
-        public static float Max(params float[] values)
-        {
-            int len = values.Length;
-            if (len == 0) return 0;
-            float m = values[0];
-            for (int i = 1; i < len; i++) if (values[i] > m) m = values[i];
-            return m;
-        }
         public static int Max(int a, int b) => a > b ? a : b;
-        public static int Max(params int[] values)
-        {
-            int len = values.Length;
-            if (len == 0) return 0;
-            int m = values[0];
-            for (int i = 1; i < len; i++) if (values[i] > m) m = values[i];
-            return m;
-        }
 
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Exp(float power) => (float)Math.Exp(power);
-        public static float Log(float f, float p) => (float)Math.Log(f, p);
-        public static float Log(float f) => (float)Math.Log(f);
-        public static float Log10(float f) => (float)Math.Log10(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
-        public static float Floor(float f) => (float)Math.Floor(f);
         /// <summary>Rounds half to even, like Unity (Math.Round).</summary>
         public static float Round(float f) => (float)Math.Round(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
@@ -1684,99 +954,8 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat((b - a), 360);
-            if (delta > 180) delta -= 360;
-            return a + delta * Clamp01(t);
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Math.Abs(target - current) <= maxDelta) return target;
-            return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float deltaAngle = DeltaAngle(current, target);
-            if (-maxDelta < deltaAngle && deltaAngle < maxDelta) return target;
-            target = current + deltaAngle;
-            return MoveTowards(current, target, maxDelta);
-        }
-
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2.0F * t * t * t + 3.0F * t * t;
-            return to * t + from * (1F - t);
-        }
-
-        public static float Gamma(float value, float absmax, float gamma)
-        {
-            bool negative = value < 0F;
-            float absval = Math.Abs(value);
-            if (absval > absmax) return negative ? -absval : absval;
-            float result = (float)Math.Pow(absval / absmax, gamma) * absmax;
-            return negative ? -result : result;
-        }
-
         public static bool Approximately(float a, float b)
             => Math.Abs(b - a) < Math.Max(0.000001f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8);
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Max(0.0001F, smoothTime);
-            float omega = 2F / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1F / (1F + x + 0.48F * x * x + 0.235F * x * x * x);
-            float change = current - target;
-            float originalTo = target;
-
-            float maxChange = maxSpeed * smoothTime;
-            change = Clamp(change, -maxChange, maxChange);
-            target = current - change;
-
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-
-            if (originalTo - current > 0.0F == output > originalTo)
-            {
-                output = originalTo;
-                currentVelocity = (output - originalTo) / deltaTime;
-            }
-            return output;
-        }
-
-        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            target = current + DeltaAngle(current, target);
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
-        }
-
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0.0f, length);
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2F);
-            return length - Math.Abs(t - length);
-        }
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            if (a != b) return Clamp01((value - a) / (b - a));
-            return 0.0f;
-        }
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat((target - current), 360.0F);
-            if (delta > 180.0F) delta -= 360.0F;
-            return delta;
-        }
-
-        public static bool IsPowerOfTwo(int value) => (value & (value - 1)) == 0;
 
         public static int NextPowerOfTwo(int value)
         {
@@ -1796,21 +975,6 @@ namespace UnityEngine
             int prevPower = nextPower >> 1;
             if (value - prevPower < nextPower - value) return prevPower;
             return nextPower;
-        }
-
-        public static float GammaToLinearSpace(float value)
-        {
-            if (value <= 0.04045F) return value / 12.92F;
-            if (value < 1.0F) return (float)Math.Pow((value + 0.055F) / 1.055F, 2.4F);
-            return (float)Math.Pow(value, 2.2F);
-        }
-
-        public static float LinearToGammaSpace(float value)
-        {
-            if (value <= 0.0F) return 0.0F;
-            if (value <= 0.0031308F) return 12.92F * value;
-            if (value < 1.0F) return 1.055F * (float)Math.Pow(value, 0.4166667F) - 0.055F;
-            return (float)Math.Pow(value, 0.45454545F);
         }
 
         static readonly int[] perm = BuildPermutation();
@@ -1872,8 +1036,6 @@ namespace UnityEngine
                 LerpUnclamped(Grad(perm[A + 1], x, y - 1), Grad(perm[B + 1], x - 1, y - 1), u), v);
             return (n + 0.69F) / (0.793F + 0.69F);
         }
-
-        public static float PerlinNoise1D(float x) => PerlinNoise(x, 0F);
     }
 
     // ------------------------------------------------------------------------------------------------------------
@@ -1891,7 +1053,6 @@ namespace UnityEngine
         public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1.0F; }
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F3";
@@ -1903,14 +1064,7 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Color c && Equals(c);
         public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
 
-        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
         public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-        public static Color operator *(Color a, float b) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-        public static Color operator *(float b, Color a) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-        public static Color operator /(Color a, float b) => new Color(a.r / b, a.g / b, a.b / b, a.a / b);
-        public static bool operator ==(Color lhs, Color rhs) => (Vector4)lhs == (Vector4)rhs;
-        public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -1918,135 +1072,16 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static Color LerpUnclamped(Color a, Color b, float t)
-            => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
-        internal Color RGBMultiplied(float multiplier) => new Color(r * multiplier, g * multiplier, b * multiplier, a);
-
         public static Color red => new Color(1F, 0F, 0F, 1F);
         public static Color green => new Color(0F, 1F, 0F, 1F);
         public static Color blue => new Color(0F, 0F, 1F, 1F);
         public static Color white => new Color(1F, 1F, 1F, 1F);
-        public static Color black => new Color(0F, 0F, 0F, 1F);
         public static Color yellow => new Color(1F, 235F / 255F, 4F / 255F, 1F);
         public static Color cyan => new Color(0F, 1F, 1F, 1F);
-        public static Color magenta => new Color(1F, 0F, 1F, 1F);
         public static Color gray => new Color(.5F, .5F, .5F, 1F);
-        public static Color grey => new Color(.5F, .5F, .5F, 1F);
-        public static Color clear => new Color(0F, 0F, 0F, 0F);
-
-        public float grayscale => 0.299F * r + 0.587F * g + 0.114F * b;
-        public Color linear => new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a);
-        public Color gamma => new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a);
-        public float maxColorComponent => Mathf.Max(Mathf.Max(r, g), b);
 
         public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
         public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
-
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            if ((rgbColor.b > rgbColor.g) && (rgbColor.b > rgbColor.r)) RGBToHSVHelper(4.0f, rgbColor.b, rgbColor.r, rgbColor.g, out H, out S, out V);
-            else if (rgbColor.g > rgbColor.r) RGBToHSVHelper(2.0f, rgbColor.g, rgbColor.b, rgbColor.r, out H, out S, out V);
-            else RGBToHSVHelper(0.0f, rgbColor.r, rgbColor.g, rgbColor.b, out H, out S, out V);
-        }
-
-        static void RGBToHSVHelper(float offset, float dominantcolor, float colorone, float colortwo, out float H, out float S, out float V)
-        {
-            V = dominantcolor;
-            if (V != 0)
-            {
-                float small = colorone > colortwo ? colortwo : colorone;
-                float diff = V - small;
-                if (diff != 0)
-                {
-                    S = diff / V;
-                    H = offset + ((colorone - colortwo) / diff);
-                }
-                else
-                {
-                    S = 0;
-                    H = offset + (colorone - colortwo);
-                }
-                H /= 6;
-                if (H < 0) H += 1.0f;
-            }
-            else
-            {
-                S = 0;
-                H = 0;
-            }
-        }
-
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            Color retval = white;
-            if (S == 0)
-            {
-                retval.r = V; retval.g = V; retval.b = V;
-            }
-            else if (V == 0)
-            {
-                retval.r = 0; retval.g = 0; retval.b = 0;
-            }
-            else
-            {
-                float t_S, t_V, h_to_floor;
-                t_S = S;
-                t_V = V;
-                h_to_floor = H * 6.0f;
-                int temp = (int)Math.Floor(h_to_floor);
-                float t = h_to_floor - temp;
-                float var_1 = t_V * (1 - t_S);
-                float var_2 = t_V * (1 - t_S * t);
-                float var_3 = t_V * (1 - t_S * (1 - t));
-                switch (temp)
-                {
-                    case 0: retval.r = t_V; retval.g = var_3; retval.b = var_1; break;
-                    case 1: retval.r = var_2; retval.g = t_V; retval.b = var_1; break;
-                    case 2: retval.r = var_1; retval.g = t_V; retval.b = var_3; break;
-                    case 3: retval.r = var_1; retval.g = var_2; retval.b = t_V; break;
-                    case 4: retval.r = var_3; retval.g = var_1; retval.b = t_V; break;
-                    case 5: retval.r = t_V; retval.g = var_1; retval.b = var_2; break;
-                    case 6: retval.r = t_V; retval.g = var_3; retval.b = var_1; break;
-                    case -1: retval.r = t_V; retval.g = var_1; retval.b = var_2; break;
-                }
-                if (!hdr)
-                {
-                    retval.r = Mathf.Clamp(retval.r, 0.0f, 1.0f);
-                    retval.g = Mathf.Clamp(retval.g, 0.0f, 1.0f);
-                    retval.b = Mathf.Clamp(retval.b, 0.0f, 1.0f);
-                }
-            }
-            return retval;
-        }
     }
 
     [Serializable]
@@ -2065,47 +1100,11 @@ namespace UnityEngine
 
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return LerpUnclamped(a, b, t);
-        }
-
-        public static Color32 LerpUnclamped(Color32 a, Color32 b, float t)
-            => new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-
-        public byte this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
-        }
-
         public override bool Equals(object other) => other is Color32 c && Equals(c);
         public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override int GetHashCode() => (r << 24) | (g << 16) | (b << 8) | a;
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             var p = MathFormat.Provider(formatProvider);
@@ -2147,9 +1146,6 @@ namespace UnityEngine
         public Vector3 min { get { return center - extents; } set { SetMinMax(value, max); } }
         public Vector3 max { get { return center + extents; } set { SetMinMax(min, value); } }
 
-        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
-        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
-
         public void SetMinMax(Vector3 min, Vector3 max)
         {
             extents = (max - min) * 0.5F;
@@ -2164,59 +1160,9 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= .5f;
-            extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount) { extents += amount * .5f; }
-
-        public bool Intersects(Bounds bounds)
-            => (min.x <= bounds.max.x) && (max.x >= bounds.min.x) && (min.y <= bounds.max.y) && (max.y >= bounds.min.y)
-            && (min.z <= bounds.max.z) && (max.z >= bounds.min.z);
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 mn = min, mx = max;
-            return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
-        }
-
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
-
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
 
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
-        /// <summary>Slab test; distance is where the ray enters the box (negative when it starts inside).</summary>
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            Vector3 mn = min, mx = max;
-            Vector3 o = ray.origin, d = ray.direction;
-            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(d[i]) < 1e-12F)
-                {
-                    if (o[i] < mn[i] || o[i] > mx[i]) { distance = 0F; return false; }
-                }
-                else
-                {
-                    float inv = 1F / d[i];
-                    float t1 = (mn[i] - o[i]) * inv, t2 = (mx[i] - o[i]) * inv;
-                    if (t1 > t2) { float tmp = t1; t1 = t2; t2 = tmp; }
-                    if (t1 > tmin) tmin = t1;
-                    if (t2 < tmax) tmax = t2;
-                    if (tmin > tmax) { distance = 0F; return false; }
-                }
-            }
-            if (tmax < 0F) { distance = 0F; return false; }
-            distance = tmin;
-            return true;
-        }
-
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";
@@ -2243,7 +1189,6 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";
@@ -2257,59 +1202,10 @@ namespace UnityEngine
         Vector3 m_Normal;
         float m_Distance;
 
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
-
         public Plane(Vector3 inNormal, Vector3 inPoint)
         {
             m_Normal = Vector3.Normalize(inNormal);
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = d;
-        }
-
-        public Plane(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
-        public Plane flipped => new Plane(-m_Normal, -m_Distance);
-
-        public void Translate(Vector3 translation) { m_Distance += Vector3.Dot(m_Normal, translation); }
-
-        public static Plane Translate(Plane plane, Vector3 translation) => new Plane(plane.m_Normal, plane.m_Distance += Vector3.Dot(plane.m_Normal, translation));
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            var pointToPlaneDistance = Vector3.Dot(m_Normal, point) + m_Distance;
-            return point - (m_Normal * pointToPlaneDistance);
-        }
-
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0.0F;
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-        {
-            float d0 = GetDistanceToPoint(inPt0);
-            float d1 = GetDistanceToPoint(inPt1);
-            return (d0 > 0.0f && d1 > 0.0f) || (d0 <= 0.0f && d1 <= 0.0f);
         }
 
         public bool Raycast(Ray ray, out float enter)
@@ -2326,7 +1222,6 @@ namespace UnityEngine
         }
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";
@@ -2447,16 +1342,6 @@ namespace UnityEngine
             }
         }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float theta = Range(0.0F, 2.0F * Mathf.PI);
-                float radius = (float)Math.Sqrt(Range(0.0F, 1.0F));
-                return new Vector2(radius * (float)Math.Cos(theta), radius * (float)Math.Sin(theta));
-            }
-        }
-
         public static Quaternion rotation
         {
             get
@@ -2464,34 +1349,6 @@ namespace UnityEngine
                 var q = new Quaternion(Range(-1.0F, 1.0F), Range(-1.0F, 1.0F), Range(-1.0F, 1.0F), Range(-1.0F, 1.0F));
                 return Quaternion.Normalize(q);
             }
-        }
-
-        /// <summary>A rotation drawn uniformly over all rotations (Shoemake's method).</summary>
-        public static Quaternion rotationUniform
-        {
-            get
-            {
-                float u1 = NextFloat01(), u2 = Range(0F, 2F * Mathf.PI), u3 = Range(0F, 2F * Mathf.PI);
-                float a = (float)Math.Sqrt(1F - u1), b = (float)Math.Sqrt(u1);
-                return Quaternion.Normalize(new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3), b * (float)Math.Cos(u3)));
-            }
-        }
-
-        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-            => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
-            => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-        {
-            var h = Mathf.Lerp(hueMin, hueMax, value);
-            var s = Mathf.Lerp(saturationMin, saturationMax, value);
-            var v = Mathf.Lerp(valueMin, valueMax, value);
-            var color = Color.HSVToRGB(h, s, v, true);
-            color.a = Mathf.Lerp(alphaMin, alphaMax, value);
-            return color;
         }
     }
 
@@ -2518,17 +1375,10 @@ namespace UnityEngine
             m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent; m_InWeight = 1F / 3F; m_OutWeight = 1F / 3F;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
-        {
-            m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent; m_InWeight = inWeight; m_OutWeight = outWeight;
-        }
-
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float value { get { return m_Value; } set { m_Value = value; } }
         public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
         public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
-        public float inWeight { get { return m_InWeight; } set { m_InWeight = value; } }
-        public float outWeight { get { return m_OutWeight; } set { m_OutWeight = value; } }
     }
 
     /// <summary>A curve of keys with tangents, evaluated by cubic Hermite interpolation and clamped outside its keys.</summary>
@@ -2546,20 +1396,6 @@ namespace UnityEngine
         }
 
         void Sort() { m_Curve.Sort((p, q) => p.time.CompareTo(q.time)); }
-
-        public Keyframe[] keys
-        {
-            get { return m_Curve.ToArray(); }
-            set
-            {
-                m_Curve = new List<Keyframe>(value ?? new Keyframe[0]);
-                Sort();
-            }
-        }
-
-        public int length => m_Curve.Count;
-
-        public Keyframe this[int index] => m_Curve[index];
 
         public float Evaluate(float time)
         {
@@ -2600,64 +1436,6 @@ namespace UnityEngine
             return a * k0.value + b * m0 + c * k1.value + d * m1;
         }
 
-        /// <summary>Adds a key with smooth tangents; returns its index, or -1 when a key already sits at that time.</summary>
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index >= 0) SmoothTangents(index, 0F);
-            return index;
-        }
-
-        /// <summary>Adds the key; returns its index, or -1 when a key already sits at that time.</summary>
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Curve.Count; i++)
-                if (m_Curve[i].time == key.time) return -1;
-            int index = 0;
-            while (index < m_Curve.Count && m_Curve[index].time < key.time) index++;
-            m_Curve.Insert(index, key);
-            return index;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            if (index < 0 || index >= m_Curve.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            float oldTime = m_Curve[index].time;
-            m_Curve.RemoveAt(index);
-            // A key already at the new time keeps its place; the moved key then keeps its old time.
-            for (int i = 0; i < m_Curve.Count; i++)
-                if (m_Curve[i].time == key.time) { key.time = oldTime; break; }
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            if (index < 0 || index >= m_Curve.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            m_Curve.RemoveAt(index);
-        }
-
-        public void ClearKeys() { m_Curve.Clear(); }
-
-        /// <summary>Sets both tangents of the key to the mean of the slopes to its neighbours (flat at the ends),
-        /// weight 0 giving that mean and weight ±1 leaning to one side.</summary>
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index < 0 || index >= m_Curve.Count) return;
-            Keyframe key = m_Curve[index];
-            float tangent = 0F;
-            if (index > 0 && index < m_Curve.Count - 1)
-            {
-                Keyframe prev = m_Curve[index - 1], next = m_Curve[index + 1];
-                float dx1 = key.time - prev.time, dx2 = next.time - key.time;
-                float m1 = dx1 != 0F ? (key.value - prev.value) / dx1 : 0F;
-                float m2 = dx2 != 0F ? (next.value - key.value) / dx2 : 0F;
-                tangent = (1F + weight) * 0.5F * m1 + (1F - weight) * 0.5F * m2;
-            }
-            key.inTangent = tangent;
-            key.outTangent = tangent;
-            m_Curve[index] = key;
-        }
-
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -2666,14 +1444,6 @@ namespace UnityEngine
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0F, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0.0F));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0F, 0.0F), new Keyframe(timeEnd, valueEnd, 0.0F, 0.0F));
-        }
-
-        public void CopyFrom(AnimationCurve other) { m_Curve = new List<Keyframe>(other.m_Curve); }
 
         public override bool Equals(object o) => o is AnimationCurve c && Equals(c);
 
@@ -2723,7 +1493,7 @@ namespace UnityEngine
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    /// <summary>Colour and alpha keys over 0..1; Evaluate blends the neighbouring keys (or steps, in Fixed mode).</summary>
+    /// <summary>Colour and alpha keys over 0..1.</summary>
     [Serializable]
     public partial class Gradient : IEquatable<Gradient>
     {
@@ -2732,83 +1502,6 @@ namespace UnityEngine
         [SerializeField] GradientMode m_Mode = GradientMode.Blend;
 
         public Gradient() { }
-
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = SortedColors(value); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = SortedAlphas(value); }
-        }
-
-        public GradientMode mode { get { return m_Mode; } set { m_Mode = value; } }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            m_ColorKeys = SortedColors(colorKeys);
-            m_AlphaKeys = SortedAlphas(alphaKeys);
-        }
-
-        static GradientColorKey[] SortedColors(GradientColorKey[] keys)
-        {
-            var copy = keys == null ? new GradientColorKey[0] : (GradientColorKey[])keys.Clone();
-            Array.Sort(copy, (p, q) => p.time.CompareTo(q.time));
-            return copy;
-        }
-
-        static GradientAlphaKey[] SortedAlphas(GradientAlphaKey[] keys)
-        {
-            var copy = keys == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])keys.Clone();
-            Array.Sort(copy, (p, q) => p.time.CompareTo(q.time));
-            return copy;
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color c = EvaluateColor(time);
-            c.a = EvaluateAlpha(time);
-            return c;
-        }
-
-        Color EvaluateColor(float time)
-        {
-            var keys = m_ColorKeys;
-            if (keys.Length == 0) return Color.white;
-            if (time <= keys[0].time) return keys[0].color;
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (time <= keys[i].time)
-                {
-                    if (m_Mode == GradientMode.Fixed) return keys[i].color;
-                    float span = keys[i].time - keys[i - 1].time;
-                    float t = span > 0F ? (time - keys[i - 1].time) / span : 1F;
-                    return Color.LerpUnclamped(keys[i - 1].color, keys[i].color, t);
-                }
-            }
-            return keys[keys.Length - 1].color;
-        }
-
-        float EvaluateAlpha(float time)
-        {
-            var keys = m_AlphaKeys;
-            if (keys.Length == 0) return 1F;
-            if (time <= keys[0].time) return keys[0].alpha;
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (time <= keys[i].time)
-                {
-                    if (m_Mode == GradientMode.Fixed) return keys[i].alpha;
-                    float span = keys[i].time - keys[i - 1].time;
-                    float t = span > 0F ? (time - keys[i - 1].time) / span : 1F;
-                    return keys[i - 1].alpha + (keys[i].alpha - keys[i - 1].alpha) * t;
-                }
-            }
-            return keys[keys.Length - 1].alpha;
-        }
 
         public override bool Equals(object o) => o is Gradient g && Equals(g);
 
