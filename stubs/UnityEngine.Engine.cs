@@ -122,16 +122,11 @@ namespace UnityEngine
                     while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
                     {
                         fixedAccumulator -= Time.fixedDeltaTime;
-                        Time.inFixedTimeStep = true;
                         Call("FixedUpdate");
-                        Time.inFixedTimeStep = false;
                         StepCoroutines(Phase.FixedUpdate);
-                        Time.fixedTime += Time.fixedDeltaTime;
                     }
                 }
                 Time.time += deltaTime;
-                Time.unscaledTime += deltaTime;
-                Time.realtimeSinceStartup += deltaTime;
                 Time.frameCount++;
 
                 Call("Update");
@@ -165,9 +160,9 @@ namespace UnityEngine
         // ---- coroutines ----
         enum Phase { Update, FixedUpdate, EndOfFrame }
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName = null)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, methodName = methodName, root = routine };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);
@@ -175,14 +170,6 @@ namespace UnityEngine
         }
 
         internal static void StopCoroutine(MonoBehaviour owner, Coroutine co) { if (co != null) Finish(co); }
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == (object)owner && c.root == routine).ToArray()) Finish(co);
-        }
-        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == (object)owner && c.methodName == methodName).ToArray()) Finish(co);
-        }
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (var co in coroutines.Where(c => c.owner == (object)owner).ToArray()) Finish(co);
@@ -207,7 +194,7 @@ namespace UnityEngine
                 }
                 if (!moved) { co.stack.Pop(); continue; }
                 var y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
+                if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 co.wait = y;
                 co.waitStart = Time.time;
                 co.waitFrame = Time.frameCount;
@@ -222,9 +209,6 @@ namespace UnityEngine
                 case WaitForFixedUpdate _: return phase == Phase.FixedUpdate;
                 case WaitForEndOfFrame _: return phase == Phase.EndOfFrame;
                 case WaitForSeconds w: return phase == Phase.Update && Time.time >= co.waitStart + w.seconds - 1e-5f;
-                case WaitForSecondsRealtime w: return phase == Phase.Update && Time.time >= co.waitStart + w.waitTime - 1e-5f;
-                case CustomYieldInstruction c: return phase == Phase.Update && !c.keepWaiting;
-                case Coroutine other: return phase == Phase.Update && other.done;
                 case AsyncOperation op: return phase == Phase.Update && op.isDone;
                 default: return phase == Phase.Update && Time.frameCount > co.waitFrame;
             }
@@ -241,23 +225,18 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float time; public float repeat; }
+        class InvokeEntry { public MonoBehaviour owner; public string method; public float time; }
 
-        internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat)
-            => invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + delay, repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-            => invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-            => invokes.Any(i => i.owner == (object)owner && (method == null || i.method == method));
+        internal static void Invoke(MonoBehaviour owner, string method, float delay)
+            => invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + delay });
 
         static void RunInvokes()
         {
             foreach (var inv in invokes.ToArray())
             {
-                if (!invokes.Contains(inv) || inv.time > Time.time + 1e-5f) continue;
-                if (!inv.owner) { invokes.Remove(inv); continue; }
-                if (inv.repeat >= 0) inv.time += Mathf.Max(inv.repeat, 1e-4f); else invokes.Remove(inv);
-                if (inv.owner.isActiveAndEnabled || inv.repeat < 0) Messages.Send(inv.owner, inv.method);
+                if (inv.time > Time.time + 1e-5f) continue;
+                invokes.Remove(inv);
+                if (inv.owner) Messages.Send(inv.owner, inv.method);
             }
         }
     }
@@ -266,8 +245,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal string methodName;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float waitStart;
@@ -277,37 +254,9 @@ namespace UnityEngine
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime;
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until - 1e-5f;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public partial class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         public void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -316,38 +265,19 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; } = 1f / 60f;
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime => deltaTime;
-        public static float smoothDeltaTime => deltaTime;
-        public static float realtimeSinceStartup { get; internal set; }
-        public static double timeAsDouble => time;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static bool inFixedTimeStep { get; internal set; }
-        public static float timeSinceLevelLoad => time;
-        internal static void Reset() { time = unscaledTime = realtimeSinceStartup = fixedTime = 0; frameCount = 0; deltaTime = 1f / 60f; }
+        internal static void Reset() { time = 0; frameCount = 0; deltaTime = 1f / 60f; }
     }
-
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor, Android, IPhonePlayer, WebGLPlayer, LinuxEditor }
 
     public static class Application
     {
         public static bool isPlaying => Engine.IsPlaying;
         public static bool isEditor => false;
-        public static bool isBatchMode => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
         public static string persistentDataPath => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-standin");
-        public static string dataPath => System.AppContext.BaseDirectory;
-        public static string version => "1.0";
-        public static bool isFocused => true;
-        public static void Quit() { }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -362,19 +292,8 @@ namespace UnityEngine
             if (Echo) Console.WriteLine("[" + t + "] " + s);
         }
         public static void Log(object message) => Add(LogType.Log, message);
-        public static void Log(object message, Object context) => Add(LogType.Log, message);
         public static void LogWarning(object message) => Add(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Add(LogType.Warning, message);
         public static void LogError(object message) => Add(LogType.Error, message);
-        public static void LogError(object message, Object context) => Add(LogType.Error, message);
         public static void LogException(Exception e) => Add(LogType.Exception, e);
-        public static void LogException(Exception e, Object context) => Add(LogType.Exception, e);
-        public static void LogFormat(string format, params object[] args) => Add(LogType.Log, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Add(LogType.Warning, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Add(LogType.Error, string.Format(format, args));
-        public static void Assert(bool condition, object message = null) { if (!condition) Add(LogType.Assert, message ?? "Assertion failed"); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color color = default, float duration = 0, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0, bool depthTest = true) { }
-        public static bool isDebugBuild => true;
     }
 }

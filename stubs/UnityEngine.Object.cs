@@ -11,12 +11,11 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+        None = 0, HideInHierarchy = 1, DontSaveInEditor = 4, NotEditable = 8,
+        DontSaveInBuild = 16, DontSave = 52
     }
 
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
+    public enum FindObjectsSortMode { None }
 
     public partial class Object
     {
@@ -51,7 +50,6 @@ namespace UnityEngine
             => (T)Cloner.Clone(original, null, false, (position, rotation));
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
             => (T)Cloner.Clone(original, parent, false, (position, rotation));
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null);
 
         public static void Destroy(Object obj, float t = 0f)
         {
@@ -77,20 +75,14 @@ namespace UnityEngine
             }
         }
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
         {
             if (typeof(T) == typeof(GameObject))
                 return Engine.AllGameObjects().Where(g => includeInactive || g.activeInHierarchy).Cast<T>().ToArray();
             return AllObjects(includeInactive).OfType<T>().ToArray();
         }
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
-            => AllObjects(includeInactive).Where(type.IsInstanceOfType).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
-            => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
     }
 
     public partial class ScriptableObject : Object
@@ -112,7 +104,6 @@ namespace UnityEngine
         bool activeSelf_ = true;
         int layer_;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -132,8 +123,6 @@ namespace UnityEngine
         public bool isStatic { get; set; }
         public bool activeSelf => activeSelf_;
         public bool activeInHierarchy => !destroyed && activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
-        public object scene => null;
 
         public void SetActive(bool value)
         {
@@ -151,7 +140,7 @@ namespace UnityEngine
             if (type.GetCustomAttribute<DisallowMultipleComponent>(true) != null && GetComponent(type) != null)
                 return null;
             foreach (var req in type.GetCustomAttributes<RequireComponent>(true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (var rt in new[] { req.m_Type0, req.m_Type1 })
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObjectRef = this;
@@ -170,33 +159,19 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => transform.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => transform.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>(bool includeInactive = false) => transform.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => transform.GetComponentsInParent<T>(includeInactive);
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             foreach (var c in components.ToArray())
                 if (c is MonoBehaviour) Messages.Send(c, methodName, value);
         }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var c in GetComponentsInChildren<MonoBehaviour>(true))
-                Messages.Send(c, methodName, value);
-        }
 
         public static GameObject Find(string name) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -225,8 +200,8 @@ namespace UnityEngine
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum SendMessageOptions { RequireReceiver }
+    public enum PrimitiveType { Sphere, Cube, Plane, Quad }
 
     public partial class Component : Object
     {
@@ -236,18 +211,12 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectRef;
         public Transform transform => gameObjectRef?.transform;
         public override string name { get => gameObjectRef?.name ?? ""; set { if (gameObjectRef != null) gameObjectRef.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string t) => gameObject.tag == t;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildrenImpl<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildrenImpl<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>()); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
@@ -309,28 +278,18 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         internal bool started;
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
             var m = Messages.Find(GetType(), methodName);
             var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return Engine.StartCoroutine(this, routine, methodName);
+            return Engine.StartCoroutine(this, routine);
         }
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
-        public void StopCoroutine(string methodName) => Engine.StopCoroutine(this, methodName);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
 
-        public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.Invoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-
-        public static void print(object message) => Debug.Log(message);
+        public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
     }
 
     /// <summary>Finds and calls Unity's messages (private methods looked up by name through the base classes).</summary>

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
 
     public partial class Transform : Component, IEnumerable
     {
@@ -15,21 +14,12 @@ namespace UnityEngine
         Quaternion localRotation_ = Quaternion.identity;
         Vector3 localScale_ = Vector3.one;
 
-        public bool hasChanged { get; set; } = true;
-
-        void Changed()
-        {
-            hasChanged = true;
-            foreach (var c in children) c.Changed();
-        }
-
-        public Vector3 localPosition { get => localPosition_; set { localPosition_ = value; Changed(); } }
-        public Quaternion localRotation { get => localRotation_; set { localRotation_ = value; Changed(); } }
-        public Vector3 localScale { get => localScale_; set { localScale_ = value; Changed(); } }
+        public Vector3 localPosition { get => localPosition_; set => localPosition_ = value; }
+        public Quaternion localRotation { get => localRotation_; set => localRotation_ = value; }
+        public Vector3 localScale { get => localScale_; set => localScale_ = value; }
         public Vector3 localEulerAngles { get => localRotation_.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Transform parent { get => parent_; set => SetParent(value, true); }
-        public Transform root => parent_ == null ? this : parent_.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -54,7 +44,6 @@ namespace UnityEngine
             get => parent_ == null ? localRotation_ : parent_.rotation * localRotation_;
             set => localRotation = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parent_ == null ? localScale_ : Vector3.Scale(parent_.lossyScale, localScale_);
 
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
@@ -77,7 +66,6 @@ namespace UnityEngine
                 var ps = p == null ? Vector3.one : p.lossyScale;
                 localScale_ = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
-            Changed();
             bool nowActive = gameObject != null && gameObject.activeInHierarchy;
             if (gameObject != null && !gameObject.destroyed && wasActive != nowActive)
                 Engine.ActivationChanged(gameObject, nowActive);
@@ -85,43 +73,11 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
         public void SetPositionAndRotation(Vector3 pos, Quaternion rot) { position = pos; rotation = rot; }
-        public void SetLocalPositionAndRotation(Vector3 pos, Quaternion rot) { localPosition = pos; localRotation = rot; }
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-            => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation_ * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self) localRotation = localRotation_ * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            var dir = worldPosition - position;
-            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
-        }
-        public void LookAt(Transform target) => LookAt(target.position);
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
-        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
 
         public Transform Find(string n)
         {
@@ -134,17 +90,13 @@ namespace UnityEngine
             }
             return t;
         }
-        public int GetSiblingIndex() => parent_ == null ? 0 : parent_.children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             if (parent_ == null) return;
             parent_.children.Remove(this);
             parent_.children.Insert(Mathf.Clamp(index, 0, parent_.children.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parent_) if (t == p) return true; return false; }
 
         internal void MoveTo(Transform t)
         {
