@@ -9,13 +9,10 @@ using UnityEngine.Rendering;
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
-    public enum MeshUpdateFlags { Default = 0, DontValidateIndices = 1, DontResetBoneBounds = 2, DontNotifyMeshUsers = 4, DontRecalculateBounds = 8 }
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
     public struct CombineInstance
     {
@@ -32,12 +29,10 @@ namespace UnityEngine
         Color[] colors_ = new Color[0];
         readonly Vector4[][] uvs = Enumerable.Range(0, 8).Select(_ => new Vector4[0]).ToArray();
         readonly List<int[]> subMeshes = new List<int[]> { new int[0] };
-        readonly List<MeshTopology> topologies = new List<MeshTopology> { MeshTopology.Triangles };
 
         public Mesh() { name = ""; }
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public Bounds bounds { get; set; }
-        public bool isReadable => true;
         public int vertexCount => vertices_.Length;
 
         public Vector3[] vertices
@@ -52,11 +47,10 @@ namespace UnityEngine
         public Vector3[] normals { get => (Vector3[])normals_.Clone(); set => normals_ = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector4[] tangents { get => (Vector4[])tangents_.Clone(); set => tangents_ = (Vector4[])(value ?? new Vector4[0]).Clone(); }
         public Color[] colors { get => (Color[])colors_.Clone(); set => colors_ = (Color[])(value ?? new Color[0]).Clone(); }
-        public Color32[] colors32 { get => colors_.Select(c => (Color32)c).ToArray(); set => colors_ = (value ?? new Color32[0]).Select(c => (Color)c).ToArray(); }
         public int[] triangles
         {
             get => subMeshes.SelectMany(s => s).ToArray();
-            set { subMeshes.Clear(); topologies.Clear(); subMeshes.Add((int[])(value ?? new int[0]).Clone()); topologies.Add(MeshTopology.Triangles); }
+            set { subMeshes.Clear(); subMeshes.Add((int[])(value ?? new int[0]).Clone()); }
         }
 
         Vector2[] GetUV2(int ch) => uvs[ch].Select(v => new Vector2(v.x, v.y)).ToArray();
@@ -75,8 +69,8 @@ namespace UnityEngine
             get => subMeshes.Count;
             set
             {
-                while (subMeshes.Count < value) { subMeshes.Add(new int[0]); topologies.Add(MeshTopology.Triangles); }
-                while (subMeshes.Count > value && subMeshes.Count > 1) { subMeshes.RemoveAt(subMeshes.Count - 1); topologies.RemoveAt(topologies.Count - 1); }
+                while (subMeshes.Count < value) subMeshes.Add(new int[0]);
+                while (subMeshes.Count > value && subMeshes.Count > 1) subMeshes.RemoveAt(subMeshes.Count - 1);
             }
         }
 
@@ -88,31 +82,15 @@ namespace UnityEngine
             bounds = default;
         }
 
-        public void SetVertices(Vector3[] v) => vertices = v;
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetVertices(NativeArray<Vector3> v) => vertices = v.ToArray();
-        public void SetVertices(NativeArray<Vector3> v, int start, int length) => vertices = v.ToArray().Skip(start).Take(length).ToArray();
-        public void GetVertices(List<Vector3> v) { v.Clear(); v.AddRange(vertices_); }
-        public void SetNormals(Vector3[] v) => normals = v;
         public void SetNormals(List<Vector3> v) => normals = v.ToArray();
         public void SetNormals(NativeArray<Vector3> v) => normals = v.ToArray();
-        public void GetNormals(List<Vector3> v) { v.Clear(); v.AddRange(normals_); }
-        public void SetTangents(Vector4[] v) => tangents = v;
-        public void SetTangents(List<Vector4> v) => tangents = v.ToArray();
         public void SetTangents(NativeArray<Vector4> v) => tangents = v.ToArray();
-        public void SetColors(Color[] v) => colors = v;
-        public void SetColors(List<Color> v) => colors = v.ToArray();
         public void SetColors(NativeArray<Color> v) => colors = v.ToArray();
-        public void SetColors(List<Color32> v) => colors32 = v.ToArray();
-        public void GetColors(List<Color> v) { v.Clear(); v.AddRange(colors_); }
 
-        public void SetUVs(int channel, Vector2[] v) => SetUV2(channel, v);
         public void SetUVs(int channel, List<Vector2> v) => SetUV2(channel, v.ToArray());
         public void SetUVs(int channel, NativeArray<Vector2> v) => SetUV2(channel, v.ToArray());
-        public void SetUVs(int channel, List<Vector3> v) => uvs[channel] = v.Select(x => (Vector4)x).ToArray();
-        public void SetUVs(int channel, Vector3[] v) => uvs[channel] = v.Select(x => (Vector4)x).ToArray();
-        public void SetUVs(int channel, List<Vector4> v) => uvs[channel] = v.ToArray();
-        public void SetUVs(int channel, Vector4[] v) => uvs[channel] = (Vector4[])v.Clone();
         public void SetUVs(int channel, NativeArray<Vector4> v) => uvs[channel] = v.ToArray();
         public void GetUVs(int channel, List<Vector2> v) { v.Clear(); v.AddRange(GetUV2(channel)); }
         public void GetUVs(int channel, List<Vector4> v) { v.Clear(); v.AddRange(uvs[channel]); }
@@ -121,24 +99,9 @@ namespace UnityEngine
         {
             if (submesh >= subMeshCount) subMeshCount = submesh + 1;
             subMeshes[submesh] = t.Select(i => i + baseVertex).ToArray();
-            topologies[submesh] = MeshTopology.Triangles;
         }
-        public void SetTriangles(List<int> t, int submesh, bool calculateBounds = true, int baseVertex = 0) => SetTriangles(t.ToArray(), submesh, calculateBounds, baseVertex);
         public void SetTriangles(NativeArray<int> t, int submesh, bool calculateBounds = true, int baseVertex = 0) => SetTriangles(t.ToArray(), submesh, calculateBounds, baseVertex);
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
-        {
-            SetTriangles(indices, submesh, calculateBounds, baseVertex);
-            topologies[submesh] = topology;
-        }
-        public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
-            => SetIndices(indices.ToArray(), topology, submesh, calculateBounds, baseVertex);
-        public void SetIndices(NativeArray<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
-            => SetIndices(indices.ToArray(), topology, submesh, calculateBounds, baseVertex);
         public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
-        public int[] GetIndices(int submesh) => (int[])subMeshes[submesh].Clone();
-        public void GetTriangles(List<int> t, int submesh) { t.Clear(); t.AddRange(subMeshes[submesh]); }
-        public uint GetIndexCount(int submesh) => (uint)subMeshes[submesh].Length;
-        public MeshTopology GetTopology(int submesh) => topologies[submesh];
 
         public void RecalculateBounds()
         {
@@ -147,7 +110,6 @@ namespace UnityEngine
             foreach (var v in vertices_) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
-        public void RecalculateBounds(MeshUpdateFlags flags) => RecalculateBounds();
 
         public void RecalculateNormals()
         {
@@ -161,7 +123,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals_ = n;
         }
-        public void RecalculateNormals(MeshUpdateFlags flags) => RecalculateNormals();
 
         public void RecalculateTangents()
         {
@@ -237,22 +198,9 @@ namespace UnityEngine
             }
         }
 
-        public void MarkDynamic() { }
         public void Optimize() { }
         public void OptimizeIndexBuffers() { }
         public void OptimizeReorderVertexBuffer() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-
-        internal Mesh Copy()
-        {
-            var m = new Mesh { name = name, indexFormat = indexFormat };
-            m.vertices_ = vertices_; m.normals_ = normals_; m.tangents_ = tangents_; m.colors_ = colors_;
-            for (int i = 0; i < 8; i++) m.uvs[i] = uvs[i];
-            m.subMeshes.Clear(); m.subMeshes.AddRange(subMeshes);
-            m.topologies.Clear(); m.topologies.AddRange(topologies);
-            m.bounds = bounds;
-            return m;
-        }
 
         /// <summary>The built-in meshes of GameObject.CreatePrimitive (cube, plane and quad as real geometry, others as a cube).</summary>
         internal static Mesh Primitive(PrimitiveType type)
@@ -292,19 +240,7 @@ namespace UnityEngine
     public sealed partial class MeshFilter : Component, ICloneState
     {
         Mesh mesh_;
-        bool meshIsInstance;
-        public Mesh sharedMesh { get => mesh_; set { mesh_ = value; meshIsInstance = false; } }
-        /// <summary>As in Unity: reading mesh gives this filter its own copy of a shared mesh.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (mesh_ == null) { mesh_ = new Mesh(); meshIsInstance = true; }
-                else if (!meshIsInstance) { mesh_ = mesh_.Copy(); meshIsInstance = true; }
-                return mesh_;
-            }
-            set { mesh_ = value; meshIsInstance = true; }
-        }
+        public Mesh sharedMesh { get => mesh_; set => mesh_ = value; }
         void ICloneState.CopyStateTo(object target) => ((MeshFilter)target).mesh_ = mesh_;
     }
 
@@ -315,43 +251,14 @@ namespace UnityEngine
         MaterialPropertyBlock block;
 
         public bool enabled { get => enabled_; set => enabled_ = value; }
-        public bool isVisible => enabled_ && gameObject.activeInHierarchy;
-        public Bounds bounds
-        {
-            get
-            {
-                var mf = GetComponent<MeshFilter>();
-                if (mf == null || mf.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-                var b = mf.sharedMesh.bounds;
-                var m = transform.localToWorldMatrix;
-                var result = new Bounds(m.MultiplyPoint3x4(b.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    result.Encapsulate(m.MultiplyPoint3x4(b.center + Vector3.Scale(b.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-                return result;
-            }
-        }
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
         public Material sharedMaterial { get => materials_.Length > 0 ? materials_[0] : null; set => materials_ = new[] { value }; }
-        public Material material
-        {
-            get
-            {
-                if (materials_.Length == 0) return null;
-                return materials_[0];
-            }
-            set => materials_ = new[] { value };
-        }
         public Material[] sharedMaterials { get => (Material[])materials_.Clone(); set => materials_ = (Material[])(value ?? new Material[0]).Clone(); }
-        public Material[] materials { get => (Material[])materials_.Clone(); set => materials_ = (Material[])(value ?? new Material[0]).Clone(); }
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(block);
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
             block = properties == null ? null : new MaterialPropertyBlock();
             block?.CopyFrom(properties);
         }
-        public bool HasPropertyBlock() => block != null && !block.isEmpty;
         void ICloneState.CopyStateTo(object target)
         {
             var r = (Renderer)target;
@@ -364,79 +271,25 @@ namespace UnityEngine
 
     public partial class Shader : Object
     {
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        public static int PropertyToID(string name)
-        {
-            if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1;
-            return id;
-        }
-        internal static string NameOf(int id) => ids.FirstOrDefault(p => p.Value == id).Key;
         public static Shader Find(string name) => new Shader { name = name };
     }
 
-    /// <summary>Named values of a material or a renderer's property block (no drawing).</summary>
-    public class PropertyStore
+    /// <summary>Named values of a renderer's property block (no drawing).</summary>
+    public sealed partial class MaterialPropertyBlock
     {
-        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        internal static string Key(int id) => Shader.NameOf(id) ?? id.ToString();
-        protected T Get<T>(string name, T fallback) => values.TryGetValue(name, out var v) && v is T t ? t : fallback;
-    }
-
-    public sealed partial class MaterialPropertyBlock : PropertyStore
-    {
-        public bool isEmpty => values.Count == 0;
-        public void Clear() => values.Clear();
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             values.Clear();
             if (other != null) foreach (var p in other.values) values[p.Key] = p.Value;
         }
         public void SetInteger(string name, int value) => values[name] = value;
-        public void SetInteger(int id, int value) => values[Key(id)] = value;
-        public void SetInt(string name, int value) => values[name] = value;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public void SetFloat(int id, float value) => values[Key(id)] = value;
-        public void SetColor(string name, Color value) => values[name] = value;
-        public void SetColor(int id, Color value) => values[Key(id)] = value;
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public void SetVector(int id, Vector4 value) => values[Key(id)] = value;
-        public int GetInteger(string name) => Get(name, 0);
-        public int GetInt(string name) => Get(name, 0);
-        public float GetFloat(string name) => Get(name, 0f);
-        public Color GetColor(string name) => Get(name, default(Color));
+        public int GetInteger(string name) => values.TryGetValue(name, out var v) && v is int i ? i : 0;
     }
 
     public partial class Material : Object
     {
-        readonly PropertyStore store = new PropertyStore();
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source)
-        {
-            shader = source.shader; name = source.name;
-            foreach (var p in source.store.values) store.values[p.Key] = p.Value;
-        }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public int renderQueue { get; set; } = 2000;
-        public void SetFloat(string name, float value) => store.values[name] = value;
-        public void SetFloat(int id, float value) => store.values[PropertyStore.Key(id)] = value;
-        public void SetInt(string name, int value) => store.values[name] = value;
-        public void SetInteger(string name, int value) => store.values[name] = value;
-        public void SetColor(string name, Color value) => store.values[name] = value;
-        public void SetColor(int id, Color value) => store.values[PropertyStore.Key(id)] = value;
-        public void SetVector(string name, Vector4 value) => store.values[name] = value;
-        public void SetTexture(string name, Texture value) => store.values[name] = value;
-        public void SetTexture(int id, Texture value) => store.values[PropertyStore.Key(id)] = value;
-        object Raw(string name) => store.values.TryGetValue(name, out var v) ? v : null;
-        public float GetFloat(string name) => Raw(name) is float f ? f : Raw(name) is int i ? i : 0f;
-        public int GetInt(string name) => Raw(name) is int i ? i : (int)GetFloat(name);
-        public Color GetColor(string name) => Raw(name) is Color c ? c : Raw(name) is Vector4 v ? (Color)v : Color.white;
-        public Vector4 GetVector(string name) => Raw(name) is Vector4 v ? v : Raw(name) is Color c ? (Vector4)c : Vector4.zero;
-        public Texture GetTexture(string name) => Raw(name) as Texture;
-        public bool HasProperty(string name) => store.values.ContainsKey(name);
-        public void EnableKeyword(string keyword) => store.values["keyword:" + keyword] = true;
-        public void DisableKeyword(string keyword) => store.values.Remove("keyword:" + keyword);
-        public bool IsKeywordEnabled(string keyword) => store.values.ContainsKey("keyword:" + keyword);
     }
 }

@@ -5,7 +5,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
+    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors }
 
     public sealed partial class ParticleSystem : Component, ICloneState
     {
@@ -75,7 +75,6 @@ namespace UnityEngine
             public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
             public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; this.gradient = gradient; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
     }
 }

@@ -7,8 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum QueryTriggerInteraction { UseGlobal, Collide }
 
     [Serializable]
     public partial struct LayerMask
@@ -17,11 +16,6 @@ namespace UnityEngine
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
-        public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | (1 << l));
-        public static int NameToLayer(string layerName) => layerName switch
-        {
-            "Default" => 0, "TransparentFX" => 1, "Ignore Raycast" => 2, "Water" => 4, "UI" => 5, _ => -1
-        };
     }
 
     public partial struct RaycastHit
@@ -31,14 +25,12 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public partial class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Bounds bounds
         {
             get
@@ -60,9 +52,6 @@ namespace UnityEngine
             var closest = bounds.ClosestPoint(center);
             return (closest - center).sqrMagnitude <= radius * radius;
         }
-
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Intersect(ray, maxDistance, out hitInfo);
 
         /// <summary>Ray against a local-space triangle list, transformed by this collider's object.</summary>
         protected bool IntersectTriangles(Ray ray, float maxDistance, Vector3[] vertices, int[] triangles, out RaycastHit hit)
@@ -172,14 +161,6 @@ namespace UnityEngine
     public partial class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-            => velocity += mode == ForceMode.VelocityChange || mode == ForceMode.Acceleration ? force : force / mass;
     }
 
     public static partial class Physics
@@ -201,8 +182,6 @@ namespace UnityEngine
                 if (c.Intersect(r, maxDistance, out var hit)) hits.Add(hit);
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {

@@ -8,7 +8,7 @@ using Unity.Collections;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
     public partial class Camera : Behaviour
     {
@@ -18,7 +18,6 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
         public Color backgroundColor { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
@@ -32,8 +31,6 @@ namespace UnityEngine
         float? aspectOverride;
 
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public static Camera current => main;
-        public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
 
         public void Render() => renderCount++;
 
@@ -47,7 +44,6 @@ namespace UnityEngine
             set => projectionOverride = value;
         }
         Matrix4x4? projectionOverride;
-        public void ResetProjectionMatrix() => projectionOverride = null;
 
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
@@ -74,8 +70,6 @@ namespace UnityEngine
             float t = Mathf.Abs(db - da) < 1e-12f ? 0f : (v.z - da) / (db - da);
             return a + dir * t;
         }
-        public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z));
-        public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
         public Ray ViewportPointToRay(Vector3 v)
         {
             var a = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
@@ -95,23 +89,14 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public float xMin => x; public float yMin => y; public float xMax => x + width; public float yMax => y + height;
-        public Vector2 center => new Vector2(x + width / 2, y + height / 2);
-        public Vector2 size => new Vector2(width, height);
-        public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RFloat = 14, RInt = 18, RGInt = 19, R32 = 18 }
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RGB24 = 3, RFloat = 18, RGBAFloat = 20 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public partial class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     /// <summary>Holds one uint a texel, which is what the project's readbacks ask for.</summary>
@@ -120,20 +105,15 @@ namespace UnityEngine
         public uint[] data;
         public RenderTextureFormat format { get; set; }
         public int depth { get; set; }
-        public bool enableRandomWrite { get; set; }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width; this.height = height; this.depth = depth; this.format = format;
             data = new uint[width * height];
         }
-        public static RenderTexture active { get; set; }
-        public bool Create() => true;
-        public void Release() { }
-        public bool IsCreated() => true;
     }
 
-    public enum ComputeBufferType { Default = 0, Raw = 1, Append = 2, Counter = 4, Constant = 8, Structured = 16, IndirectArguments = 256 }
+    public enum ComputeBufferType { Structured = 16 }
 
     /// <summary>A buffer that keeps its elements as bytes, so SetData and GetData work for any struct type.</summary>
     public partial class ComputeBuffer : IDisposable
@@ -142,35 +122,19 @@ namespace UnityEngine
         public int count { get; }
         public int stride { get; }
         public bool released { get; private set; }
-        public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default) { }
         public ComputeBuffer(int count, int stride, ComputeBufferType type)
         {
             this.count = count; this.stride = stride;
             bytes = new byte[count * stride];
         }
-        public bool IsValid() => !released;
         public void Release() { released = true; }
         public void Dispose() => Release();
 
         public void SetData(Array data) => SetData(data, 0, 0, data.Length);
-        public void SetData<T>(List<T> data) where T : struct => SetData(data.ToArray());
-        public void SetData<T>(NativeArray<T> data) where T : struct => SetData(data.ToArray());
         public void SetData(Array data, int managedBufferStartIndex, int computeBufferStartIndex, int count)
         {
             int size = Buffer.ByteLength(data) / Math.Max(1, data.Length);
             Buffer.BlockCopy(data, managedBufferStartIndex * size, bytes, computeBufferStartIndex * size, count * size);
-        }
-        public void GetData(Array data) => GetData(data, 0, 0, data.Length);
-        public void GetData(Array data, int managedBufferStartIndex, int computeBufferStartIndex, int count)
-        {
-            int size = Buffer.ByteLength(data) / Math.Max(1, data.Length);
-            Buffer.BlockCopy(bytes, computeBufferStartIndex * size, data, managedBufferStartIndex * size, count * size);
-        }
-        public T[] ToArray<T>() where T : struct
-        {
-            var result = new T[bytes.Length / System.Runtime.InteropServices.Marshal.SizeOf<T>()];
-            Buffer.BlockCopy(bytes, 0, result, 0, result.Length * System.Runtime.InteropServices.Marshal.SizeOf<T>());
-            return result;
         }
     }
 
@@ -193,20 +157,10 @@ namespace UnityEngine
             kernelNames.Add(name);
             return kernelNames.Count - 1;
         }
-        public bool HasKernel(string name) => Kernels.ContainsKey(name);
         public void SetInt(string name, int value) => Values[name] = value;
-        public void SetInt(int id, int value) => Values[PropertyStore.Key(id)] = value;
-        public void SetFloat(string name, float value) => Values[name] = value;
-        public void SetFloat(int id, float value) => Values[PropertyStore.Key(id)] = value;
-        public void SetBool(string name, bool value) => Values[name] = value;
-        public void SetVector(string name, Vector4 value) => Values[name] = value;
-        public void SetMatrix(string name, Matrix4x4 value) => Values[name] = value;
         public void SetBuffer(int kernel, string name, ComputeBuffer buffer) => Bindings[(kernel, name)] = buffer;
-        public void SetBuffer(int kernel, int id, ComputeBuffer buffer) => Bindings[(kernel, PropertyStore.Key(id))] = buffer;
         public void SetTexture(int kernel, string name, Texture texture) => Bindings[(kernel, name)] = texture;
-        public void SetTexture(int kernel, int id, Texture texture) => Bindings[(kernel, PropertyStore.Key(id))] = texture;
         public T Get<T>(string kernel, string name) where T : class => Bindings.TryGetValue((FindKernel(kernel), name), out var v) ? v as T : null;
-        public void GetKernelThreadGroupSizes(int kernel, out uint x, out uint y, out uint z) { x = 64; y = 1; z = 1; }
         public void Dispatch(int kernel, int groupsX, int groupsY, int groupsZ)
         {
             var name = kernelNames[kernel];
@@ -223,8 +177,6 @@ namespace UnityEngine.Rendering
     {
         internal byte[] bytes;
         public bool hasError { get; internal set; }
-        public bool done => true;
-        public int layerCount => 1;
         public NativeArray<T> GetData<T>(int layer = 0) where T : struct
         {
             int size = System.Runtime.InteropServices.Marshal.SizeOf<T>();
@@ -232,8 +184,6 @@ namespace UnityEngine.Rendering
             if (bytes != null) Buffer.BlockCopy(bytes, 0, result, 0, result.Length * size);
             return new NativeArray<T>(result, Allocator.Temp);
         }
-        public void WaitForCompletion() { }
-        public void Update() { }
     }
 
     public static class AsyncGPUReadback
