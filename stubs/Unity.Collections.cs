@@ -7,13 +7,11 @@ using System.Collections.Generic;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4, AudioKernel = 5 }
+    public enum Allocator { Temp = 2, TempJob = 3, Persistent = 4 }
     public enum NativeArrayOptions { UninitializedMemory = 0, ClearMemory = 1 }
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)] public sealed class ReadOnlyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)] public sealed class WriteOnlyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class NativeDisableParallelForRestrictionAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class DeallocateOnJobCompletionAttribute : Attribute { }
 
     public partial struct NativeArray<T> : IDisposable, IEnumerable<T>, IEquatable<NativeArray<T>> where T : struct
     {
@@ -28,7 +26,6 @@ namespace Unity.Collections
         {
             storage = new Storage { items = (T[])array.Clone() };
         }
-        public NativeArray(NativeArray<T> array, Allocator allocator) : this(array.ToArray(), allocator) { }
 
         T[] Items
         {
@@ -38,8 +35,6 @@ namespace Unity.Collections
                 return storage.items;
             }
         }
-        /// <summary>The managed array behind the native array (for the stand-in's own copies).</summary>
-        public T[] ManagedArray => Items;
 
         public bool IsCreated => storage != null && !storage.disposed;
         public int Length => Items.Length;
@@ -54,20 +49,11 @@ namespace Unity.Collections
         public void CopyFrom(T[] array) => Array.Copy(array, Items, Items.Length);
         public void CopyFrom(NativeArray<T> array) => Array.Copy(array.Items, Items, Items.Length);
         public void CopyTo(T[] array) => Array.Copy(Items, array, Items.Length);
-        public void CopyTo(NativeArray<T> array) => Array.Copy(Items, array.Items, Items.Length);
-        public static void Copy(NativeArray<T> src, NativeArray<T> dst) => Array.Copy(src.Items, dst.Items, src.Length);
-        public static void Copy(NativeArray<T> src, NativeArray<T> dst, int length) => Array.Copy(src.Items, dst.Items, length);
-        public static void Copy(T[] src, NativeArray<T> dst, int length) => Array.Copy(src, dst.Items, length);
-        public static void Copy(NativeArray<T> src, T[] dst, int length) => Array.Copy(src.Items, dst, length);
-        public static void Copy(NativeArray<T> src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) => Array.Copy(src.Items, srcIndex, dst.Items, dstIndex, length);
-        public static void Copy(T[] src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) => Array.Copy(src, srcIndex, dst.Items, dstIndex, length);
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Items).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public bool Equals(NativeArray<T> other) => ReferenceEquals(storage, other.storage);
         public override bool Equals(object obj) => obj is NativeArray<T> o && Equals(o);
         public override int GetHashCode() => storage == null ? 0 : storage.GetHashCode();
-        public static bool operator ==(NativeArray<T> a, NativeArray<T> b) => a.Equals(b);
-        public static bool operator !=(NativeArray<T> a, NativeArray<T> b) => !a.Equals(b);
     }
 
     /// <summary>A growable native list; like NativeArray, copies of the struct share one buffer.</summary>
@@ -116,5 +102,4 @@ namespace Unity.Collections
 namespace Unity.Collections.LowLevel.Unsafe
 {
     [AttributeUsage(AttributeTargets.Field)] public sealed class NativeDisableContainerSafetyRestrictionAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class NativeDisableUnsafePtrRestrictionAttribute : Attribute { }
 }

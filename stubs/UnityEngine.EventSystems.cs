@@ -11,7 +11,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0, Right = 1 }
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
         public int clickCount { get; set; }

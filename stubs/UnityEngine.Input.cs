@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, KeypadEnter = 271, Mouse0 = 323, Mouse1 = 324 }
+    public enum KeyCode { Return = 13 }
 
     public static class Input
     {
@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
 
-        public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetMouseButton(int button) => mouseHeld.Contains(button);
         public static bool GetMouseButtonDown(int button) => mouseDown.Contains(button);

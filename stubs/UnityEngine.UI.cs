@@ -10,11 +10,6 @@ namespace UnityEngine
     {
         public enum Axis { Horizontal, Vertical }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-        public Vector2 anchoredPosition { get; set; }
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
             => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
     }
@@ -36,8 +31,6 @@ namespace UnityEngine
     public partial class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public void Apply() { }
     }
 
     public sealed partial class SpriteRenderer : Renderer
@@ -51,15 +44,11 @@ namespace UnityEngine.UI
 {
     public partial class Graphic : Behaviour
     {
-        public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public partial class Image : Graphic
     {
         public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
     }
 
     public partial class RawImage : Graphic
@@ -69,13 +58,8 @@ namespace UnityEngine.UI
 
     public partial class AspectRatioFitter : Behaviour
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+        public enum AspectMode { None, FitInParent }
         public AspectMode aspectMode { get; set; }
-    }
-
-    public partial class Text : Graphic
-    {
-        public string text { get; set; } = "";
     }
 
     public partial class Selectable : Behaviour
@@ -101,21 +85,17 @@ namespace UnityEngine.UI
 
     public partial class Scrollbar : Selectable
     {
-        public float value { get; set; }
     }
 
     public partial class ScrollRect : Behaviour
     {
-        public RectTransform content { get; set; }
         public bool vertical { get; set; } = true;
-        public bool horizontal { get; set; } = true;
         public float verticalNormalizedPosition { get; set; } = 1f;
     }
 }
 
 namespace TMPro
 {
-    using UnityEngine;
     using UnityEngine.UI;
 
     public partial class TMP_Text : Graphic
@@ -128,10 +108,7 @@ namespace TMPro
 
     public partial class TMP_InputField : Selectable
     {
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         string text_ = "";
         public string text { get => text_; set { value ??= ""; if (text_ == value) return; text_ = value; onValueChanged.Invoke(value); } }
