@@ -68,7 +68,8 @@ namespace UnityEngine
         {
             foreach (var t in go.transform.SelfAndDescendants(true).ToArray())
             {
-                if (t != go.transform && !t.gameObject.activeSelf) continue;
+                // An object below an inactive child stays inactive, and gets no messages.
+                if (!ActiveUpTo(t, go.transform)) continue;
                 foreach (var c in t.gameObject.components.ToArray().OfType<MonoBehaviour>())
                 {
                     if (active)
@@ -85,6 +86,13 @@ namespace UnityEngine
             }
         }
 
+        static bool ActiveUpTo(Transform t, Transform top)
+        {
+            for (; t != top; t = t.parent)
+                if (!t.gameObject.activeSelf) return false;
+            return true;
+        }
+
         internal static void QueueDestroy(Object obj, float t)
         {
             if (!(obj is GameObject) && !(obj is Component)) { obj.DestroyNow(); return; }
@@ -95,10 +103,24 @@ namespace UnityEngine
             .SelectMany(g => g.components.ToArray()).OfType<MonoBehaviour>()
             .Where(b => !b.destroyed && b.enabled && b.awakened && b.gameObject.activeInHierarchy).ToArray();
 
+        static bool Runnable(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy && RunsNow(b);
+
+        /// <summary>As in Unity, Start runs once, just before any of the update messages reach the behaviour.</summary>
+        static void StartIfNeeded(MonoBehaviour b)
+        {
+            if (b.started) return;
+            b.started = true;
+            Messages.Send(b, "Start");
+        }
+
         static void Call(string message)
         {
             foreach (var b in Live())
-                if (!b.destroyed && b.enabled && b.gameObject.activeInHierarchy && RunsNow(b)) Messages.Run(b, message);
+            {
+                if (!Runnable(b)) continue;
+                StartIfNeeded(b);
+                if (Runnable(b)) Messages.Run(b, message);
+            }
         }
 
         /// <summary>Plays frames: Start, FixedUpdate steps, Update, coroutines, Invoke, LateUpdate, end of frame,
@@ -110,11 +132,7 @@ namespace UnityEngine
             {
                 Time.deltaTime = deltaTime;
                 foreach (var b in Live())
-                    if (!b.started && RunsNow(b) && !b.destroyed && b.enabled && b.gameObject.activeInHierarchy)
-                    {
-                        b.started = true;
-                        Messages.Send(b, "Start");
-                    }
+                    if (Runnable(b)) StartIfNeeded(b);
 
                 if (IsPlaying)
                 {
