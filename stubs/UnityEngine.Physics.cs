@@ -53,7 +53,8 @@ namespace UnityEngine
             return (closest - center).sqrMagnitude <= radius * radius;
         }
 
-        /// <summary>Ray against a local-space triangle list, transformed by this collider's object.</summary>
+        /// <summary>Ray against a local-space triangle list, transformed by this collider's object. As in Unity (whose
+        /// queries do not hit back faces), only triangles that face the ray count.</summary>
         protected bool IntersectTriangles(Ray ray, float maxDistance, Vector3[] vertices, int[] triangles, out RaycastHit hit)
         {
             hit = default;
@@ -74,10 +75,9 @@ namespace UnityEngine
                 float v = Vector3.Dot(ray.direction, q) * inv;
                 if (v < 0 || u + v > 1) continue;
                 float t = Vector3.Dot(e2, q) * inv;
-                if (t < 0 || t > maxDistance || t >= best) continue;
-                best = t;
                 var n = Vector3.Cross(e1, e2).normalized;
-                if (Vector3.Dot(n, ray.direction) > 0) n = -n;
+                if (t < 0 || t > maxDistance || t >= best || Vector3.Dot(n, ray.direction) >= 0) continue;
+                best = t;
                 hit = new RaycastHit { point = ray.GetPoint(t), normal = n, distance = t, collider = this };
             }
             return best < float.PositiveInfinity;
@@ -108,14 +108,15 @@ namespace UnityEngine
                 tmax = Mathf.Min(tmax, t2);
                 if (tmin > tmax) return false;
             }
+            // As in Unity, a ray that starts inside the box does not hit it.
+            if (axis < 0) return false;
             var localPoint = o + d * tmin;
             var worldPoint = transform.TransformPoint(localPoint);
             float dist = Vector3.Distance(ray.origin, worldPoint);
             if (dist > maxDistance) return false;
             var n = Vector3.zero;
-            if (axis >= 0) n[axis] = sign;
-            else n = -ray.direction;
-            hit = new RaycastHit { point = worldPoint, normal = axis >= 0 ? transform.TransformDirection(n).normalized : n, distance = dist, collider = this };
+            n[axis] = sign;
+            hit = new RaycastHit { point = worldPoint, normal = transform.TransformDirection(n).normalized, distance = dist, collider = this };
             return true;
         }
     }
@@ -136,10 +137,10 @@ namespace UnityEngine
             float disc = b * b - (oc.sqrMagnitude - r * r);
             if (disc < 0) return false;
             float t = -b - Mathf.Sqrt(disc);
-            if (t < 0) t = 0;
-            if (t > maxDistance || -b + Mathf.Sqrt(disc) < 0) return false;
+            // As in Unity, a ray that starts inside the sphere (or past it) does not hit it.
+            if (t < 0 || t > maxDistance) return false;
             var p = ray.GetPoint(t);
-            hit = new RaycastHit { point = p, normal = t == 0 ? -ray.direction : (p - c).normalized, distance = t, collider = this };
+            hit = new RaycastHit { point = p, normal = (p - c).normalized, distance = t, collider = this };
             return true;
         }
         internal override bool Overlaps(Vector3 point, float r) => (point - transform.TransformPoint(center)).sqrMagnitude <= (r + WorldRadius) * (r + WorldRadius);

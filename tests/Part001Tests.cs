@@ -394,7 +394,8 @@ public class Part001Tests : SceneTest
         Assert.Contains(p, o => Mathf.Abs(o.y + 3) < 1e-3f);
         Assert.All(p, o => Assert.True(o == Vector3.zero || Mathf.Abs(o.y + 3) < 1e-3f));
 
-        var inward = Generator<CrystalGenerator>(new Vector3(30, 3, 0), g =>
+        // Inward rays come from outside the crystals; below the plane they reach its upper (front) face.
+        var inward = Generator<CrystalGenerator>(new Vector3(30, -3, 0), g =>
         {
             g.RandomRotation_Max = Vector3.one * 360;
             Module<CrystalPosition_Dendrite>(g, m =>
@@ -404,7 +405,7 @@ public class Part001Tests : SceneTest
             });
         });
         p = Offsets(inward, 5);
-        Assert.Contains(p, o => Mathf.Abs(o.y + 3) < 1e-3f);
+        Assert.Contains(p, o => Mathf.Abs(o.y - 3) < 1e-3f);
         Assert.All(p, o => Assert.True(o.magnitude <= 7));
     }
 
