@@ -1,5 +1,5 @@
 // Stand-in of Unity.Jobs and Unity.Burst, for building and running the project outside Unity.
-// Schedule and Run execute the job at once (every index of a parallel job, in order); handles are always complete.
+// Schedule executes the job at once (every index of a parallel job, in order); handles are always complete.
 using System;
 
 namespace Unity.Jobs
@@ -30,11 +30,7 @@ namespace Unity.Jobs
 
 namespace Unity.Burst
 {
-
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Assembly)]
-    public sealed class BurstCompileAttribute : Attribute
-    {
-        public BurstCompileAttribute() { }
-    }
+    public sealed class BurstCompileAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public sealed class BurstDiscardAttribute : Attribute { }
 }

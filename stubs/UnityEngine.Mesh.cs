@@ -13,7 +13,6 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-
     public struct CombineInstance
     {
         public Mesh mesh { get; set; }

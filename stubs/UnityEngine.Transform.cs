@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-
     public partial class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
