@@ -7,8 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum QueryTriggerInteraction { UseGlobal, Collide }
 
     [Serializable]
     public partial struct LayerMask
@@ -17,11 +16,6 @@ namespace UnityEngine
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
-        public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | (1 << l));
-        public static int NameToLayer(string layerName) => layerName switch
-        {
-            "Default" => 0, "TransparentFX" => 1, "Ignore Raycast" => 2, "Water" => 4, "UI" => 5, _ => -1
-        };
     }
 
     public partial struct RaycastHit
@@ -31,14 +25,12 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public partial class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Bounds bounds
         {
             get
@@ -61,10 +53,8 @@ namespace UnityEngine
             return (closest - center).sqrMagnitude <= radius * radius;
         }
 
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Intersect(ray, maxDistance, out hitInfo);
-
-        /// <summary>Ray against a local-space triangle list, transformed by this collider's object.</summary>
+        /// <summary>Ray against a local-space triangle list, transformed by this collider's object. As in Unity (whose
+        /// queries do not hit back faces), only triangles that face the ray count.</summary>
         protected bool IntersectTriangles(Ray ray, float maxDistance, Vector3[] vertices, int[] triangles, out RaycastHit hit)
         {
             hit = default;
@@ -85,10 +75,9 @@ namespace UnityEngine
                 float v = Vector3.Dot(ray.direction, q) * inv;
                 if (v < 0 || u + v > 1) continue;
                 float t = Vector3.Dot(e2, q) * inv;
-                if (t < 0 || t > maxDistance || t >= best) continue;
-                best = t;
                 var n = Vector3.Cross(e1, e2).normalized;
-                if (Vector3.Dot(n, ray.direction) > 0) n = -n;
+                if (t < 0 || t > maxDistance || t >= best || Vector3.Dot(n, ray.direction) >= 0) continue;
+                best = t;
                 hit = new RaycastHit { point = ray.GetPoint(t), normal = n, distance = t, collider = this };
             }
             return best < float.PositiveInfinity;
@@ -119,14 +108,15 @@ namespace UnityEngine
                 tmax = Mathf.Min(tmax, t2);
                 if (tmin > tmax) return false;
             }
+            // As in Unity, a ray that starts inside the box does not hit it.
+            if (axis < 0) return false;
             var localPoint = o + d * tmin;
             var worldPoint = transform.TransformPoint(localPoint);
             float dist = Vector3.Distance(ray.origin, worldPoint);
             if (dist > maxDistance) return false;
             var n = Vector3.zero;
-            if (axis >= 0) n[axis] = sign;
-            else n = -ray.direction;
-            hit = new RaycastHit { point = worldPoint, normal = axis >= 0 ? transform.TransformDirection(n).normalized : n, distance = dist, collider = this };
+            n[axis] = sign;
+            hit = new RaycastHit { point = worldPoint, normal = transform.TransformDirection(n).normalized, distance = dist, collider = this };
             return true;
         }
     }
@@ -147,10 +137,10 @@ namespace UnityEngine
             float disc = b * b - (oc.sqrMagnitude - r * r);
             if (disc < 0) return false;
             float t = -b - Mathf.Sqrt(disc);
-            if (t < 0) t = 0;
-            if (t > maxDistance || -b + Mathf.Sqrt(disc) < 0) return false;
+            // As in Unity, a ray that starts inside the sphere (or past it) does not hit it.
+            if (t < 0 || t > maxDistance) return false;
             var p = ray.GetPoint(t);
-            hit = new RaycastHit { point = p, normal = t == 0 ? -ray.direction : (p - c).normalized, distance = t, collider = this };
+            hit = new RaycastHit { point = p, normal = (p - c).normalized, distance = t, collider = this };
             return true;
         }
         internal override bool Overlaps(Vector3 point, float r) => (point - transform.TransformPoint(center)).sqrMagnitude <= (r + WorldRadius) * (r + WorldRadius);
@@ -172,14 +162,6 @@ namespace UnityEngine
     public partial class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-            => velocity += mode == ForceMode.VelocityChange || mode == ForceMode.Acceleration ? force : force / mass;
     }
 
     public static partial class Physics
@@ -201,8 +183,6 @@ namespace UnityEngine
                 if (c.Intersect(r, maxDistance, out var hit)) hits.Add(hit);
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
