@@ -118,10 +118,10 @@ public static class CrystalScene
         plane.AddComponent<MeshCollider>().sharedMesh = plane.GetComponent<MeshFilter>().sharedMesh;
         Console.WriteLine("each module: 30 growth steps at chance 100, generator at y 3 above a plane collider (layer 8); world positions of the crystals:");
         int n = 0;
-        void Module<T>(string about, bool down, Action<T> setup) where T : CrystalPosition
+        void Module<T>(string about, bool down, Action<T> setup, float y = 3) where T : CrystalPosition
         {
             var go = new GameObject(typeof(T).Name);
-            go.transform.position = new Vector3(50 * n++, 3, 0);
+            go.transform.position = new Vector3(50 * n++, y, 0);
             if (down) go.transform.rotation = Quaternion.Euler(90, 0, 0);
             var generator = go.AddComponent<CrystalGenerator>();
             generator.CrystalShape = CubeMesh();
@@ -132,7 +132,7 @@ public static class CrystalScene
             setup(go.AddComponent<T>());
             for (int i = 0; i < 30; i++) generator.CrystalGrowth();
             var points = generator.Crystals.Select(c => go.transform.TransformPoint(c.position) - go.transform.position).ToArray();
-            string range = points.Length == 0 ? "" : $", distance {points.Min(p => p.magnitude):0.00}..{points.Max(p => p.magnitude):0.00}, y {points.Min(p => p.y) + 3:0.00}..{points.Max(p => p.y) + 3:0.00}, x {points.Min(p => p.x):0.00}..{points.Max(p => p.x):0.00}";
+            string range = points.Length == 0 ? "" : $", distance {points.Min(p => p.magnitude):0.00}..{points.Max(p => p.magnitude):0.00}, y {points.Min(p => p.y) + y:0.00}..{points.Max(p => p.y) + y:0.00}, x {points.Min(p => p.x):0.00}..{points.Max(p => p.x):0.00}";
             Console.WriteLine($"  {typeof(T).Name}, {about}: {points.Length} placed{range}");
         }
         Module<CrystalPosition_Box>("Volume, MaxSize 2", false, m => { m.Volume = true; m.MaxSize = 2; });
@@ -158,7 +158,7 @@ public static class CrystalScene
             m.Backtrack_chance = 0.2f; m.Backtrack_Min = 1; m.Backtrack_Max = 4;
         });
         Module<CrystalPosition_Dendrite>("AxisRays, MaxSize 4", false, m => { m.AxisRays = true; m.MaxSize = 4; });
-        Module<CrystalPosition_Dendrite>("AxisRays inward, MaxSize 4", false, m => { m.AxisRays = true; m.MaxSize = 4; m.OutwardDirection = false; m.MinDir = -45 * Vector3.one; m.MaxDir = 45 * Vector3.one; });
+        Module<CrystalPosition_Dendrite>("AxisRays inward, MaxSize 4, generator at y -3 below the plane", false, m => { m.AxisRays = true; m.MaxSize = 4; m.OutwardDirection = false; m.MinDir = -45 * Vector3.one; m.MaxDir = 45 * Vector3.one; }, -3);
     }
 
     static void PrintCombined(LargeMeshCombiner combiner)
