@@ -29,26 +29,8 @@ public static class MetaballScene
     {
         var log = new GameObject("MeshingLog").AddComponent<MeshingLog>();
 
-        var genGo = new GameObject("MetaballGenerator");
-        genGo.SetActive(false);
-        var generator = genGo.AddComponent<MetaballGenerator>();
-        generator.InitializeOnStart = true;
-        generator.LoadContainerWidth = 8;
-        generator.BoundaryMin = new Vector3Int(-2, -1, -1);
-        generator.BoundaryMax = new Vector3Int(1, 0, 1);
-
-        var template = new GameObject("ChunkTemplate").AddComponent<MetaGeneratorChunk>();
-        template.transform.SetParent(genGo.transform, false);
-        template.RootSize = 4;
-        var hull = new GameObject("Hull").AddComponent<MetaMarchingCubes_CPU_V2>();
-        hull.transform.SetParent(template.transform, false);
-        hull.width = 8;
-        hull.Cell_Subdivision = 2;
-        hull.DetailGenerator.Add(log);
-        generator.ChunkTemplate = template;
-
-        generator.MetaObjectsRoot = new GameObject("Shapes").transform;
-        generator.MetaObjectsRoot.SetParent(genGo.transform, false);
+        var generator = Build(new Vector3Int(-2, -1, -1), new Vector3Int(1, 0, 1), 8, log, out _);
+        var genGo = generator.gameObject;
         var sphere = Shape("Sphere", generator.MetaObjectsRoot, MetaType.Sphere, new Vector3(-3, 1, 1), 2.5f);
         var box = Shape("Box", generator.MetaObjectsRoot, MetaType.Box, new Vector3(-0.5f, 1, 1), 2f);
         box.BoxSize = new Vector3(1.5f, 1, 1);
@@ -68,14 +50,41 @@ public static class MetaballScene
         PrintHull(generator);
     }
 
-    static MetaBall_GameObject Shape(string name, Transform parent, MetaType type, Vector3 position, float radius)
+    /// <summary>An inactive generator that starts itself: chunks of 4 units, a hull of 2x2x2 cells of 8 voxels
+    /// that reports to log, and an empty MetaObjectsRoot for the caller's shapes.</summary>
+    public static MetaballGenerator Build(Vector3Int min, Vector3Int max, int loadContainerWidth, MeshingLog log, out MetaMarchingCubes_CPU_V2 hull)
+    {
+        var genGo = new GameObject("MetaballGenerator");
+        genGo.SetActive(false);
+        var generator = genGo.AddComponent<MetaballGenerator>();
+        generator.InitializeOnStart = true;
+        generator.LoadContainerWidth = loadContainerWidth;
+        generator.BoundaryMin = min;
+        generator.BoundaryMax = max;
+
+        var template = new GameObject("ChunkTemplate").AddComponent<MetaGeneratorChunk>();
+        template.transform.SetParent(genGo.transform, false);
+        template.RootSize = 4;
+        hull = new GameObject("Hull").AddComponent<MetaMarchingCubes_CPU_V2>();
+        hull.transform.SetParent(template.transform, false);
+        hull.width = 8;
+        hull.Cell_Subdivision = 2;
+        hull.DetailGenerator.Add(log);
+        generator.ChunkTemplate = template;
+
+        generator.MetaObjectsRoot = new GameObject("Shapes").transform;
+        generator.MetaObjectsRoot.SetParent(genGo.transform, false);
+        return generator;
+    }
+
+    public static MetaBall_GameObject Shape(string name, Transform parent, MetaType type, Vector3 position, float radius, float multiplier = 255)
     {
         var shape = new GameObject(name).AddComponent<MetaBall_GameObject>();
         shape.transform.SetParent(parent, false);
         shape.transform.position = position;
         shape.MetaObjectType = type;
         shape.TargetDimension = 0;
-        shape.FinalMultiplier = 255;
+        shape.FinalMultiplier = multiplier;
         shape.Radius = radius;
         return shape;
     }

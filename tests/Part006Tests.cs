@@ -9,59 +9,20 @@ using Xunit;
 
 public class Part006Tests : SceneTest
 {
-    /// <summary>A detail modifier that notes the chunk of every piece the hull finishes.</summary>
-    class MeshingLog : BasicSurfaceModifier
-    {
-        public readonly HashSet<string> Chunks = new HashSet<string>();
-        public override bool IsSave() => true;
-        public override void DefineSurface(VoxelPiece piece, FNativeList<Vector3> vertices, FNativeList<int> triangles, FNativeList<Vector3> normals, int slot)
-            => Chunks.Add(piece.GetComponentInParent<MetaGeneratorChunk>().name);
-        public override void SetSlotDirty(int slot) { }
-        public override void PrepareWorks() { }
-        public override void CompleteWorks() { }
-        public override float GetChecksum() => 0;
-    }
-
-    MeshingLog log;
+    MetaballScene.MeshingLog log;
 
     /// <summary>A generator (chunks of 4 units, hull of 2x2x2 cells of 8 voxels) that starts itself; shapes are
     /// added by the caller before the first frame.</summary>
     MetaballGenerator Generator(Vector3Int min, Vector3Int max, Action<MetaballGenerator, MetaMarchingCubes_CPU_V2> setup = null)
     {
-        log = new GameObject("log").AddComponent<MeshingLog>();
-        var go = new GameObject("gen");
-        go.SetActive(false);
-        var gen = go.AddComponent<MetaballGenerator>();
-        gen.InitializeOnStart = true;
-        gen.LoadContainerWidth = 16;
-        gen.BoundaryMin = min;
-        gen.BoundaryMax = max;
-        var template = new GameObject("template").AddComponent<MetaGeneratorChunk>();
-        template.transform.SetParent(go.transform, false);
-        template.RootSize = 4;
-        var hull = new GameObject("hull").AddComponent<MetaMarchingCubes_CPU_V2>();
-        hull.transform.SetParent(template.transform, false);
-        hull.width = 8;
-        hull.Cell_Subdivision = 2;
-        hull.DetailGenerator.Add(log);
-        gen.ChunkTemplate = template;
-        gen.MetaObjectsRoot = new GameObject("shapes").transform;
-        gen.MetaObjectsRoot.SetParent(go.transform, false);
+        log = new GameObject("log").AddComponent<MetaballScene.MeshingLog>();
+        var gen = MetaballScene.Build(min, max, 16, log, out var hull);
         setup?.Invoke(gen, hull);
         return gen;
     }
 
     static MetaBall_GameObject Shape(MetaballGenerator gen, MetaType type, Vector3 position, float radius, float multiplier = 255)
-    {
-        var shape = new GameObject(type.ToString()).AddComponent<MetaBall_GameObject>();
-        shape.transform.SetParent(gen.MetaObjectsRoot, false);
-        shape.transform.position = position;
-        shape.MetaObjectType = type;
-        shape.TargetDimension = 0;
-        shape.FinalMultiplier = multiplier;
-        shape.Radius = radius;
-        return shape;
-    }
+        => MetaballScene.Shape(type.ToString(), gen.MetaObjectsRoot, type, position, radius, multiplier);
 
     static void Start(MetaballGenerator gen, int frames = 6)
     {
