@@ -73,6 +73,8 @@ public class Part007Tests : SceneTest
         ["Box"] = (go => Add<Box>(go, a => { a.row = 3; a.Space_X = 2; a.Space_Y = 1; }), 7, 7, (i, I) => new Vector3(2 * (i % 3) - 2, 0, i / 3 - 1), null),
         ["Circle"] = (go => Add<Circle>(go, a => a.Ascension = 1), 8, 8, (i, I) => new Vector3(5 * Mathf.Sin(I), I, 5 * Mathf.Cos(I)), null),
         ["Curve"] = (go => Add<Curve>(go, a => { a.Points = CurvePoints; a.MeshcountFit = true; }), 20, 3, (i, I) => CurvePoints[i], null),
+        // Copy 1 comes to 0.99999994 points along, so it still blends from the first point towards the second.
+        ["Curve, a hair short"] = (go => Add<Curve>(go, a => { a.Points = CurvePoints; a.Step = 0.1f; }), 9, 9, (i, I) => CurvePoints[i % 3], null),
         ["CurvedCircle"] = (go => Add<CurvedCircle>(go, a => a.curve = AnimationCurve.Constant(0, 10, 0.5f)), 8, 8, (i, I) => new Vector3(2.5f * Mathf.Sin(I), 0, 2.5f * Mathf.Cos(I)), null),
         ["HowToCreate"] = (go => Add<HowToCreate>(go, a => { a.Radius = 2; a.Value_a = 1; a.Value_b = 2; a.Value_c = 3; }), 8, 8,
             (i, I) => 2 * new Vector3(Mathf.Cos(I), Mathf.Cos(2 * I) + Mathf.Cos(3 * I), Mathf.Cos(2 * I) - Mathf.Cos(3 * I) + Mathf.Cos(I)), I => Mathf.Cos(I)),
@@ -87,6 +89,9 @@ public class Part007Tests : SceneTest
         ["NativeCircle"] = (go => Add<NativeCircle>(go, a => a.Ascension = 1), 8, 8, (i, I) => new Vector3(5 * Mathf.Sin(I), I, 5 * Mathf.Cos(I)), null),
         // Step 10 reaches the next point every copy; the curve closes back to its first point.
         ["NativeCurve"] = (go => Add<NativeCurve>(go, a => { a.Points = CurvePoints; a.Step = 10; }), 5, 5, (i, I) => CurvePoints[i % 3], null),
+        // Copy 1 comes to 0.99999994 points along, so it still blends from the first point towards the second.
+        ["NativeCurve, a hair short"] = (go => { go.GetComponent<OrnamentGenerator_Native>().IterStep = 0.02f; Add<NativeCurve>(go, a => { a.Points = CurvePoints; a.Step = 10; a.ResolitionDistance = 5; }); },
+            9, 9, (i, I) => CurvePoints[i % 3], null),
         ["NativeMagicStar"] = (go => Add<NativeMagicStar>(go, a => { a.Step = 90; a.MeshLineDensity = 2; a.MagicValue_B = 10; }), 8, 8, (i, I) => Walk(i, MagicCorner), null),
         ["NativeSphere"] = (go => Add<NativeSphere>(go, a => { a.ZStep = 36; a.ScaleMultiplier = Vector3.one * 2; }), 8, 8,
             (i, I) => 5 * new Vector3(Mathf.Cos(I) * Mathf.Sin(I), Mathf.Cos(I), Mathf.Sin(I) * Mathf.Sin(I)), I => 2),

@@ -57,13 +57,12 @@ namespace Sollevik.OrnamentGenerator.Algorithm
 
             //Calculate beginning Index and end Index
             float firstIndex_f = (test) % Points.Count;
-            // Wraps past the last point back to the first, so the curve is treated as closed; e.g.
-            // with 4 points, test = 3.5 blends point 3 into point 0.
-            float secondIndex_f = (test + 1.0f) % Points.Count;
 
             //Cast to Integer
             int firstIndex_i = (int)firstIndex_f;
-            int secondIndex_i = (int)secondIndex_f;
+            // Wraps past the last point back to the first, so the curve is treated as closed; e.g.
+            // with 4 points, test = 3.5 blends point 3 into point 0.
+            int secondIndex_i = (firstIndex_i + 1) % Points.Count;
 
             //Get Reference to Vectors
             Vector3 firstPosition = Points[firstIndex_i];

@@ -119,9 +119,8 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
             // point 2 by 0.3; the modulo wraps the last point back to the first.
             float P2 = It * d.Step * d.ResolitionDistance;
             float P = P2 % curveData.Length;
-            float P3 = ((P2 + 1) % curveData.Length);
             int Pf = (int)P;
-            int Pf2 = (int)P3;
+            int Pf2 = (Pf + 1) % curveData.Length;
 
             Vector3 a = curveData[Pf];
             Vector3 b = curveData[Pf2];
