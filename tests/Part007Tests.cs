@@ -171,6 +171,10 @@ public class Part007Tests : SceneTest
         var painter = Spawn<Curve_Painter>("Painter", p => p.MinDrawDistance = 1);
         var crystal = painter.gameObject.AddComponent<OrnamentCrystal>();
         var native = painter.gameObject.AddComponent<OrnamentGenerator_Native>();
+        painter.curve = painter.gameObject.AddComponent<Curve>();
+        painter.nativeCurve = painter.gameObject.AddComponent<NativeCurve>();
+        crystal.BasicShape = native.BasicShape = Cube();
+        native.Algorithms = native.GetComponents<NativeAlgorithm>();
         crystal.MeshCount = 10;
         native.TargetMeshCount = 10;
 
@@ -187,8 +191,19 @@ public class Part007Tests : SceneTest
         painter.PaintPoint(new Vector3(1.5f, 0, 3));
         Assert.Equal(5, painter.Points.Count);
 
+        // Both curves lay their copies along the stroke, one point a copy, closing back to its start.
+        crystal.CreatePattern();
+        native.CreatePattern();
+        for (int i = 0; i < 10; i++)
+        {
+            Near(painter.Points[i % 5], Copy(crystal.GetComponent<MeshFilter>().sharedMesh, i).center, "copy " + i);
+            Near(painter.Points[i % 5], Copy(Result(native), i).center, "native copy " + i);
+        }
+
         painter.Clear();
         Assert.Empty(painter.Points);
+        Assert.Empty(painter.curve.Points);
+        Assert.Empty(painter.nativeCurve.Points);
         Assert.Equal(0, crystal.MeshCount);
         Assert.Equal(0, native.TargetMeshCount);
     }

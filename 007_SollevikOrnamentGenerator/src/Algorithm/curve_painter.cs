@@ -32,6 +32,10 @@ namespace Sollevik.OrnamentGenerator.Algorithm
                 Points = new List<Vector3>();
             }
 
+            // The curves lay out their copies along the recorded points themselves.
+            if (curve) curve.Points = Points;
+            if (nativeCurve) nativeCurve.Points = Points;
+
             if (Points.Count == 0)
             {
                 Points.Add(localPosition);
@@ -84,6 +88,8 @@ namespace Sollevik.OrnamentGenerator.Algorithm
         public void Clear()
         {
             Points = new List<Vector3>();
+            if (curve) curve.Points = Points;
+            if (nativeCurve) nativeCurve.Points = Points;
             var Gen = GetComponent<OrnamentGenerator.OrnamentCrystal>();
 
             if (Gen)
