@@ -57,7 +57,6 @@ public class Part003EventsTests : SceneTest
         foreach (var v in new[] { 1, 3, 2, 3, 1, 2 }) code.AddValue(v);
         // Unique values only: a repeated digit is dropped.
         code.UniqueValuesOnly = true;
-        code.entries.Clear();
         foreach (var v in new[] { 3, 3, 1, 2 }) code.AddValue(v);
         Assert.Equal(new[] { "correct", "wrong", "correct", "correct" }, fired);
     }

@@ -18,15 +18,15 @@ public class CodeSequence : MonoBehaviour
     public void AddValue(int Value)
     {
         int correctInt = 0;
-        if (UniqueValuesOnly==true)
-        {
-            // Repeated values are ignored silently and count toward nothing.
-            if (entries.Contains(Value)) return;
-        }
         // A full list restarts input with this value as the first entry.
         if (entries.Count >= CorrectEntry.Length)
         {
             entries = new List<int>();
+        }
+        if (UniqueValuesOnly==true)
+        {
+            // Repeated values are ignored silently and count toward nothing.
+            if (entries.Contains(Value)) return;
         }
 
         entries.Add(Value);
