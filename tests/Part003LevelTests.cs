@@ -156,12 +156,16 @@ public class Part003LevelTests : SceneTest
         level.Spawns.RequiredObjectClassifier = GameobjectData.ObjectClassifier.Enemy;
         level.Spawns.RequiredDifficultyMinMax = new Vector2Int(1, 10);
         level.Blending.BaseMapProbability = level.Spawns.BaseMapProbability = 1;
+        level.Blending.BlendFactor_IncreaseMin = 4;
+        level.Blending.BlendFactor_IncreaseMax = 6;
         level.Blending.Initialize(5);
         level.Spawns.Initialize(5);
 
         LevelScene.Generate(level, "mesa");
         Assert.InRange(level.Blend.BlendProbability, 0.05f, 0.15f);
-        Assert.InRange(level.Blend.BlendFactor, 0.05f, 0.15f);
+        Assert.InRange(level.Blend.BlendFactor, 0.2f, 0.3f);
+        Assert.Equal("Dimension has 5.00% to 15.00% chance to contain content from other dimensions.\n"
+            + "Dimensions will mix with a factor between 20.00% to 30.00%", level.Blending.Description);
         Assert.Equal((7f, 17f), (enemies.DensityMin, enemies.DensityMax));
         Assert.Equal((2f, 2f), (pickups.DensityMin, pickups.DensityMax));
         Assert.Equal((3f, 6f), (level.MetaObjects.DensityMin, level.MetaObjects.DensityMax));

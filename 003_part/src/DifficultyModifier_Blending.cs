@@ -22,8 +22,8 @@ public class DifficultyModifier_Blending : MonoBehaviour, IModifierLevelElement
             float density_increase_Min = BlendFactor_IncreaseMin * Difficulty;
             float density_increase_Max = BlendFactor_IncreaseMax * Difficulty;
 
-            float blend_increase_Min = BlendFactor_IncreaseMin * Difficulty;
-            float blend_increase_Max = BlendFactor_IncreaseMax * Difficulty;
+            float blend_increase_Min = BlendProbability_IncreaseMin * Difficulty;
+            float blend_increase_Max = BlendProbability_IncreaseMax * Difficulty;
 
             // Shown as percentages, so at difficulty 10 with 1 and 3 this reads 10.00% to 30.00%.
             return $"Dimension has {blend_increase_Min:F2}% to {blend_increase_Max:F2}% chance to contain content from other dimensions.\n" +
@@ -48,15 +48,14 @@ public class DifficultyModifier_Blending : MonoBehaviour, IModifierLevelElement
 
                 // Scales percent to a fraction. For example, difficulty 10 with 1 and 3 gives 0.1
                 // to 0.3.
-                var increaseMin = BlendFactor_IncreaseMin * Difficulty * 0.01f;
-                var increaseMax = BlendFactor_IncreaseMax * Difficulty * 0.01f;
+                var increaseMin = BlendProbability_IncreaseMin * Difficulty * 0.01f;
+                var increaseMax = BlendProbability_IncreaseMax * Difficulty * 0.01f;
                 container_genericblend.BlendProbability = UnityEngine.Random.Range(increaseMin, increaseMax);
 
 
                 var increaseMin2 = BlendFactor_IncreaseMin * Difficulty * 0.01f;
                 var increaseMax2 = BlendFactor_IncreaseMax * Difficulty * 0.01f;
-                // Drawn separately from the probability above, so the two values differ even
-                // within the same range.
+                // Drawn separately from the probability above, from the factor's own range.
                 container_genericblend.BlendFactor = UnityEngine.Random.Range(increaseMin2, increaseMax2);
             }
         }
