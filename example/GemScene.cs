@@ -52,12 +52,29 @@ public static class GemScene
         var sizes = palette.GetComponentsInChildren<InclusionGenerator>().Select(g => g.GetComponent<MeshFilter>().sharedMesh.vertexCount).ToArray();
         Console.WriteLine($"palette: {sizes.Length} gems, {sizes.Min()} to {sizes.Max()} vertices");
 
-        var drop = new GameObject("Drop");
-        drop.AddComponent<ItemSlot>();
-        var dropEntry = drop.AddComponent<IXRATORGemstoneItemDrop>();
-        dropEntry.Gemstones = IXRATORGemstoneTemplates.Instance.Gemstones_Trillon;
-        dropEntry.SetItem();
-        var dropped = (IXRATORGemstone)drop.GetComponent<ItemSlot>().Item;
-        Console.WriteLine($"drop: {dropped.GetKey()}, model {drop.GetComponentInChildren<ItemAttachment>().name}");
+        // The drop's caller hands it the seed and the start before SetItem; the same seed drops the same gem.
+        foreach (ulong seed in new ulong[] { 7, 11, 7 })
+        {
+            var drop = new GameObject("Drop " + seed);
+            drop.AddComponent<ItemSlot>();
+            var dropEntry = drop.AddComponent<IXRATORGemstoneItemDrop>();
+            dropEntry.Gemstones = IXRATORGemstoneTemplates.Instance.Gemstones_Trillon;
+            dropEntry.Seed = new SeedProvider { Seed = seed };
+            dropEntry.StartValue = new StartProvider { RNGStartValue = 0 };
+            dropEntry.SetItem();
+            var dropped = (IXRATORGemstone)drop.GetComponent<ItemSlot>().Item;
+            Console.WriteLine($"drop with seed {seed}: {dropped.GetKey()}, model {drop.GetComponentInChildren<ItemAttachment>().name}");
+        }
+    }
+
+    class SeedProvider : IRNGSeedProvider
+    {
+        public ulong Seed;
+        public ulong GetSeed() => Seed;
+    }
+
+    class StartProvider : IRNGStartValueProvider
+    {
+        public int RNGStartValue { get; set; }
     }
 }
