@@ -135,8 +135,7 @@ public class Part005Tests : SceneTest
         shape.Rotation = new Vector3(20, 35, 0);
         var modifier = Modifier(shape, engine, new Vector3(10.3f, 12.7f, 16.1f));
         modifier.transform.rotation = Quaternion.Euler(0, 0, 10);
-        // The preview is in the shape's frame scaled by ShapeScale; the icosahedron's falloff is not scaled with it.
-        if (!(shape is VoxelShape_Icosahedron)) modifier.ShapeScale = 1.5f;
+        modifier.ShapeScale = 2;
         modifier.ApplyVoxelModifier(modifier.transform.position);
 
         var block = engine.Generators[0];

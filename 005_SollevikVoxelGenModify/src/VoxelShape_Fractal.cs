@@ -102,11 +102,11 @@ namespace Sollevik.VoxelGen.Modify
             return SpecialValue_A + SpecialValue_B + SpecialValue_C + SpecialValue_D + SpecialValue_E;
         }
 
-        protected override float EvaluatePreviewSDF(Vector3 pos)
+        protected override float EvaluatePreviewSDF(Vector3 pos, float shapeScale)
         {
             // Scaling by 1/Radius makes the fold pattern grow with Radius. A Radius of 0 gives
             // infinite coordinates.
-            var local_pos = new Ffloat3(pos.x, pos.y, pos.z) * 1.0f / Radius;
+            var local_pos = new Ffloat3(pos.x, pos.y, pos.z) * 1.0f / (Radius * shapeScale);
             var amp = new Ffloat2(SpecialValue_A, SpecialValue_B);
             var n_ = new Ffloat3(0.707f, .707f, 0);
             var rot_s = rotate(amp.x);

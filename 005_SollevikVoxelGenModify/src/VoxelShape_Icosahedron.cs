@@ -99,7 +99,7 @@ namespace Sollevik.VoxelGen.Modify
             return ShapeParameter + ShapeScale_X + ShapeScale_Y + ShapeScale_Z + Roundness;
         }
 
-        protected override float EvaluatePreviewSDF(Vector3 pos)
+        protected override float EvaluatePreviewSDF(Vector3 pos, float shapeScale)
         {
             // When ShapeParameter is 5, phi is about 1.618, which gives the golden-ratio plane
             // normals.
@@ -118,7 +118,7 @@ namespace Sollevik.VoxelGen.Modify
 
             // The distance is not divided by Radius, so Radius acts as a plane offset in world
             // units.
-            var SDF = d - Radius;
+            var SDF = d - Radius * shapeScale;
             // A point on the surface gets InitialID, and the value reaches 0 one unit outside.
             var modifiedID = InitialID - (InitialID * SDF);
 

@@ -95,10 +95,10 @@ namespace Sollevik.VoxelGen.Modify
             return SpecialValue_A + SpecialValue_B + Iterations + SpecialValue_D;
         }
 
-        protected override float EvaluatePreviewSDF(Vector3 pos)
+        protected override float EvaluatePreviewSDF(Vector3 pos, float shapeScale)
         {
             // Dividing by Radius means a Radius of 0 gives infinite coordinates.
-            var local_pos = new Ffloat3(pos.x, pos.y, pos.z) * 1.0f / Radius;
+            var local_pos = new Ffloat3(pos.x, pos.y, pos.z) * 1.0f / (Radius * shapeScale);
 
             float SDF = MandelBox(local_pos);
 

@@ -50,9 +50,10 @@ namespace Sollevik.VoxelGen.Modify
         public abstract float CalculateParametersChecksum();
 
         /// <summary>
-        /// The value at a point of the shape's own frame: centred, not rotated, not scaled by ShapeScale.
+        /// The value at a point of the shape's own frame: centred and not rotated, in world units; each shape applies
+        /// shapeScale as its grid does.
         /// </summary>
-        protected abstract float EvaluatePreviewSDF(Vector3 pos);
+        protected abstract float EvaluatePreviewSDF(Vector3 pos, float shapeScale);
 
         protected Quaternion calculateRotation(Vector3 rotation, VoxelModifier_V2 modifier)
         {
@@ -87,12 +88,12 @@ namespace Sollevik.VoxelGen.Modify
 
         /// <summary>
         /// The preview's value at a world point, taken into the shape's frame: centred on the modifier, turned back
-        /// by the rotation and divided by ShapeScale.
+        /// by the rotation.
         /// </summary>
         public float EvaluatePreview(VoxelModifier_V2 modifier, Vector3 worldPos)
         {
             var rotation = calculateRotation(Rotation, modifier);
-            return EvaluatePreviewSDF(Quaternion.Inverse(rotation) * (worldPos - modifier.transform.position) / modifier.ShapeScale);
+            return EvaluatePreviewSDF(Quaternion.Inverse(rotation) * (worldPos - modifier.transform.position), modifier.ShapeScale);
         }
 
         public void Dispose()
