@@ -407,6 +407,19 @@ public class Part001Tests : SceneTest
         p = Offsets(inward, 5);
         Assert.Contains(p, o => Mathf.Abs(o.y - 3) < 1e-3f);
         Assert.All(p, o => Assert.True(o.magnitude <= 7));
+
+        // A crystal turned upside down two units above the plane: its up ray hits on every try, and the hit's
+        // nested crystal lands there too, so the step ends with two crystals on the plane.
+        var turned = Generator<CrystalGenerator>(new Vector3(-20, 2, 0), g =>
+        {
+            g.RandomRotation_Min = g.RandomRotation_Max = new Vector3(180, 0, 0);
+            Module<CrystalPosition_Dendrite>(g, m => m.AxisRays = true);
+        });
+        Offsets(turned, 1);
+        p = Offsets(turned, 1);
+        Assert.Equal(3, p.Length);
+        Near(new Vector3(0, -2, 0), p[1]);
+        Near(new Vector3(0, -2, 0), p[2]);
     }
 
     // ---- Job 3: paint and extreme generators
@@ -618,7 +631,8 @@ public class Part001Tests : SceneTest
         foreach (var p in new[] { new Vector3(1, 1, 1), new Vector3(2, 1, 1), new Vector3(9, 1, 1), new Vector3(1, 1, 9) })
             g.CreateCrystalAtPos(p);
         g.UpdateFinalMesh();
-        var destroyer = Spawn<CrystalDestroyer_Native>("Destroyer", d => d.Debug_Mouse = false);
+        // The destroyer sits on its own object away from the generator.
+        var destroyer = Spawn<CrystalDestroyer_Native>("Destroyer", d => { d.Debug_Mouse = false; d.transform.SetPositionAndRotation(new Vector3(20, 5, 0), Quaternion.Euler(0, 90, 0)); });
         var marker = destroyer.gameObject.AddComponent<Marker>();
 
         destroyer.DestructionMode = CrystalDestructionMode.Remove;
@@ -632,6 +646,8 @@ public class Part001Tests : SceneTest
         Assert.Equal("__Fragment", fragment.name);
         Assert.Same(destroyer.transform, fragment.transform.parent);
         Assert.Equal(48, fragment.meshfilter.sharedMesh.vertexCount);
+        // The fragment stays where its crystals were.
+        Near(new Vector3(1.5f, 1, 1), fragment.transform.TransformPoint(fragment.meshfilter.sharedMesh.bounds.center));
         var sphere = fragment.GetComponent<SphereCollider>();
         Near(new Vector3(1.5f, 1, 1), sphere.center);
         Assert.Equal(new Vector3(1, 0.5f, 0.5f).magnitude, sphere.radius, 3);

@@ -80,8 +80,10 @@ namespace Sollevik.CrystalGenerator.Native
                         // one rigidbody.
                         Mesh mesh = generator.BuildCrystalMesh(polygons);
 
-                        // The fragment is parented under this destroyer, not under the generator.
-                        NativeMeshPiece piece = generator.nativeMeshCombiner.CreateMeshPiece("__Fragment", transform);
+                        // The fragment's mesh is in the generator's local space, so the piece is made
+                        // under the generator and then moved under this destroyer, keeping its world place.
+                        NativeMeshPiece piece = generator.nativeMeshCombiner.CreateMeshPiece("__Fragment", generator.transform);
+                        piece.transform.SetParent(transform);
 
                         if (piece)
                         {

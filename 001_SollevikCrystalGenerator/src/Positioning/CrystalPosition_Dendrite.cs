@@ -17,6 +17,10 @@ namespace Sollevik.CrystalGenerator.Positioning
         /// Grows from the surfaces hit by rays along the axes of a random crystal instead of the random walk.
         /// </summary>
         public bool AxisRays;
+        /// <summary>
+        /// Set while a hit creates its nested crystal, whose own hit then only returns its point, so a growth step ends.
+        /// </summary>
+        bool creatingNested;
 
         /// <param name="generator">The generator from which this script was invoked.</param>
         /// <returns>Returns a position gathered with a ray casting towards the target surface.</returns>
@@ -117,7 +121,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                     {
                         int newindex = Random.Range(0, normals.Count);
 
-                        generator.CreateCrystal();
+                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
                         generator.OverrideRotation = Quaternion.LookRotation(normals[newindex] - generator.Crystals[index].up).eulerAngles + randompart;
                         return points[newindex] - generator.transform.position - offset;
 
@@ -131,28 +135,28 @@ namespace Sollevik.CrystalGenerator.Positioning
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.right) * MaxSize, QRotation * Vector3.right);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        generator.CreateCrystal();
+                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.left) * MaxSize, QRotation * Vector3.left);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        generator.CreateCrystal();
+                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.back) * MaxSize, QRotation * Vector3.back);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        generator.CreateCrystal();
+                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.forward) * MaxSize, QRotation * Vector3.forward);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        generator.CreateCrystal();
+                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
 
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
@@ -160,14 +164,14 @@ namespace Sollevik.CrystalGenerator.Positioning
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.up) * MaxSize, QRotation * Vector3.up);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        generator.CreateCrystal();
+                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.down) * MaxSize, QRotation * Vector3.down);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        generator.CreateCrystal();
+                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }

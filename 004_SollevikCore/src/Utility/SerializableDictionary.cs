@@ -8,12 +8,11 @@ namespace Sollevik.Utility
     public class SerializableDictionary
     {
         /// <summary>
-        /// Wraps one value, so that a list of lists can be stored.
+        /// The storage type that a dictionary names for its values of type T.
         /// </summary>
         [System.Serializable]
         public class Storage<T>
         {
-            public T data;
         }
     }
 
