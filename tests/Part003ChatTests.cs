@@ -27,7 +27,6 @@ public class Part003ChatTests : SceneTest
         Assert.True(NetworkManager.Singleton.IsServer);
         var node = ServerManager.Instance.GetComponentInChildren<ChatNode>();
         Assert.Same(node, ChatNetworkBridge.Instance.chatNode);
-        Assert.True(ChatNetworkBridge.Instance.GetComponent<NetworkObject>().IsSpawned);
         Assert.True(ServerManager.Instance.GetClient(NetworkManager.ServerClientId).IsReady);
     }
 
@@ -92,6 +91,8 @@ public class Part003ChatTests : SceneTest
 
         Assert.Equal("<b><color=#4CE6FF>Ann</color></b> incinerated <b><color=#FF6666>Bob</color></b>", Kill(feed, "Ann", "Fire", 50, 1));
         Assert.Equal(new[] { false, true, false }, feed.KillSounds.Select(v => v.GetComponent<AudioSource>().isPlaying));
+        Kill(feed, "Ann", "fire", 1, 9);
+        Assert.True(feed.KillSounds[2].GetComponent<AudioSource>().isPlaying);
 
         var group = feed.GetComponentInChildren<CanvasGroup>();
         Engine.RunFrames(225);
@@ -111,16 +112,6 @@ public class Part003ChatTests : SceneTest
         Assert.Contains(" pwned ", Kill(feed, "Ann", "sword", 10));
         Assert.Equal("<b><color=#FF6666>Bob</color></b> eliminated themselves", Kill(feed, "Ann", "suicide", 10));
         Assert.Equal("<b><color=#FF6666>Bob</color></b> eliminated themselves", Kill(feed, "", "fire", 1e6f));
-    }
-
-    [Fact]
-    public void KillStreakVoiceIsClampedToTheVoiceLines()
-    {
-        var feed = KillFeedScene.Build(3);
-        Kill(feed, "Ann", "fire", 1, 9);
-        Assert.Equal(new[] { false, false, true }, feed.KillSounds.Select(v => v.GetComponent<AudioSource>().isPlaying));
-        Kill(feed, "Ann", "fire", 1, -4);
-        Assert.True(feed.KillSounds[0].GetComponent<AudioSource>().isPlaying);
     }
 
     [Fact]

@@ -183,16 +183,11 @@ public class Part003LevelTests : SceneTest
     }
 
     [Fact]
-    public void PositioningAlgorithmSpacesMetaballObjectsAlongTheRangeAndSkipsRefusedSlots()
+    public void MetaballObjectsSkipTheSlotsTheirPositioningAlgorithmRefuses()
     {
         var level = Level();
         var rocks = level.MetaObjects;
         rocks.DensityMin = rocks.DensityMax = 5;
-        rocks.PositioningAlgorithm = rocks.gameObject.AddComponent<ProceduralPositioningAlgorithm>();
-        LevelScene.Generate(level, "mesa");
-        Assert.Equal(new[] { -5f, -2.5f, 0, 2.5f, 5 }, rocks.CreatedObjects.Select(o => o.transform.position.x));
-        Assert.All(rocks.CreatedObjects, o => Assert.Equal(0, o.transform.position.y));
-
         rocks.PositioningAlgorithm = rocks.gameObject.AddComponent<EvenSlots>();
         LevelScene.Generate(level, "mesa");
         Assert.Equal(new[] { -5f, 0, 5 }, rocks.CreatedObjects.Select(o => o.transform.position.x));

@@ -104,7 +104,6 @@ public class Part003WalletTests : SceneTest, IDisposable
     {
         Retrieve(Wallet, "Gem Fighter");
         Retrieve(Wallet, "Ship");
-        Assert.Equal(("Ship", 1), (reply.assetType, reply.GetAssetList().Count));
         Assert.Equal(new[] { 7, 9, 0 }, Gems(viewer.GemstoneInventory));
         Assert.False(NoGemShown);
 

@@ -70,6 +70,16 @@ public class Part005Tests : SceneTest
         Assert.Equal(new Vector3Int(36, 44, 44), block1.Voxels.Keys.Aggregate(Vector3Int.Max));
         Assert.InRange(block1.GetVoxelID(position, 4), 1, shape.InitialID);
         Assert.Equal(0, block1.GetVoxelID(position + Vector3.right * (shape.Radius + 2), 4));
+    }
+
+    [Fact]
+    public void OverlapsKeepTheHigherValueNothingIsWrittenOutsideTheBlocksAndTheSelectedModifierDrawsItsPreview()
+    {
+        var engine = Multiblock();
+        var position = new Vector3(45, 16.7f, 16);
+        var first = Modifier(new VoxelShape_Fractal { Bounds = Vector3.one * 12, Radius = 4, SpecialValue_C = 2, SpecialValue_D = 0.3f }, engine, position);
+        first.ApplyVoxelModifier(position);
+        VoxelGenerator block0 = engine.Generators[0], block1 = engine.Generators[1];
 
         // Where shapes overlap the higher value stays; outside every block nothing is written.
         var second = Modifier(new VoxelShape_Icosahedron { Bounds = Vector3.one * 12, Radius = 3, ShapeParameter = 5 }, engine, position + Vector3.right * 4);
@@ -80,6 +90,12 @@ public class Part005Tests : SceneTest
         int stored = block1.Voxels.Count;
         second.ApplyVoxelModifier(new Vector3(100, 0, 0));
         Assert.Equal(stored, block1.Voxels.Count + block0.Voxels.Count);
+
+        // The selected modifier draws its preview where the shape has a value.
+        Engine.IsPlaying = false;
+        Engine.Selection.Add(first.gameObject);
+        Engine.RunFrames(1);
+        Assert.InRange(Gizmos.DrawCalls, 1, 511);
     }
 
     [Fact]
@@ -147,11 +163,5 @@ public class Part005Tests : SceneTest
             // The grid truncates the value to an int.
             Assert.InRange(cell.Value.ID, preview - 1.001f, preview + 0.001f);
         }
-
-        // The selected modifier draws its preview where the shape has a value.
-        Engine.IsPlaying = false;
-        Engine.Selection.Add(modifier.gameObject);
-        Engine.RunFrames(1);
-        Assert.InRange(Gizmos.DrawCalls, 1, 511);
     }
 }
