@@ -32,19 +32,15 @@ namespace Unity.Netcode
 
     public sealed class NetworkObject : MonoBehaviour
     {
-        public bool IsSpawned { get; private set; }
-
         public void Spawn(bool destroyWithScene = false)
         {
             if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsServer)
                 throw new InvalidOperationException("Only the server can spawn NetworkObjects.");
-            IsSpawned = true;
             foreach (var behaviour in GetComponentsInChildren<NetworkBehaviour>(true)) behaviour.OnNetworkSpawn();
         }
 
         public void Despawn(bool destroy = true)
         {
-            IsSpawned = false;
             foreach (var behaviour in GetComponentsInChildren<NetworkBehaviour>(true)) behaviour.OnNetworkDespawn();
             if (destroy) Destroy(gameObject);
         }

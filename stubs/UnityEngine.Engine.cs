@@ -20,8 +20,6 @@ namespace UnityEngine
         public static bool IsPlaying = true;
         /// <summary>Objects the editor has selected (OnDrawGizmosSelected runs for them in edit-mode frames).</summary>
         public static readonly List<GameObject> Selection = new List<GameObject>();
-        /// <summary>When true, an exception in a message is thrown on to the host instead of only logged.</summary>
-        public static bool RethrowExceptions;
 
         public static IEnumerable<GameObject> AllGameObjects() => gameObjects.Where(g => !g.destroyed).ToArray();
 
@@ -207,7 +205,6 @@ namespace UnityEngine
                 {
                     Debug.LogException(e);
                     Finish(co);
-                    if (RethrowExceptions) throw;
                     return;
                 }
                 if (!moved) { co.stack.Pop(); continue; }
@@ -275,8 +272,7 @@ namespace UnityEngine
     public partial class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; set; }
-        public event Action<AsyncOperation> completed;
-        public void Complete() { isDone = true; completed?.Invoke(this); }
+        public void Complete() { isDone = true; }
     }
 
     public static class Time

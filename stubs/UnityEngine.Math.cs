@@ -398,17 +398,6 @@ namespace UnityEngine
         /// <summary>The conjugate, which is the inverse of a unit quaternion (as in Unity).</summary>
         public static Quaternion Inverse(Quaternion rotation) => new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
 
-        /// <summary>Rotation of angle degrees about axis.</summary>
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            float mag = axis.magnitude;
-            if (mag < Vector3.kEpsilon) return identity;
-            axis /= mag;
-            float half = angle * Mathf.Deg2Rad * 0.5F;
-            float s = (float)Math.Sin(half);
-            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
-        }
-
         /// <summary>Euler rotation in degrees, applied as Unity does: z first, then x, then y (q = qy * qx * qz).</summary>
         public static Quaternion Euler(float x, float y, float z) => Euler(new Vector3(x, y, z));
 
@@ -855,16 +844,6 @@ namespace UnityEngine
             z = Vector3.Cross(x, y);
         }
 
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            float deltax = right - left, deltay = top - bottom, deltaz = zFar - zNear;
-            m.m00 = 2.0F / deltax; m.m03 = -(right + left) / deltax;
-            m.m11 = 2.0F / deltay; m.m13 = -(top + bottom) / deltay;
-            m.m22 = -2.0F / deltaz; m.m23 = -(zFar + zNear) / deltaz;
-            return m;
-        }
-
         /// <summary>OpenGL style perspective projection (fov in degrees, looking down -z).</summary>
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
@@ -1143,8 +1122,8 @@ namespace UnityEngine
         public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 size { get { return m_Extents * 2.0F; } set { m_Extents = value * 0.5F; } }
         public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
-        public Vector3 min { get { return center - extents; } set { SetMinMax(value, max); } }
-        public Vector3 max { get { return center + extents; } set { SetMinMax(min, value); } }
+        public Vector3 min { get { return center - extents; } }
+        public Vector3 max { get { return center + extents; } }
 
         public void SetMinMax(Vector3 min, Vector3 max)
         {
@@ -1383,7 +1362,7 @@ namespace UnityEngine
 
     /// <summary>A curve of keys with tangents, evaluated by cubic Hermite interpolation and clamped outside its keys.</summary>
     [Serializable]
-    public partial class AnimationCurve : IEquatable<AnimationCurve>
+    public partial class AnimationCurve
     {
         [SerializeField] List<Keyframe> m_Curve = new List<Keyframe>();
 
@@ -1444,85 +1423,11 @@ namespace UnityEngine
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0F, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0.0F));
         }
-
-        public override bool Equals(object o) => o is AnimationCurve c && Equals(c);
-
-        public bool Equals(AnimationCurve other)
-        {
-            if (ReferenceEquals(other, null)) return false;
-            if (ReferenceEquals(this, other)) return true;
-            if (m_Curve.Count != other.m_Curve.Count) return false;
-            for (int i = 0; i < m_Curve.Count; i++)
-                if (!m_Curve[i].Equals(other.m_Curve[i])) return false;
-            return true;
-        }
-
-        public override int GetHashCode()
-        {
-            int h = 17;
-            foreach (var k in m_Curve) h = h * 31 + k.GetHashCode();
-            return h;
-        }
     }
 
     // ------------------------------------------------------------------------------------------------------------
     // Gradient
     // ------------------------------------------------------------------------------------------------------------
-    public enum GradientMode
-    {
-        Blend = 0,
-        Fixed = 1,
-        PerceptualBlend = 2,
-    }
-
     [Serializable]
-    public partial struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable]
-    public partial struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
-    /// <summary>Colour and alpha keys over 0..1.</summary>
-    [Serializable]
-    public partial class Gradient : IEquatable<Gradient>
-    {
-        [SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0F), new GradientColorKey(Color.white, 1F) };
-        [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1F, 0F), new GradientAlphaKey(1F, 1F) };
-        [SerializeField] GradientMode m_Mode = GradientMode.Blend;
-
-        public Gradient() { }
-
-        public override bool Equals(object o) => o is Gradient g && Equals(g);
-
-        public bool Equals(Gradient other)
-        {
-            if (ReferenceEquals(other, null)) return false;
-            if (ReferenceEquals(this, other)) return true;
-            if (m_Mode != other.m_Mode || m_ColorKeys.Length != other.m_ColorKeys.Length || m_AlphaKeys.Length != other.m_AlphaKeys.Length) return false;
-            for (int i = 0; i < m_ColorKeys.Length; i++)
-                if (!m_ColorKeys[i].color.Equals(other.m_ColorKeys[i].color) || m_ColorKeys[i].time != other.m_ColorKeys[i].time) return false;
-            for (int i = 0; i < m_AlphaKeys.Length; i++)
-                if (m_AlphaKeys[i].alpha != other.m_AlphaKeys[i].alpha || m_AlphaKeys[i].time != other.m_AlphaKeys[i].time) return false;
-            return true;
-        }
-
-        public override int GetHashCode()
-        {
-            int h = (int)m_Mode;
-            foreach (var k in m_ColorKeys) h = h * 31 + k.color.GetHashCode() ^ k.time.GetHashCode();
-            foreach (var k in m_AlphaKeys) h = h * 31 + k.alpha.GetHashCode() ^ k.time.GetHashCode();
-            return h;
-        }
-    }
+    public partial class Gradient { }
 }

@@ -201,19 +201,16 @@ namespace UnityEngine
         public void OptimizeIndexBuffers() { }
         public void OptimizeReorderVertexBuffer() { }
 
-        /// <summary>The built-in meshes of GameObject.CreatePrimitive (cube, plane and quad as real geometry, others as a cube).</summary>
+        /// <summary>The built-in meshes of GameObject.CreatePrimitive (cube and plane as real geometry, others as a cube).</summary>
         internal static Mesh Primitive(PrimitiveType type)
         {
             var m = new Mesh { name = type.ToString() };
-            if (type == PrimitiveType.Plane || type == PrimitiveType.Quad)
+            if (type == PrimitiveType.Plane)
             {
-                float s = type == PrimitiveType.Plane ? 5f : 0.5f;
-                if (type == PrimitiveType.Plane)
-                    m.vertices = new[] { new Vector3(-s, 0, -s), new Vector3(s, 0, -s), new Vector3(-s, 0, s), new Vector3(s, 0, s) };
-                else
-                    m.vertices = new[] { new Vector3(-s, -s, 0), new Vector3(s, -s, 0), new Vector3(-s, s, 0), new Vector3(s, s, 0) };
+                float s = 5f;
+                m.vertices = new[] { new Vector3(-s, 0, -s), new Vector3(s, 0, -s), new Vector3(-s, 0, s), new Vector3(s, 0, s) };
                 m.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
-                m.triangles = type == PrimitiveType.Plane ? new[] { 0, 2, 1, 2, 3, 1 } : new[] { 0, 2, 1, 2, 3, 1 };
+                m.triangles = new[] { 0, 2, 1, 2, 3, 1 };
             }
             else
             {

@@ -201,7 +201,7 @@ namespace UnityEngine
     }
 
     public enum SendMessageOptions { RequireReceiver }
-    public enum PrimitiveType { Sphere, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Cube, Plane }
 
     public partial class Component : Object
     {
@@ -320,7 +320,6 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException);
-                if (Engine.RethrowExceptions) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 return null;
             }
         }

@@ -15,8 +15,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -36,14 +34,7 @@ namespace UnityEngine
 
         public Matrix4x4 worldToCameraMatrix
             => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
-        public Matrix4x4 projectionMatrix
-        {
-            get => projectionOverride ?? (orthographic
-                ? Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane)
-                : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
-            set => projectionOverride = value;
-        }
-        Matrix4x4? projectionOverride;
+        public Matrix4x4 projectionMatrix => Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
 
         public Vector3 WorldToViewportPoint(Vector3 p)
         {

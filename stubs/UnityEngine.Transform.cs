@@ -16,7 +16,7 @@ namespace UnityEngine
         public Vector3 localPosition { get => localPosition_; set => localPosition_ = value; }
         public Quaternion localRotation { get => localRotation_; set => localRotation_ = value; }
         public Vector3 localScale { get => localScale_; set => localScale_ = value; }
-        public Vector3 localEulerAngles { get => localRotation_.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles => localRotation_.eulerAngles;
 
         public Transform parent { get => parent_; set => SetParent(value, true); }
         public int childCount => children.Count;
@@ -45,9 +45,9 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => parent_ == null ? localScale_ : Vector3.Scale(parent_.lossyScale, localScale_);
 
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 up => rotation * Vector3.up;
+        public Vector3 right => rotation * Vector3.right;
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)

@@ -65,8 +65,7 @@ namespace UnityEngine.UI
     public partial class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public bool IsSelected { get; protected set; }
-        public virtual void Select() => IsSelected = true;
+        public virtual void Select() { }
     }
 
     public partial class Button : Selectable
@@ -77,10 +76,7 @@ namespace UnityEngine.UI
 
     public partial class Toggle : Selectable
     {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        bool isOn_;
-        public bool isOn { get => isOn_; set { if (isOn_ == value) return; isOn_ = value; onValueChanged.Invoke(value); } }
+        public bool isOn { get; set; }
     }
 
     public partial class Scrollbar : Selectable
@@ -108,13 +104,10 @@ namespace TMPro
 
     public partial class TMP_InputField : Selectable
     {
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         string text_ = "";
-        public string text { get => text_; set { value ??= ""; if (text_ == value) return; text_ = value; onValueChanged.Invoke(value); } }
-        public bool isFocused { get; private set; }
-        public void ActivateInputField() => isFocused = true;
-        public void DeactivateInputField(bool clearSelection = false) => isFocused = false;
-        public void ReleaseSelection() => IsSelected = false;
+        public string text { get => text_; set => text_ = value ?? ""; }
+        public void ActivateInputField() { }
+        public void DeactivateInputField(bool clearSelection = false) { }
+        public void ReleaseSelection() { }
     }
 }
