@@ -115,8 +115,9 @@ public static class EventsScene
         slot.SendMessage("OnTriggerExit2D", gemCollider);
         Log("Slot: gem left, switch " + (schalter.State ? "on" : "off"));
 
+        PlayerPrefs.SetInt("AllowVibrations", 0);
         var vibrate = Make<VibrateDevice>("Vibration", v => { });
-        Log("Vibration: saved setting allows vibrations " + !VibrateDevice.DisableVibrations);
+        Log("Vibration: setting saved as 0, a new device allows vibrations " + !VibrateDevice.DisableVibrations);
         vibrate._AllowVibrations(false);
         Debug.Logs.Clear();
         vibrate._Vibrate(0.3f);

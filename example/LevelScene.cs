@@ -12,7 +12,7 @@ using UnityEngine;
 /// multiblocks): metaball objects into the solid engine, voxel objects into the small one, a voxel wall into the
 /// medium and large ones and, inside a blend container, a metaball wall that blends into the first background
 /// engine. Two difficulty modifiers are registered; each seed prints the active modifiers, the objects per element,
-/// the hull vertices of each metaball engine and the cells written into each voxel engine.
+/// the hull vertices of each metaball engine and the cells stored in each voxel engine (those of earlier seeds stay).
 /// </summary>
 public static class LevelScene
 {
@@ -96,13 +96,10 @@ public static class LevelScene
         const int difficulty = 30;
         foreach (var modifier in new IModifierLevelElement[] { level.Blending, level.Spawns })
             modifier.Initialize(difficulty);
-        Console.WriteLine($"difficulty {difficulty}: each modifier is active on a map with chance {level.Blending.BaseMapProbability + difficulty * level.Blending.MapProbabilityIncreasePerDifficulty:0.##}");
+        Console.WriteLine($"difficulty {difficulty}");
 
         foreach (var seed in new[] { "mesa", "dune" })
         {
-            // The voxel cells carved for the last level stay in the engines; the host clears them for the next one.
-            foreach (var engine in level.VoxelEngines)
-                foreach (var block in engine.Generators) block.Voxels.Clear();
             Generate(level, seed);
             Console.WriteLine($"seed \"{seed}\":");
             level.Display.gameObject.SetActive(false);
@@ -119,7 +116,7 @@ public static class LevelScene
             foreach (var engine in level.MetaEngines)
                 Console.WriteLine($"  metaball engine {engine.name}: " + (engine.Initialized ? $"{engine.ExtractHull(0).vertexCount} hull vertices" : "not generated"));
             foreach (var engine in level.VoxelEngines)
-                Console.WriteLine($"  voxel engine {engine.name}: {engine.Generators.Sum(g => g.Voxels.Count)} cells written");
+                Console.WriteLine($"  voxel engine {engine.name}: {engine.Generators.Sum(g => g.Voxels.Count)} cells stored (the cells of earlier seeds stay)");
         }
     }
 

@@ -73,13 +73,10 @@ public static class VoxelScene
         var shape = modifier.Shape;
         int cells = shape.ModifierTemplateData.Length;
         float voxelsize = target.GetVoxelSize(modifier.Depth);
-        // The point the centre's voxel was sampled at: its middle, or its lower corner with the marching cubes offset.
-        var sample = target.transform.TransformPoint((Vector3)Vector3Int.FloorToInt(target.transform.InverseTransformPoint(position) / voxelsize) * voxelsize
-            + Vector3.one * (modifier.MarchingCubesOffset ? 0 : voxelsize * 0.5f));
         var outside = position + Vector3.right * (shape.Radius * modifier.ShapeScale + voxelsize);
         Console.WriteLine($"  {step}: {cells} cells into {target.name} (stored there {target.Voxels.Count}, in the other block {engine.Generators.Where(g => g != target).Sum(g => g.Voxels.Count)}), "
             + $"{target.Voxels.Values.Count(v => v.ID > 0)} above 0, highest {target.Voxels.Values.Max(v => v.ID)}");
-        Console.WriteLine($"    centre's voxel {target.GetVoxelID(position, modifier.Depth)} (preview at its sample point {sample}, clamped to 0..255 as the cells are: {Mathf.Clamp(shape.EvaluatePreview(modifier, sample), 0, 255):0.##}), "
+        Console.WriteLine($"    centre's voxel {target.GetVoxelID(position, modifier.Depth)} (preview at the centre {shape.EvaluatePreview(modifier, position):0.##}), "
             + $"just outside at {outside}: {target.GetVoxelID(outside, modifier.Depth)}");
     }
 }
