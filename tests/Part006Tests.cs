@@ -91,6 +91,12 @@ public class Part006Tests : SceneTest
         Start(gen);
         Assert.Equal(new[] { "__EXTENSION_-2_0_0", "__EXTENSION_1_0_0" }, log.Chunks.OrderBy(n => n));
         log.Chunks.Clear();
+        // A second generator whose hull is twice as wide fetches larger pooled grids; the first keeps its own.
+        var wide = MetaballScene.Build(Vector3Int.zero, Vector3Int.zero, 16, new GameObject("log2").AddComponent<MetaballScene.MeshingLog>(), out var wideHull);
+        wideHull.width = 16;
+        MetaballScene.Shape("Sphere", wide.MetaObjectsRoot, MetaType.Sphere, new Vector3(2, 2, 2), 1.5f);
+        Start(wide);
+        Assert.True(wide.ExtractHull(0).vertexCount > 0);
 
         sphere.transform.position = new Vector3(-1, 2, 2);
         Engine.RunFrames(6);
@@ -281,6 +287,8 @@ public class Part006Tests : SceneTest
                 g.OrderMode = order;
                 g.ApplyLimit = limit;
                 Shape(g, MetaType.Sphere, c, 1, 200);
+                // A Disabled shape adds nothing and drops no other shape from the ordered sum.
+                Shape(g, MetaType.Disabled, c, 1, 255);
                 var box = Shape(g, MetaType.Box, c, 1, -150);
                 box.RadialAxis = Vector3.one;
                 Shape(g, MetaType.Sphere, c, 1, 100);
@@ -394,11 +402,16 @@ public class Part006Tests : SceneTest
         Assert.True(Physics.Raycast(new Vector3(2, 2, -5), Vector3.forward, out var hit));
         Near(2 - 0.707f * 2.5f, hit.point.z);
 
-        // The hull of the chunk (a copy of the template's) is told to drop collision; a change re-meshes it.
-        gen.GetChunk(0, 0, 0).GetComponentInChildren<MetaMarchingCubes_CPU_V2>().NoCollision = true;
-        gen.MetaObjectsRoot.GetChild(0).position = c + new Vector3(0, 0.1f, 0);
+        // The hull of the chunk (a copy of the template's) is told to drop collision and to mesh the chunk as one
+        // cell; the changed settings set it up again and re-mesh the chunk.
+        var hull = gen.GetChunk(0, 0, 0).GetComponentInChildren<MetaMarchingCubes_CPU_V2>();
+        hull.NoCollision = true;
+        hull.Cell_Subdivision = 1;
+        log.Chunks.Clear();
         Engine.RunFrames(6);
         Assert.False(Physics.Raycast(new Vector3(2, 2, -5), Vector3.forward));
+        Assert.Equal(new[] { "__EXTENSION_0_0_0" }, log.Chunks);
+        Near(0.707f * 5, Assert.Single(hull.GetComponentsInChildren<VoxelPiece>()).meshFilter.sharedMesh.bounds.size.x);
     }
 
     [Fact]
@@ -421,23 +434,30 @@ public class Part006Tests : SceneTest
     }
 
     [Fact]
-    public void RefreshDataRebuildsTheFieldFromEnabledShapes()
+    public void RefreshDataRebuildsTheFieldFromEnabledShapesAndRemeshesEveryChunk()
     {
         MetaBall_GameObject a = null, b = null;
-        var gen = Generator(Vector3Int.zero, Vector3Int.zero, (g, h) =>
+        var gen = Generator(Vector3Int.zero, new Vector3Int(1, 0, 0), (g, h) =>
         {
-            a = Shape(g, MetaType.Sphere, new Vector3(1, 2, 2), 1, 1);
+            a = Shape(g, MetaType.Sphere, new Vector3(6, 2, 2), 1);
             b = Shape(g, MetaType.Sphere, new Vector3(3, 2, 2), 1, 1);
         });
         Start(gen);
+        Assert.True(gen.ExtractHull(0).bounds.max.x > 6);
+        // a moves from chunk 1 into chunk 0 and is placed again only by the refresh.
+        a.transform.position = new Vector3(1, 2, 2);
         b.Disabled = true;
         gen.RefreshData();
         var tree = gen.GetChunk(0, 0, 0).Data[0];
         Assert.Equal(1, tree.Balls);
-        Assert.Equal(1f, tree._PeekVoxelId(1, 2, 2), 4);
+        Assert.Equal(255f, tree._PeekVoxelId(1, 2, 2), 4);
         Assert.Equal(0f, tree._PeekVoxelId(3, 2, 2), 4);
         Assert.Single(a.FetchedGenerators);
         Assert.Empty(b.FetchedGenerators);
+        // Chunk 1, left empty, is meshed again too.
+        Engine.RunFrames(6);
+        var hull = gen.ExtractHull(0);
+        Assert.True(hull.vertexCount > 0 && hull.bounds.max.x < 2);
     }
 
     [Fact]

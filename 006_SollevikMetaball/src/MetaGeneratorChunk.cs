@@ -220,7 +220,7 @@ namespace Sollevik.Metaball
             if (Dimension >= Data.Length || Dimension < 0)
                 return -1;
 
-            if (metaball.MetaObjectType == MetaType.COUNT)
+            if (metaball.MetaObjectType == MetaType.COUNT || metaball.MetaObjectType == MetaType.Disabled)
                 return -1;
 
             // A negative ID means a new object. A freed ID of the same type is reused before the

@@ -560,6 +560,8 @@ namespace Sollevik.Metaball
             foreach (var item in chunkContainer.GetComponentsInChildren<MetaGeneratorChunk>(true))
             {
                 item.ClearData();
+                item.SetVisualsDirty();
+                MakeChunkHot(item);
             }
 
             MetaObjects.Clear();

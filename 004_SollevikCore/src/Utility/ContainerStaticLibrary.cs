@@ -29,18 +29,12 @@ namespace Sollevik.Utility
         }
 
         /// <summary>
-        /// A float array of at least size items for this core; a larger one replaces it when size grows.
+        /// A float array of size items for this core; each size has its own, so a caller that keeps the array it
+        /// fetched goes on using it when another asks for a different size.
         /// </summary>
         public static NativeArray<float> GetArray_float(int size, int coreIndex)
         {
-            NativeArray<float> array = Get("float", coreIndex, () => new NativeArray<float>(size, Allocator.Persistent));
-            if (array.Length < size)
-            {
-                array.Dispose();
-                array = new NativeArray<float>(size, Allocator.Persistent);
-                containers[(typeof(NativeArray<float>), "float", coreIndex)] = array;
-            }
-            return array;
+            return Get("float" + size, coreIndex, () => new NativeArray<float>(size, Allocator.Persistent));
         }
 
         public static FNativeList<Vector3> GetVector3FNativeList(string name, int coreIndex)

@@ -424,8 +424,8 @@ namespace Sollevik.Metaball.Internal
                     break;
             }
 
-            // For Disabled, i_order stays 0, so entry 0 is overwritten with type Disabled and this
-            // ObjectID, which then drops that primitive from the ordered sum.
+            // MetaGeneratorChunk.UpdateMetaObject turns a Disabled shape back before this, so
+            // i_order is always this primitive's own entry.
             MetaEntry ctl = OrderedMetaList.ElementAt(i_order);
             ctl.MetaObjectType = metaObject.MetaObjectType;
             ctl.ObjectID = ObjectID;

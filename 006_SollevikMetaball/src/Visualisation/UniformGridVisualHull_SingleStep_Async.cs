@@ -46,6 +46,7 @@ namespace Sollevik.Metaball.Visualisation
         protected VoxelPiece[] VoxelMeshes;
 
         Queue<int> workerQueue;
+        float checksum;
 
         public override bool IsIdle { get { return workerQueue == null || workerQueue.Count == 0; } }
 
@@ -67,6 +68,21 @@ namespace Sollevik.Metaball.Visualisation
                 VoxelMeshes[i] = VoxelPiece.Create(transform, "__PIECE_" + i);
             workerQueue = new Queue<int>();
             initializeCalculators();
+            checksum = GetChecksum();
+        }
+
+        /// <summary>
+        /// A changed setting sets the hull up again and re-meshes its chunk, once no calculation holds the pooled
+        /// containers.
+        /// </summary>
+        void Update()
+        {
+            if (workerQueue != null && !Sollevik.Utility.ContainerStaticLibrary.AsyncLock && GetChecksum() != checksum)
+            {
+                Initialize();
+                engine.SetVisualsDirty();
+                engine.Generator.MakeChunkHot(engine);
+            }
         }
 
         protected abstract void initializeCalculators();
