@@ -22,6 +22,18 @@ namespace Sollevik.CrystalGenerator.Positioning
         /// </summary>
         bool creatingNested;
 
+        /// <summary>
+        /// Creates the crystal that a hit nests, unless this call already comes from one.
+        /// </summary>
+        void CreateNestedCrystal(CrystalGenerator generator)
+        {
+            if (creatingNested)
+                return;
+            creatingNested = true;
+            generator.CreateCrystal();
+            creatingNested = false;
+        }
+
         /// <param name="generator">The generator from which this script was invoked.</param>
         /// <returns>Returns a position gathered with a ray casting towards the target surface.</returns>
         public Vector3 CalculateAxisRayPosition(CrystalGenerator generator)
@@ -121,7 +133,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                     {
                         int newindex = Random.Range(0, normals.Count);
 
-                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
+                        CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(normals[newindex] - generator.Crystals[index].up).eulerAngles + randompart;
                         return points[newindex] - generator.transform.position - offset;
 
@@ -135,28 +147,28 @@ namespace Sollevik.CrystalGenerator.Positioning
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.right) * MaxSize, QRotation * Vector3.right);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
+                        CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.left) * MaxSize, QRotation * Vector3.left);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
+                        CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.back) * MaxSize, QRotation * Vector3.back);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
+                        CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.forward) * MaxSize, QRotation * Vector3.forward);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
+                        CreateNestedCrystal(generator);
 
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
@@ -164,14 +176,14 @@ namespace Sollevik.CrystalGenerator.Positioning
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.up) * MaxSize, QRotation * Vector3.up);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
+                        CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
                     ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.down) * MaxSize, QRotation * Vector3.down);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
-                        if (!creatingNested) { creatingNested = true; generator.CreateCrystal(); creatingNested = false; }
+                        CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
