@@ -607,6 +607,8 @@ public class Part001Tests : SceneTest
         Assert.Null(g.nativeMeshCombiner.pieces[1]);
         Assert.Empty(g.ultracrystals[new Vector3Int(1, 0, 0)]);
         Assert.Equal(1, g.CrystalCount);
+        // Shattered again before its bank is rebuilt: no piece is left to detach.
+        Assert.Null(g.ShatterCrystal(new Vector3Int(1, 0, 0), parent));
         g.UpdateFinalMesh();
         Assert.Equal(0, Slot(g, new Vector3Int(1, 0, 0)).vertexCount);
         Assert.Null(g.ShatterCrystal(new Vector3Int(5, 5, 5), parent));

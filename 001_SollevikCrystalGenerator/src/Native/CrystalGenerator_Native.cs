@@ -577,6 +577,7 @@ namespace Sollevik.CrystalGenerator.Native
             isdirtyList = new DirtyDictionary();
             bankIDs = new BanksDictionary();
             requiresWork = new List<Vector3Int>();
+            CrystalCount = 0;
 
 
             for (int a = 0; a < crystalinformation.Count; a++)
@@ -601,9 +602,6 @@ namespace Sollevik.CrystalGenerator.Native
                     setregiondirty(hash);
                 }
             }
-            // Overwrites the running count with the full list size, including crystals dropped by
-            // full regions.
-            CrystalCount = crystalinformation.Count;
             crystalcalculation.CleanUp(true);
             DoUpdate();
         }
@@ -640,7 +638,8 @@ namespace Sollevik.CrystalGenerator.Native
             if (ErrorHandling())
                 return null;
 
-            if (ultracrystals.ContainsKey(hash))
+            // A region shattered again before its bank is rebuilt has no piece left to detach.
+            if (ultracrystals.ContainsKey(hash) && nativeMeshCombiner.pieces[bankIDs[hash]])
             {
                 //detach and disable previous collider, so it will not collide
                 NativeMeshPiece unitymesh = nativeMeshCombiner.pieces[bankIDs[hash]];
