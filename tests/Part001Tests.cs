@@ -443,6 +443,12 @@ public class Part001Tests : SceneTest
         Assert.Equal(4 * 24, mesh.vertexCount);
         Assert.Equal(4, g.CrystalCount);
         Assert.True(mesh.bounds.min.x < -4 && mesh.bounds.max.x > 3);
+
+        // A turned and scaled generator still places at the paint position.
+        g.transform.rotation = Quaternion.Euler(0, 90, 0);
+        g.transform.localScale = Vector3.one * 2;
+        g.CrystalGrowth();
+        Near(g.PaintPosition, g.transform.TransformPoint(g.Crystals[0].position));
     }
 
     [Fact]

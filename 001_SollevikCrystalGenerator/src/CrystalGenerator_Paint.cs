@@ -104,9 +104,9 @@ namespace Sollevik.CrystalGenerator
 
 
 
-            // The brush point becomes an offset from the generator, not rotated or unscaled into
-            // local space like the base generator, and Spread is not applied.
-            Vector3 pos = PaintPosition - transform.position;
+            // The brush point is taken into the generator's local space, where the combine
+            // matrices are, and Spread is not applied.
+            Vector3 pos = transform.worldToLocalMatrix.MultiplyPoint3x4(PaintPosition);
 
             if (SuspendCrystalGeneration)
             {
