@@ -84,6 +84,7 @@ public class Part001Tests : SceneTest
             growing = g.gameObject.AddComponent<CrystalGrowing>();
             growing.generator = g;
             growing.combiner = g.GetComponent<LargeMeshCombiner>();
+            growing.GrowSpeed_Max = 1;
             growing.GrowFuel = 10;
         });
         int usedUp = 0;

@@ -90,14 +90,18 @@ namespace Sollevik.CrystalGenerator
         // Use this for initialization
         void Start()
         {
-            //Reset the generator
-            _Reset();
-
             //get generator
             if (!generator)
             {
                 generator = GetComponent<CrystalGenerator>();
             }
+            if (!combiner)
+            {
+                combiner = GetComponent<LargeMeshCombiner>();
+            }
+
+            //Reset the generator
+            _Reset();
 
             frame = FrameSkip;
 
@@ -122,7 +126,7 @@ namespace Sollevik.CrystalGenerator
 
                 if (frame <= 0)
                 {
-                    int growspeed = Random.Range(GrowSpeed_Min, GrowSpeed_Max);
+                    int growspeed = Random.Range(GrowSpeed_Min, GrowSpeed_Max + 1);
                     for (int i = 0; i < growspeed; i++)
                     {
                         generator.CrystalGrowth();
