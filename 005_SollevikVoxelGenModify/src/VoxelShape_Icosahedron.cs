@@ -17,10 +17,9 @@ namespace Sollevik.VoxelGen.Modify
     public class VoxelShape_Icosahedron : VoxelShape_MetaShape
     {
         /// <summary>
-        /// ShapeParameter goes through a square root. Values below 0 give NaN for phi, and 0 makes
-        /// 1/phi infinite.
+        /// ShapeParameter goes through a square root, so it starts at 0 (phi 0.5).
         /// </summary>
-        [Range(-1, 50)]
+        [Range(0, 50)]
         public float ShapeParameter;
         /// <summary>
         /// Together these set the direction of a fourth clipping plane. Only the direction is used,
