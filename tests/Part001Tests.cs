@@ -84,6 +84,7 @@ public class Part001Tests : SceneTest
             growing = g.gameObject.AddComponent<CrystalGrowing>();
             growing.generator = g;
             growing.combiner = g.GetComponent<LargeMeshCombiner>();
+            growing.GrowSpeed_Max = 1;
             growing.GrowFuel = 10;
         });
         int usedUp = 0;
@@ -443,6 +444,12 @@ public class Part001Tests : SceneTest
         Assert.Equal(4 * 24, mesh.vertexCount);
         Assert.Equal(4, g.CrystalCount);
         Assert.True(mesh.bounds.min.x < -4 && mesh.bounds.max.x > 3);
+
+        // A turned and scaled generator still places at the paint position.
+        g.transform.rotation = Quaternion.Euler(0, 90, 0);
+        g.transform.localScale = Vector3.one * 2;
+        g.CrystalGrowth();
+        Near(g.PaintPosition, g.transform.TransformPoint(g.Crystals[0].position));
     }
 
     [Fact]
@@ -607,6 +614,8 @@ public class Part001Tests : SceneTest
         Assert.Null(g.nativeMeshCombiner.pieces[1]);
         Assert.Empty(g.ultracrystals[new Vector3Int(1, 0, 0)]);
         Assert.Equal(1, g.CrystalCount);
+        // Shattered again before its bank is rebuilt: no piece is left to detach.
+        Assert.Null(g.ShatterCrystal(new Vector3Int(1, 0, 0), parent));
         g.UpdateFinalMesh();
         Assert.Equal(0, Slot(g, new Vector3Int(1, 0, 0)).vertexCount);
         Assert.Null(g.ShatterCrystal(new Vector3Int(5, 5, 5), parent));
