@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Sollevik.Core.Pipe.Native;
 using Sollevik.OrnamentGenerator;
 using Sollevik.OrnamentGenerator.Algorithm;
@@ -311,6 +312,14 @@ public class Part007Tests : SceneTest
         g.ignoreWarnings = true;
         g.CreatePattern();
         Assert.Equal(602, Result(g).vertexCount);
+
+        // A radius turned to 0 after the launch still completes the job and frees its arrays.
+        var circle = g.GetComponent<NativeCircle>();
+        circle.LaunchAlgorithm(0.1f, ref g.finisher.positionData, ref g.finisher.rotationData, ref g.finisher.scaleData, g);
+        circle.Radius = 0;
+        Assert.True(circle.AttemptCompletion());
+        var job = (NativeCircle_Job)typeof(NativeCircle).GetField("job", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(circle);
+        Assert.False(job.data.IsCreated);
     }
 
     [Fact]
@@ -358,7 +367,8 @@ public class Part007Tests : SceneTest
     [Fact]
     public void UpdaterDrivesTheFieldFromItsCurveAndRebuilds()
     {
-        var g = Native(16, go => go.AddComponent<NativeCircle>());
+        // The geodesic at radius 0 builds nothing; it only lends its int field to a bad target below.
+        var g = Native(16, go => { go.AddComponent<NativeCircle>(); go.AddComponent<NativeGeodesic>(); });
         var circle = g.GetComponent<NativeCircle>();
         g.CreatePattern();
         var updater = g.gameObject.AddComponent<OrnamentGenerator_NativeUpdater>();
@@ -375,9 +385,11 @@ public class Part007Tests : SceneTest
         // Bad targets are reported, not thrown.
         updater.NativeAnimations.Add(new NativeAlgorithmAnimation { TargetAlgorithm = 3, FieldKey = "Radius" });
         updater.NativeAnimations.Add(new NativeAlgorithmAnimation { FieldKey = "Radiu" });
+        updater.NativeAnimations.Add(new NativeAlgorithmAnimation { TargetAlgorithm = 1, FieldKey = "GeodesicPower" });
         Engine.RunFrames(3);
         Assert.Equal("No algorithm found at index: 3", updater.NativeAnimations[1].Target);
         Assert.Equal("Field does not exist", updater.NativeAnimations[2].Field);
+        Assert.Equal("Not a float field, Type = Int32", updater.NativeAnimations[3].Field);
 
         // Static objects turn the updater off.
         g.gameObject.isStatic = true;

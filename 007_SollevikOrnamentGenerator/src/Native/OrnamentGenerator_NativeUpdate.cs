@@ -71,7 +71,7 @@ namespace Sollevik.OrnamentGenerator.Native
 
         void FixedUpdate()
         {
-            if (skips >= 0)
+            if (skips > 0)
             {
                 skips--;
                 return;
@@ -135,10 +135,10 @@ namespace Sollevik.OrnamentGenerator.Native
 
                 var target = algorithms[n.TargetAlgorithm];
                 n.Target = target.GetType().Name;
-                // Reflection finds public instance fields by exact name; SetValue with a float
-                // fails for fields of another type.
+                // Reflection finds public instance fields by exact name; fields of another type
+                // than float are reported, not set.
                 var varS = target.GetType().GetField(n.FieldKey);
-                if (varS != null)
+                if (varS != null && varS.FieldType == typeof(float))
                 {
                     float time = n.speed * Time.time;
                     float value = n.start + n.curve.Evaluate(time) * n.curvepower;
@@ -147,7 +147,7 @@ namespace Sollevik.OrnamentGenerator.Native
                 }
                 else
                 {
-                    n.Field = "Field does not exist";
+                    n.Field = varS == null ? "Field does not exist" : "Not a float field, Type = " + varS.FieldType.Name;
                 }
             }
         }

@@ -23,11 +23,11 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
 
         public virtual void LaunchAlgorithm(float I, ref NativeArray<Vector3> positionData, ref NativeArray<Vector3> rotationData, ref NativeArray<Vector3> scaleData, OrnamentGenerator_Native Generator)
         {
-            // isWorking is set before the error check, so a failing algorithm stays working until
-            // AttemptCompletion clears it.
+            // isWorking is set only when a job is scheduled, so it tells AttemptCompletion whether
+            // there is a job to collect.
             if (isWorking) return;
-            isWorking = true;
             if (HasErrors()) return;
+            isWorking = true;
 
             Algorithm(I, ref positionData, ref rotationData, ref scaleData, Generator);
         }
@@ -43,6 +43,9 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
         {
             if (HasErrors())
             {
+                // A job scheduled before the settings turned bad is still completed and freed.
+                if (isWorking)
+                    CompleteJob(true);
                 isWorking = false;
                 return true;
             }
