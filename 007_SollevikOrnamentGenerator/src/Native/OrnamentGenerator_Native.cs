@@ -354,6 +354,7 @@ namespace Sollevik.OrnamentGenerator.Native
 
 
             bool hasErrors = false;
+            Errors = "";
 
             //HasSomethingToDO:
             if (Algorithms == null)

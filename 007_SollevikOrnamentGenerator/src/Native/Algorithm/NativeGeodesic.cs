@@ -55,9 +55,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
 
         public override bool ValueChanged()
         {
-            // ScaleMultiplier is not in the checksum, so changing it alone never triggers a
-            // rebuild.
-            float data = Radius + GeodesicPower + RotationAdditor.x + RotationAdditor.y + RotationAdditor.z;
+            float data = Radius + GeodesicPower + RotationAdditor.x + RotationAdditor.y + RotationAdditor.z + ScaleMultiplier.x + ScaleMultiplier.y + ScaleMultiplier.z;
             if (!data.Equals(checkSum))
             {
                 checkSum = data;

@@ -73,9 +73,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
 
         public override bool ValueChanged()
         {
-            // ScaleMultiplier is not part of the checksum, so changing it alone triggers no
-            // recompute.
-            var chk = Radius + Step + Ascension + ZStep + RotationAdditor.x + RotationAdditor.y + RotationAdditor.z;
+            var chk = Radius + Step + Ascension + ZStep + RotationAdditor.x + RotationAdditor.y + RotationAdditor.z + ScaleMultiplier.x + ScaleMultiplier.y + ScaleMultiplier.z;
         
             if (!chk.Equals(checkSum))
             {
