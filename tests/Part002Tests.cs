@@ -71,6 +71,11 @@ public class Part002Tests : SceneTest
         Assert.Single(g.combiner.pieces);
         Assert.Same(mesh, Result(g));
         Assert.Equal(960, mesh.vertexCount);
+
+        // Iterations 0 builds the root piece alone.
+        g.Iterations = 0;
+        g.CreateFractal();
+        Assert.Equal(24, mesh.vertexCount);
     }
 
     [Fact]
@@ -94,6 +99,11 @@ public class Part002Tests : SceneTest
         Assert.Equal(tangent.w, mesh.tangents[0].w);
         Assert.False(g.calculator.verticeArray.IsCreated);
         Assert.False(g.calculator.meshCount.IsCreated);
+
+        // A cutoff above Iterations skips every level.
+        g.Iteration_Cutoff = 5;
+        g.CreateFractal();
+        Assert.Equal(0, Result(g).vertexCount);
     }
 
     [Fact]
@@ -142,6 +152,11 @@ public class Part002Tests : SceneTest
         // The chain of right steps now reaches 1 + 0.5 + 0.25 plus half of the last cube.
         Assert.Equal(1.8125f, Result(g).bounds.max.x, 4);
         Near(Vector3.right, Block(Result(g), 3).center);
+
+        // An added child step rebuilds too: 1 + 4 + 16 + 64 cubes.
+        AddStep(g.FraktalPattern.transform, Vector3.back);
+        Engine.RunFrames(3);
+        Assert.Equal(85 * 24, Result(g).vertexCount);
 
         g.gameObject.isStatic = true;
         g.FraktalPattern.transform.GetChild(0).localPosition = Vector3.zero;

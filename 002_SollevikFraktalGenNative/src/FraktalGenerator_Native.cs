@@ -121,15 +121,14 @@ namespace Sollevik.FraktalGen.Native
 
     private void calculateFraktal()
     {
-      if (Iterations == 0) return;
-
       MeshFilter pattern = FraktalPattern;
       int Children = FraktalPattern.transform.childCount;
       int Pieces = CalculateTotalPieces(Iterations);
       // Pieces of all levels before Iteration_Cutoff are skipped. For example, 3 children,
       // Iterations 2 and Iteration_Cutoff 1 give Pieces 13, Cutoff 1 and meshCount 12.
-      // Iteration_Cutoff 0 gives Cutoff 0, so the root piece is kept.
-      int Cutoff = CalculateTotalPieces(Iteration_Cutoff - 1);
+      // Iteration_Cutoff 0 gives Cutoff 0, so the root piece is kept. A cutoff above Iterations
+      // skips every level and gives meshCount 0.
+      int Cutoff = CalculateTotalPieces(Mathf.Min(Iteration_Cutoff - 1, Iterations));
       int meshCount = Pieces - Cutoff;
 
       //Create or reinitialize jobsystem and arrays (native arrays)

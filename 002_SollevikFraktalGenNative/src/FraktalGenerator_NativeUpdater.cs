@@ -84,9 +84,10 @@ namespace Sollevik.FraktalGen.Native
           childmatrices = new List<Matrix4x4>();
         }
         // Rebuilt whenever the child count differs, so the list always has one entry per child for
-        // the comparison below.
+        // the comparison below; a changed child count is itself a change.
         if (childmatrices.Count != childcount)
         {
+          changesincoming = true;
           childmatrices.Clear();
           //First time Initialize
           for (int i = 0; i < childcount; i++)
