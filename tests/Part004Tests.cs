@@ -62,7 +62,9 @@ public class Part004Tests : SceneTest
         Assert.True(rend.enabled);
 
         int id = mesh.CurrentOcclusionID;
+        OcclusionManager.SetVisibility((uint)id, false);
         mesh.enabled = false;
+        Assert.True(rend.enabled);
         Assert.Equal(0, mesh.CurrentOcclusionID);
         Assert.Equal(4, go.layer);
         OcclusionManager.SetVisibility((uint)id, false);
@@ -79,7 +81,7 @@ public class Part004Tests : SceneTest
             var buf = s.Get<ComputeBuffer>("ClearVisibility", "_Visibility");
             buf.SetData(new uint[buf.count]);
         };
-        uint visibleElement = 1;
+        uint visibleElement = 0;
         shader.Kernels["CollectVisibility"] = (s, x, y, z) =>
         {
             var buf = s.Get<ComputeBuffer>("CollectVisibility", "_Visibility");
@@ -95,13 +97,17 @@ public class Part004Tests : SceneTest
         });
         var meshes = Enumerable.Range(0, 3).Select(i => GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<OcclusionMesh>()).ToArray();
         Assert.Equal(1 << 30, cam.GetComponent<Camera>().cullingMask);
+        visibleElement = (uint)meshes[1].CurrentOcclusionID;
 
         Engine.RunFrames(1);
         Assert.Equal(new[] { "ClearVisibility", "CollectVisibility" }, shader.Dispatches);
-        // Element i of the buffer is read as ID i + 1.
-        var visible = meshes.Where(m => m.GetComponent<MeshRenderer>().enabled).Select(m => m.CurrentOcclusionID).ToArray();
-        Assert.Equal(new[] { (int)visibleElement + 1 }, visible);
+        // Element i of the buffer holds ID i.
+        var visible = meshes.Where(m => m.GetComponent<MeshRenderer>().enabled).ToArray();
+        Assert.Equal(new[] { meshes[1] }, visible);
         Assert.True(cam.TargetCamera.enabled);
+        cam.enabled = false;
+        Assert.All(meshes, m => Assert.True(m.GetComponent<MeshRenderer>().enabled));
+        cam.enabled = true;
 
         cam.OcclusionDisabled = true;
         Engine.RunFrames(1);

@@ -186,16 +186,16 @@ namespace Sollevik.Core.Occlusion
             var data = request.GetData<uint>();
             for (int i = 0; i < data.Length; i++)
             {
-                // Element i is passed as ID i + 1, so element 0 goes to ID 1 and the last element
-                // goes to an ID one past the buffer; IDs with no registered target are ignored.
-                OcclusionManager.SetVisibility((uint)(i + 1), data[i] != 0);
+                // Element i holds ID i; element 0 and IDs with no registered target are ignored.
+                OcclusionManager.SetVisibility((uint)i, data[i] != 0);
             }
         }
         
         void OnDisable()
         {
             // The next enable reallocates through EnsureVisibilityBuffer, since the size is reset
-            // to 0.
+            // to 0. Targets hidden by the last readback are shown, as with DisableOcclusion.
+            OcclusionManager.SetVisibilityOfAllTargets(true);
             visibilityBuffer?.Release();
             visibilityBuffer = null;
             currentBufferSize = 0;

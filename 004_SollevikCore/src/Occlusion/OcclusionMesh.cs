@@ -60,12 +60,14 @@ namespace Sollevik.Core.Occlusion
 
         void OnDisable()
         {
-            // A zero ID means not registered, since the manager never issues 0.
+            // A zero ID means not registered, since the manager never issues 0. Targets that
+            // occlusion hid are shown again, since nothing toggles them once unregistered.
             if (occlusionID != 0)
             {
                 OcclusionManager.UnregisterOcclusionTarget(occlusionID);
                 occlusionID = 0;
                 CurrentOcclusionID = 0;
+                SetOcclusionVisible(0, true);
             }
 
             // Null only if OnEnable never ran.
