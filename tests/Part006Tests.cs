@@ -39,6 +39,17 @@ public class Part006Tests : SceneTest
 
     static void Near(float expected, float actual, float tolerance = 0.1f) => Assert.InRange(actual, expected - tolerance, expected + tolerance);
 
+    /// <summary>A hull whose calculation waits a frame, as one does while its jobs run.</summary>
+    class SlowHull : BasicNativeVisualHull
+    {
+        public override bool IsIdle => true;
+        public override System.Collections.IEnumerator CalculateHullAsync() { yield return new YieldInstruction(); yield return null; }
+        public override void InitVisualHull() { }
+        public override void SetRegionsDirty(VoxelRegion region) { }
+        public override void CleanUp() { }
+        public override void CleanVisualisation() { }
+    }
+
     [Fact]
     public void StartGeneratesChunksForShapesInsideTheBoundary()
     {
@@ -75,6 +86,17 @@ public class Part006Tests : SceneTest
         gen._Generate();
         Engine.RunFrames(6);
         Assert.Equal(2, Chunks(gen).Length);
+        Assert.True(gen.ExtractHull(0).vertexCount > 0);
+
+        // Cleaned up while a hull's calculation waits a frame, the generator lets go of the shared lock, so
+        // the next loop meshes again.
+        new GameObject("slow").AddComponent<SlowHull>().transform.SetParent(gen.ChunkTemplate.transform, false);
+        gen.CleanUp();
+        gen._Generate();
+        Engine.RunFrames(1);
+        gen.CleanUp();
+        gen._Generate();
+        Engine.RunFrames(6);
         Assert.True(gen.ExtractHull(0).vertexCount > 0);
     }
 
@@ -125,6 +147,10 @@ public class Part006Tests : SceneTest
         Near(0.707f * 2 * 2.5f, grown);
 
         sphere.SetDisabled();
+        Engine.RunFrames(6);
+        Assert.Equal(0, gen.ExtractHull(0).vertexCount);
+        // Moved while disabled, it stays out of the field.
+        sphere.transform.position = new Vector3(2, 2, 1.5f);
         Engine.RunFrames(6);
         Assert.Equal(0, gen.ExtractHull(0).vertexCount);
         sphere.SetEnabled();

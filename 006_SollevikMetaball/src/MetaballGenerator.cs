@@ -135,6 +135,11 @@ namespace Sollevik.Metaball
         private bool LayoutDirty = false;
 
         /// <summary>
+        /// If this generator's update loop holds ContainerStaticLibrary.AsyncLock
+        /// </summary>
+        private bool holdsAsyncLock = false;
+
+        /// <summary>
         /// If the debug mode is turned on or off
         /// </summary>
         internal bool DebugMode = false;
@@ -423,8 +428,12 @@ namespace Sollevik.Metaball
 
             if (chunkContainer)
                 DestroyImmediate(chunkContainer.gameObject);
-            // Clearing Initialized makes the running processUpdate loop exit at its next check.
+            // Clearing Initialized makes the running processUpdate loop exit at its next check. A loop
+            // stopped while a hull calculation holds the shared lock is never stepped again, so the
+            // lock is let go here for the other generators' loops.
             Initialized = false;
+            if (holdsAsyncLock)
+                ContainerStaticLibrary.AsyncLock = holdsAsyncLock = false;
         }
 
         /// <summary>
@@ -544,8 +553,12 @@ namespace Sollevik.Metaball
                 GeneratorsToActivate.Clear();
             }
 
+            // Disabled objects stay out of the field until they are enabled again, even when they change.
             for (int i = 0; i < MetaObjects.Count; i++)
-                MetaObjects[i].UpdateChanges();
+            {
+                if (!MetaObjects[i].Disabled)
+                    MetaObjects[i].UpdateChanges();
+            }
         }
 
         /// <summary>
@@ -606,7 +619,7 @@ namespace Sollevik.Metaball
                             yield return new YieldInstruction();
                         }
                         MetaGeneratorChunk chunk = HotExtensions[i];
-                        ContainerStaticLibrary.AsyncLock = true;
+                        ContainerStaticLibrary.AsyncLock = holdsAsyncLock = true;
                         for (int j = 0; j < chunk.hullGenerators.Length; j++)
                         {
                             BasicNativeVisualHull hull = chunk.hullGenerators[j];
@@ -621,7 +634,7 @@ namespace Sollevik.Metaball
                                 yield return new YieldInstruction();
                             }
                         }
-                        ContainerStaticLibrary.AsyncLock = false;
+                        ContainerStaticLibrary.AsyncLock = holdsAsyncLock = false;
                         // The pass repeats until every hot chunk reports idle.
                         if (HotExtensions[i].IsIdle == false)
                             isFinished = false;
