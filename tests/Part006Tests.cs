@@ -57,7 +57,11 @@ public class Part006Tests : SceneTest
         // The sphere's box (radius 3 around x = -1) reaches cells -2..0 on x and -1..0 on y and z; only x -1..0,
         // y 0, z 0 lie inside the boundary.
         var sphere = Shape(gen, MetaType.Blob, new Vector3(-1, 1, 1), 3);
+        // A box scaled past its Radius reaches from x 1.5 across the border into chunk -1.
+        var box = Shape(gen, MetaType.Box, new Vector3(1.5f, 1, 1), 0.5f);
+        box.transform.localScale = new Vector3(2, 1, 1);
         Start(gen);
+        Assert.Equal(2, box.FetchedGenerators.Count);
 
         Assert.True(gen.Initialized);
         var root = gen.transform.Find("__CHUNKROOT");
@@ -129,6 +133,10 @@ public class Part006Tests : SceneTest
 
         Engine.RunFrames(6);
         Assert.Empty(log.Chunks);
+        // A diagonal move, x up by as much as y goes down, is seen too.
+        sphere.transform.position = new Vector3(0, 1, 2);
+        Engine.RunFrames(6);
+        Assert.NotEmpty(log.Chunks);
     }
 
     [Fact]

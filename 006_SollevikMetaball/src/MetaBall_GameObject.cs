@@ -142,7 +142,7 @@ namespace Sollevik.Metaball
         /// </summary>
         [SerializeField]
         [HideInInspector]
-        float checksum = 0;
+        int checksum = 0;
 
         /// <summary>
         /// Internal used to update changes if either the meta type changes or dimension change
@@ -196,9 +196,20 @@ namespace Sollevik.Metaball
                 // been made hot, so each one is rebuilt without it.
                 FetchedGenerators.Clear();
                 FetchedObjectID.Clear();
-                // The same Radius is used as the extent for every shape type, and world position
-                // is used for the lookup.
-                Vector3 MAX = new Vector3(Radius, Radius, Radius);
+                // The extent is Radius, or as far as the shape reaches past it turned any way: the box
+                // of a box or diamond scaled with the object (the ellipse's falloff reaching past its
+                // box), the scaled icosahedron, and the cone's radii and length. World position is
+                // used for the lookup.
+                Vector3 box = Vector3.Scale(BoxSize, transform.localScale);
+                float reach = MetaObjectType switch
+                {
+                    MetaType.Box or MetaType.Diamond => box.magnitude,
+                    MetaType.Ellypse => box.magnitude * Mathf.Sqrt(Mathf.Max(0, InitialValue) / 0.33f),
+                    MetaType.Icosahedron => Radius * Mathf.Abs(transform.localScale.x),
+                    MetaType.Cone => Mathf.Max(SpecialValue_A, SpecialValue_B) + Mathf.Abs(SpecialValue_C) + Mathf.Max(0, InitialValue),
+                    _ => Radius,
+                };
+                Vector3 MAX = Vector3.one * Mathf.Max(Radius, reach);
                 generator.WorldPositionToGenerators(transform.position, MAX, MAX, FetchedGenerators);
 
                 for (int i = 0; i < FetchedGenerators.Count; i++)
@@ -219,7 +230,7 @@ namespace Sollevik.Metaball
         {
             for (int i = 0; i < FetchedGenerators.Count; i++)
             {
-                FetchedGenerators[i].RemoveMetaObject(this, FetchedObjectID[i], TargetDimension);
+                FetchedGenerators[i].RemoveMetaObject(this, FetchedObjectID[i], CurrentDimension);
                 // The chunk is looked up again so it is marked hot and gets re-meshed without this
                 // object.
                 generator.WorldPositionToGenerator(FetchedGenerators[i].transform.position);
@@ -296,37 +307,18 @@ namespace Sollevik.Metaball
             if (!generator)
                 generator = GetComponentInParent<MetaballGenerator>();
 
-            float checkCode = 0;
-
             Vector3 pos = generator.GetMetaPosition(this);
             Quaternion rotation = generator.GetMetaRotation(this);
 
-            // The checksum is a plain sum of values, so changes that cancel each other out go
-            // undetected. For example, x going up by 1 while y goes down by 1 leaves the sum
-            // unchanged. FinalMultiplier is weighted by 1000.
-            checkCode += (pos.x + pos.y + pos.z + InitialValue + Radius + FinalMultiplier * 1000 + (int)MetaObjectType + Height);
-            // Only rotation x, y and z are summed; w is not included.
-            checkCode += (BoxSize.x + BoxSize.y + BoxSize.z + RadialAxis.x + RadialAxis.y + RadialAxis.z + rotation.x + rotation.y + rotation.z);
-            checkCode += (TargetDimension + AxisMultiplier.x + AxisMultiplier.y + AxisMultiplier.z);
-            checkCode += SpecialValue_A;
-            checkCode += SpecialValue_B;
-            checkCode += SpecialValue_C;
-            checkCode += SpecialValue_D;
-            checkCode += SpecialValue_E;
-            checkCode += SpecialValue_F;
-            checkCode += SpecialValue_G;
-            checkCode += SpecialValue_H;
-            checkCode += SpecialValue_I;
-            checkCode += SpecialValue_J;
-            checkCode += SpecialValue_K;
-            checkCode += SpecialValue_L;
-            checkCode += SpecialValue_M;
-            checkCode += SpecialValue_N;
-            checkCode += SpecialValue_O;
-            checkCode += SpecialValue_P;
+            // Every value is folded into a hash in turn, so changes that would cancel out in a sum
+            // are still seen: x going up by 1 while y goes down by 1 changes the checksum.
+            int checkCode = HashCode.Combine(pos.x, pos.y, pos.z, InitialValue, Radius, FinalMultiplier, MetaObjectType, Height);
+            checkCode = HashCode.Combine(checkCode, BoxSize.x, BoxSize.y, BoxSize.z, RadialAxis.x, RadialAxis.y, RadialAxis.z, rotation);
+            checkCode = HashCode.Combine(checkCode, TargetDimension, AxisMultiplier.x, AxisMultiplier.y, AxisMultiplier.z, SpecialValue_A, SpecialValue_B, SpecialValue_C);
+            checkCode = HashCode.Combine(checkCode, SpecialValue_D, SpecialValue_E, SpecialValue_F, SpecialValue_G, SpecialValue_H, SpecialValue_I, SpecialValue_J);
+            checkCode = HashCode.Combine(checkCode, SpecialValue_K, SpecialValue_L, SpecialValue_M, SpecialValue_N, SpecialValue_O, SpecialValue_P);
 
-            // An exact float comparison is used, so any change in the sum at all triggers a
-            // refresh.
+            // Any change in the hash at all triggers a refresh.
             if (!checkCode.Equals(checksum))
             {
                 checksum = checkCode;
