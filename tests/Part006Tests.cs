@@ -266,6 +266,7 @@ public class Part006Tests : SceneTest
 
         // Superformula with m = 0 is a circle: both radii are r/2 = 1, so 1 - d² / 2; nothing past the radius.
         Assert.Equal(0.875f, Density(gen, c + new Vector3(0.5f, 0, 0)), 4);
+        Assert.Equal(1f, Density(gen, c), 4);
         Assert.Equal(0f, Density(gen, c + new Vector3(2.1f, 0, 0)), 4);
         // Square prism (4 edges): radius 1 across a side and sqrt 2 at the corners, rounded ends past |z| 0, cut
         // past |z| 1.
@@ -463,6 +464,11 @@ public class Part006Tests : SceneTest
         Assert.Equal(0, mesh.bounds.center.x, 1);
         Assert.Equal(2, mesh.bounds.center.y, 1);
         Near(0.707f * 5, mesh.bounds.size.x);
+        // One hull's own extract places each piece by its transform, in the hull's space.
+        var left = gen.GetChunk(-1, 0, 0).hullGenerators[0];
+        foreach (var piece in left.GetComponentsInChildren<VoxelPiece>())
+            piece.transform.localPosition = new Vector3(10, 0, 0);
+        Near(14, MetaGeneratorChunk.ExtractHull(left).bounds.max.x);
         var centred = gen.ExtractHull(0, true);
         Near(0, (centred.vertices.Aggregate(Vector3.zero, (s, p) => s + p) / centred.vertexCount).magnitude, 1e-4f);
     }

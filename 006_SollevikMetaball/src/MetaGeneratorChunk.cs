@@ -349,11 +349,12 @@ namespace Sollevik.Metaball
             for (int i = 0; i < meshes.Length; i++)
             {
                 combine[i].mesh = meshes[i].sharedMesh;
-                combine[i].transform = meshes[i].transform.worldToLocalMatrix;
+                combine[i].transform = hullgenerator.transform.worldToLocalMatrix * meshes[i].transform.localToWorldMatrix;
             }
 
-            // Merges all submeshes into one; each one is placed by its inverse world matrix.
-            mesh.CombineMeshes(combine, true, false);
+            // Merges all submeshes into one; each one is placed by its own transform in the hull's
+            // space.
+            mesh.CombineMeshes(combine, true, true);
 
             // Moves the vertices so their average sits at the origin. For example, vertices at
             // (0,0,0) and (2,0,0) become (-1,0,0) and (1,0,0).

@@ -216,8 +216,8 @@ namespace Sollevik.Metaball {
                 // Escape radius 1.5 stops the loop before pow overflows.
                 if (r > 1.5) break;
 
-                // A start point at the origin makes r zero and the acos argument not finite.
-                var theta = Fmath.acos(z.z / r);
+                // A point at the origin has r zero and stays there; its angle is taken as 0.
+                var theta = r > 0 ? Fmath.acos(z.z / r) : 0;
                 var phi = Fmath.atan2(z.y, z.x);
                 // dr accumulates the derivative used by the distance estimate.
                 dr = Fmath.pow(r, power - 1.0f) * power * dr + 1.0f;
@@ -229,8 +229,8 @@ namespace Sollevik.Metaball {
                 z = pos + zr * new Ffloat3(Fmath.sin(theta) * Fmath.cos(phi), Fmath.sin(phi) * Fmath.sin(theta), Fmath.cos(theta));
             }
 
-            // If the loop never runs r stays 0, and log of zero makes the result not finite.
-            return (0.5f + SpecialValue_E) * Fmath.log(r) * r / dr + SpecialValue_D;
+            // r * log(r) goes to 0 with r, so an r of 0 (the origin, or a loop that never runs) adds 0.
+            return (0.5f + SpecialValue_E) * (r > 0 ? Fmath.log(r) * r : 0) / dr + SpecialValue_D;
         }
 
         public float BubbleFractal(Ffloat3 p) {

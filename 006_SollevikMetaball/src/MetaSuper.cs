@@ -97,12 +97,12 @@ namespace Sollevik.Metaball {
                 return 0;
             }
 
-            // At the centre r is zero and z/r is not finite, so phi is NaN there.
             float r = Mathf.Sqrt(dist);
             // theta is the azimuth in the XY plane and goes to the first shape; phi is the polar
-            // angle from +Z.
+            // angle from +Z. At the centre r is zero and z/r is not finite, so phi is taken as 0
+            // there.
             float theta = Mathf.Atan2(y, x);
-            float phi = (float)System.Math.Acos(z / r);
+            float phi = r > 0 ? (float)System.Math.Acos(z / r) : 0;
 
             float f1 = superShape((theta + phiaddition), m1, n11, n21, n31, a1, b1) * Radius2 / 2 * r1Multiplier;
             float f2 = superShape((phi + thetaaddition), m2, n12, n22, n32, a2, b2) * Radius2 / 2 * r2Multiplier;
