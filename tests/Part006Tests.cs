@@ -39,6 +39,17 @@ public class Part006Tests : SceneTest
 
     static void Near(float expected, float actual, float tolerance = 0.1f) => Assert.InRange(actual, expected - tolerance, expected + tolerance);
 
+    /// <summary>A hull whose calculation waits a frame, as one does while its jobs run.</summary>
+    class SlowHull : BasicNativeVisualHull
+    {
+        public override bool IsIdle => true;
+        public override System.Collections.IEnumerator CalculateHullAsync() { yield return new YieldInstruction(); yield return null; }
+        public override void InitVisualHull() { }
+        public override void SetRegionsDirty(VoxelRegion region) { }
+        public override void CleanUp() { }
+        public override void CleanVisualisation() { }
+    }
+
     [Fact]
     public void StartGeneratesChunksForShapesInsideTheBoundary()
     {
@@ -46,7 +57,11 @@ public class Part006Tests : SceneTest
         // The sphere's box (radius 3 around x = -1) reaches cells -2..0 on x and -1..0 on y and z; only x -1..0,
         // y 0, z 0 lie inside the boundary.
         var sphere = Shape(gen, MetaType.Blob, new Vector3(-1, 1, 1), 3);
+        // A box scaled past its Radius reaches from x 1.5 across the border into chunk -1.
+        var box = Shape(gen, MetaType.Box, new Vector3(1.5f, 1, 1), 0.5f);
+        box.transform.localScale = new Vector3(2, 1, 1);
         Start(gen);
+        Assert.Equal(2, box.FetchedGenerators.Count);
 
         Assert.True(gen.Initialized);
         var root = gen.transform.Find("__CHUNKROOT");
@@ -75,6 +90,17 @@ public class Part006Tests : SceneTest
         gen._Generate();
         Engine.RunFrames(6);
         Assert.Equal(2, Chunks(gen).Length);
+        Assert.True(gen.ExtractHull(0).vertexCount > 0);
+
+        // Cleaned up while a hull's calculation waits a frame, the generator lets go of the shared lock, so
+        // the next loop meshes again.
+        new GameObject("slow").AddComponent<SlowHull>().transform.SetParent(gen.ChunkTemplate.transform, false);
+        gen.CleanUp();
+        gen._Generate();
+        Engine.RunFrames(1);
+        gen.CleanUp();
+        gen._Generate();
+        Engine.RunFrames(6);
         Assert.True(gen.ExtractHull(0).vertexCount > 0);
     }
 
@@ -107,6 +133,10 @@ public class Part006Tests : SceneTest
 
         Engine.RunFrames(6);
         Assert.Empty(log.Chunks);
+        // A diagonal move, x up by as much as y goes down, is seen too.
+        sphere.transform.position = new Vector3(0, 1, 2);
+        Engine.RunFrames(6);
+        Assert.NotEmpty(log.Chunks);
     }
 
     [Fact]
@@ -125,6 +155,10 @@ public class Part006Tests : SceneTest
         Near(0.707f * 2 * 2.5f, grown);
 
         sphere.SetDisabled();
+        Engine.RunFrames(6);
+        Assert.Equal(0, gen.ExtractHull(0).vertexCount);
+        // Moved while disabled, it stays out of the field.
+        sphere.transform.position = new Vector3(2, 2, 1.5f);
         Engine.RunFrames(6);
         Assert.Equal(0, gen.ExtractHull(0).vertexCount);
         sphere.SetEnabled();
@@ -232,6 +266,7 @@ public class Part006Tests : SceneTest
 
         // Superformula with m = 0 is a circle: both radii are r/2 = 1, so 1 - d² / 2; nothing past the radius.
         Assert.Equal(0.875f, Density(gen, c + new Vector3(0.5f, 0, 0)), 4);
+        Assert.Equal(1f, Density(gen, c), 4);
         Assert.Equal(0f, Density(gen, c + new Vector3(2.1f, 0, 0)), 4);
         // Square prism (4 edges): radius 1 across a side and sqrt 2 at the corners, rounded ends past |z| 0, cut
         // past |z| 1.
@@ -429,6 +464,11 @@ public class Part006Tests : SceneTest
         Assert.Equal(0, mesh.bounds.center.x, 1);
         Assert.Equal(2, mesh.bounds.center.y, 1);
         Near(0.707f * 5, mesh.bounds.size.x);
+        // One hull's own extract places each piece by its transform, in the hull's space.
+        var left = gen.GetChunk(-1, 0, 0).hullGenerators[0];
+        foreach (var piece in left.GetComponentsInChildren<VoxelPiece>())
+            piece.transform.localPosition = new Vector3(10, 0, 0);
+        Near(14, MetaGeneratorChunk.ExtractHull(left).bounds.max.x);
         var centred = gen.ExtractHull(0, true);
         Near(0, (centred.vertices.Aggregate(Vector3.zero, (s, p) => s + p) / centred.vertexCount).magnitude, 1e-4f);
     }
