@@ -82,6 +82,11 @@ public class Part003ItemsTests : SceneTest
 
         var preview = gem.AttachPreviewModel(target);
         Assert.Equal("GemPreview (placeholder)(Clone)", preview.ItemAttachment.name);
+        // A preview with no model is shown too, posed or not.
+        var previewOnly = IconItem();
+        previewOnly.Preview = gem.Preview;
+        Assert.True(previewOnly.AttachPreviewModel(target).ItemAttachment);
+        Assert.True(previewOnly.AttachPreviewModel(target, Vector3.zero, Quaternion.identity, Vector3.one, true).ItemAttachment);
 
         var icon = IconItem().AttachModel(target);
         Assert.Null(icon.filter);
@@ -314,7 +319,8 @@ public class Part003ItemsTests : SceneTest
         Input.mousePosition = camera.WorldToScreenPoint(new Vector3(0.5f, 0, 0));
         Engine.RunFrames(1);
         Assert.True(carrier.selection.activeSelf);
-        Assert.True(carrier.selection.GetComponentInChildren<ItemAttachment>());
+        // The preview is turned about Y, as the placed gem is.
+        Assert.Equal(30f, carrier.selection.GetComponentInChildren<ItemAttachment>().transform.localEulerAngles.y, 3);
         Assert.Empty(ship.ShipInfos);
 
         Input.SetMouseButton(0, true);
@@ -380,6 +386,14 @@ public class Part003ItemsTests : SceneTest
         hull.UpdateItemMesh(gem.itemName);
         Assert.Empty(Pieces());
         Assert.Single(hull.GetComponentsInChildren<ItemMeshCluster>());
+
+        // The mesh's own offset is turned and scaled with its attachment.
+        var turned = gem.AttachModel(hull.transform, Vector3.zero, Quaternion.Euler(0, 0, 90), Vector3.one * 2, false);
+        turned.filter.transform.localPosition = new Vector3(0, 1, 0);
+        hull.AddItem(gem.itemName, turned);
+        hull.UpdateItemMesh(gem.itemName);
+        var expected = turned.filter.transform.TransformPoint(turned.filter.sharedMesh.bounds.center);
+        Assert.Equal(expected.x, Assert.Single(Pieces()).sharedMesh.bounds.center.x, 3);
     }
 
     // ---- inventory ----
@@ -449,6 +463,22 @@ public class Part003ItemsTests : SceneTest
         Assert.Same(potion, inventory.GetSlot(1).ITEM);
         Assert.Same(gem, inventory.GetSlot(2).ITEM);
         Assert.False(inventory.GetSlot(0).ITEM.Validate);
+
+        // A drag from an empty slot keeps its content; a second drag while one is on moves nothing.
+        var empty = inventory.GetSlot(0).GetComponentInChildren<SlotContent>();
+        Drag(inventory.GetSlot(0), inventory.GetSlot(1));
+        Assert.True(empty);
+        inventory.GetSlot(2).NoDragging = false;
+        var held = inventory.GetSlot(2).GetComponentInChildren<SlotContent>();
+        var other = inventory.GetSlot(1).GetComponentInChildren<SlotContent>();
+        held.OnBeginDrag(Pointer());
+        other.OnBeginDrag(Pointer());
+        other.OnDrag(Pointer());
+        other.OnEndDrag(Pointer());
+        held.OnEndDrag(Pointer());
+        Engine.RunFrames(1);
+        Assert.Same(potion, inventory.GetSlot(1).ITEM);
+        Assert.Same(gem, inventory.GetSlot(2).ITEM);
     }
 
     class Panel : SlotBehaviour

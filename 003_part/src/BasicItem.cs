@@ -227,7 +227,7 @@ public class BasicItem : ScriptableObject
 
         if (Preview && target.gameObject.activeInHierarchy)
         {
-            GameObject holder = Instantiate(Preview, target.position, itemModel.transform.rotation);
+            GameObject holder = Instantiate(Preview, target.position, Preview.transform.rotation);
             holder.AddComponent<ItemAttachment>();
             holder.transform.SetParent(target, false);
 
@@ -259,7 +259,7 @@ public class BasicItem : ScriptableObject
 
         if (Preview && target.gameObject.activeInHierarchy)
         {
-            GameObject holder = Instantiate(Preview, target.position, itemModel.transform.rotation);
+            GameObject holder = Instantiate(Preview, target.position, Preview.transform.rotation);
             holder.AddComponent<ItemAttachment>();
             holder.transform.SetParent(target, false);
 

@@ -92,7 +92,7 @@ public class GemstoneCarrier : MonoBehaviour
             ItemAttachmentInfo preview = ItemSelector._ITEM.DownCast<Gemstone>().AttachPreviewModel(selection.transform);
             if (preview.ItemAttachment)
             {
-                preview.ItemAttachment.localRotation = Quaternion.Euler(0, 0, ItemSelector.DirectionGemstone);
+                preview.ItemAttachment.localRotation = Quaternion.Euler(0, ItemSelector.DirectionGemstone, 0);
             }
 
             if (Input.GetMouseButton(0))

@@ -58,9 +58,10 @@ public class ItemMeshGenerator : MonoBehaviour
             Mesh mesh = value.filter.sharedMesh;
             Transform trans = value.filter.transform;
 
-            // Position is the sum of both local positions: an attachment at (1,0,0) with a mesh at
-            // (0,0.5,0) gives (1,0.5,0). Parents above the attachment are not included.
-            Vector3 position = value.ItemAttachment.localPosition + trans.localPosition;
+            // Position is the mesh's local position, scaled and turned by the attachment, plus the
+            // attachment's: an unturned attachment at (1,0,0) with a mesh at (0,0.5,0) gives
+            // (1,0.5,0). Parents above the attachment are not included.
+            Vector3 position = value.ItemAttachment.localPosition + value.ItemAttachment.localRotation * Vector3.Scale(value.ItemAttachment.localScale, trans.localPosition);
             Quaternion rotation = value.ItemAttachment.localRotation * trans.localRotation;
             Vector3 scale = Vector3.Scale(value.ItemAttachment.localScale, trans.localScale);
 

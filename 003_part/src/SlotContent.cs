@@ -64,6 +64,10 @@ public class SlotContent : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
 
     public void OnDrag(PointerEventData eventData)
     {
+        // Only the content whose drag began acts on it.
+        if (ItemBeingDragged != this)
+            return;
+
         if (eventData.button == PointerEventData.InputButton.Right)
             return;
 
@@ -77,6 +81,9 @@ public class SlotContent : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
 
     public void OnEndDrag(PointerEventData eventData)
     {
+        if (ItemBeingDragged != this)
+            return;
+
         if (eventData.button == PointerEventData.InputButton.Right)
             return;
 
