@@ -170,6 +170,14 @@ public class Part003EventsTests : SceneTest
         Engine.RunFrames(120);
         Assert.Equal(new[] { "A", "abort" }, fired);
         Assert.False(seq.IsRunning);
+
+        // A second start begins the sequence anew; the abort stops it.
+        fired.Clear();
+        seq._Startsequence();
+        seq._Startsequence();
+        seq._Abortsequence();
+        Engine.RunFrames(120);
+        Assert.Equal(new[] { "A", "A", "abort" }, fired);
     }
 
     [Fact]

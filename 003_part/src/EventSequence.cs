@@ -18,9 +18,12 @@ public class EventSequence : MonoBehaviour
 
     public void _Startsequence()
     {
-        // Locked blocks starting; each unlocked call starts another coroutine and keeps only the
-        // newest reference.
-        if (Locked==false) runningSequence = StartCoroutine(sequence());
+        // Locked blocks starting; each unlocked call stops a running sequence and starts it anew.
+        if (Locked==false)
+        {
+            if (runningSequence != null) StopCoroutine(runningSequence);
+            runningSequence = StartCoroutine(sequence());
+        }
     }
     public void _PauseSequence()
     {
