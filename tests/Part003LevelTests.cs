@@ -80,6 +80,13 @@ public class Part003LevelTests : SceneTest
         level = Level();
         LevelScene.Generate(level, "mesa");
         Assert.Equal(first, Fingerprint(level));
+
+        // A wall that keeps few of its pieces still ends within its range.
+        level.Blend.BlendFactor = 0.2f;
+        LevelScene.Generate(level, "a");
+        var metaWall = level.MetaWall;
+        Assert.NotEmpty(metaWall.CreatedObjects);
+        Assert.All(metaWall.CreatedObjects, o => Assert.True(o.transform.position.x <= metaWall.transform.position.x + metaWall.RangeMax + metaWall.RangeMin / metaWall.DensityMin));
     }
 
     [Fact]
@@ -110,6 +117,14 @@ public class Part003LevelTests : SceneTest
     [Fact]
     public void TargetingPointsModifiersAndMetaballsAtTheSharedEngines()
     {
+        // With no engines object, nothing is retargeted and no engine is found.
+        var lone = new GameObject("Lone").AddComponent<IXRATORLevelEngines_Targeting>();
+        new GameObject("Carver").AddComponent<VoxelModifier_V2>().transform.SetParent(lone.transform);
+        lone.ApplyToChildren();
+        Assert.Null(lone.GetVoxelEngine());
+        lone.Target = Target.SolidMetaball;
+        Assert.Null(lone.GetMetaballGenerator());
+
         var level = Level();
         LevelScene.Generate(level, "mesa");
         var engines = level.Engines;

@@ -50,8 +50,7 @@ public class IXRATORLevelElement_MetaWall : IXRATORLevelElement, IProceduralLeve
             // along the wall.
             distance += proceduralLevelGenerator.GetRandomNumber(distanceMin, distanceMax);
 
-            // A skipped piece neither yields nor tests the end distance. The walk stops only on a
-            // kept piece or at the cap.
+            // A skipped piece does not yield, but it tests the end distance below as a kept one does.
             if (isblending && blendfactor < Random.value)
             {
 
@@ -95,13 +94,13 @@ public class IXRATORLevelElement_MetaWall : IXRATORLevelElement, IProceduralLeve
                 {
                     yield return new WaitForFixedUpdate();
                 }
+            }
 
-                // The end threshold is redrawn each time between RangeMin and RangeMax, so the
-                // wall length varies from check to check.
-                if (distance > proceduralLevelGenerator.GetRandomNumber(RangeMin, RangeMax))
-                {
-                    break;
-                }
+            // The end threshold is redrawn each time between RangeMin and RangeMax, so the
+            // wall length varies from check to check.
+            if (distance > proceduralLevelGenerator.GetRandomNumber(RangeMin, RangeMax))
+            {
+                break;
             }
 
 

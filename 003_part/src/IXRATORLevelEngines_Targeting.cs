@@ -66,6 +66,11 @@ public class IXRATORLevelEngines_Targeting : MonoBehaviour
 
     public void ApplyToChildren()
     {
+        if (IXRATORLevelEngines.Instance == null)
+        {
+            return;
+        }
+
         // True includes inactive children. Only voxel modifiers are handled here, and metaball
         // children are not.
         var voxelmodifierList = GetComponentsInChildren<VoxelModifier_V2>(true);
@@ -93,10 +98,16 @@ public class IXRATORLevelEngines_Targeting : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns null for any voxel target. Callers treat null as "no metaball engine".
+    /// Returns null for any voxel target, or when no engines object is present. Callers treat null
+    /// as "no metaball engine".
     /// </summary>
     public MetaballGenerator GetMetaballGenerator()
     {
+        if (IXRATORLevelEngines.Instance == null)
+        {
+            return null;
+        }
+
         switch (Target)
         {
             case IXRATORLevelEngine_Target.SolidMetaball: return IXRATORLevelEngines.Instance.MetaBallEngine_Solid;
@@ -107,10 +118,15 @@ public class IXRATORLevelEngines_Targeting : MonoBehaviour
         }
     }
     /// <summary>
-    /// Returns null for any metaball target.
+    /// Returns null for any metaball target, or when no engines object is present.
     /// </summary>
     public VoxelGeneratorMultiblock GetVoxelEngine()
     {
+        if (IXRATORLevelEngines.Instance == null)
+        {
+            return null;
+        }
+
         switch (Target)
         {
             case IXRATORLevelEngine_Target.SmallVoxel: return IXRATORLevelEngines.Instance.VoxelEngine_Small;
