@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sollevik.Core.Collections;
+using Unity.Collections;
 using Sollevik.Metaball;
 using Sollevik.Metaball.Visualisation;
 using UnityEngine;
@@ -17,7 +17,7 @@ public static class MetaballScene
     {
         public readonly SortedSet<string> Chunks = new SortedSet<string>();
         public override bool IsSave() => true;
-        public override void DefineSurface(VoxelPiece piece, FNativeList<Vector3> vertices, FNativeList<int> triangles, FNativeList<Vector3> normals, int slot)
+        public override void DefineSurface(VoxelPiece piece, NativeList<Vector3> vertices, NativeList<int> triangles, NativeList<Vector3> normals, int slot)
             => Chunks.Add(piece.GetComponentInParent<MetaGeneratorChunk>().name);
         public override void SetSlotDirty(int slot) { }
         public override void PrepareWorks() { }

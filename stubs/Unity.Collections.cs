@@ -1,6 +1,6 @@
 // Stand-in of Unity.Collections (and its LowLevel.Unsafe attributes), for building and running the project outside
-// Unity. NativeArray and NativeList are structs over shared managed storage: a copied struct sees the same data;
-// Dispose frees it.
+// Unity. NativeArray, NativeList and NativeMultiHashMap are structs over shared managed storage: a copied struct sees
+// the same data; Dispose frees it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,7 +57,7 @@ namespace Unity.Collections
     }
 
     /// <summary>A growable native list; like NativeArray, copies of the struct share one buffer.</summary>
-    public partial struct NativeList<T> : IDisposable where T : struct
+    public partial struct NativeList<T> : IDisposable, IEnumerable<T> where T : struct
     {
         sealed class Storage { public T[] items; public int length; }
         Storage storage;
@@ -66,6 +66,7 @@ namespace Unity.Collections
         {
             storage = new Storage { items = new T[Math.Max(1, initialCapacity)] };
         }
+        public NativeList(Allocator allocator) : this(1, allocator) { }
 
         T[] Items
         {
@@ -89,13 +90,77 @@ namespace Unity.Collections
             if (storage.length == Items.Length) Array.Resize(ref storage.items, storage.length * 2);
             storage.items[storage.length++] = value;
         }
+        public void AddRange(NativeArray<T> array)
+        {
+            foreach (T item in array) Add(item);
+        }
+        /// <summary>Sets the length; new items are default values whatever the options say.</summary>
+        public void Resize(int length, NativeArrayOptions options)
+        {
+            if (length > Items.Length) Array.Resize(ref storage.items, length);
+            if (length > storage.length) Array.Clear(storage.items, storage.length, length - storage.length);
+            storage.length = length;
+        }
         public void Clear() { _ = Items; storage.length = 0; }
+        /// <summary>A copy of the current items as a native array.</summary>
+        public static explicit operator NativeArray<T>(NativeList<T> list)
+        {
+            return new NativeArray<T>(list.Items.AsSpan(0, list.Length).ToArray(), Allocator.Temp);
+        }
+        public IEnumerator<T> GetEnumerator()
+        {
+            for (int i = 0; i < Length; i++) yield return Items[i];
+        }
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose()
         {
             if (!IsCreated) throw new ObjectDisposedException("The NativeList can not be Disposed because it was not allocated with a valid allocator.");
             storage.items = null;
             storage.length = 0;
         }
+    }
+    /// <summary>
+    /// A map that holds several values per key, walked with TryGetFirstValue and TryGetNextValue. Keys are compared
+    /// exactly.
+    /// </summary>
+    public struct NativeMultiHashMap<TKey, TValue> where TKey : struct, IEquatable<TKey> where TValue : struct
+    {
+        Dictionary<TKey, List<TValue>> store;
+
+        public NativeMultiHashMap(Allocator allocator)
+        {
+            store = new Dictionary<TKey, List<TValue>>();
+        }
+
+        public void Add(TKey key, TValue item)
+        {
+            if (!store.TryGetValue(key, out List<TValue> values))
+                store[key] = values = new List<TValue>();
+            values.Add(item);
+        }
+        public void Clear() => store.Clear();
+        public bool TryGetFirstValue(TKey key, out TValue item, out NativeMultiHashMapIterator<TKey> it)
+        {
+            it = new NativeMultiHashMapIterator<TKey> { key = key, NextEntryIndex = 0 };
+            return TryGetNextValue(out item, ref it);
+        }
+        public bool TryGetNextValue(out TValue item, ref NativeMultiHashMapIterator<TKey> it)
+        {
+            if (store.TryGetValue(it.key, out List<TValue> values) && it.NextEntryIndex < values.Count)
+            {
+                item = values[it.NextEntryIndex++];
+                return true;
+            }
+            item = default;
+            return false;
+        }
+    }
+
+    /// <summary>Where a walk over the values of one key in a NativeMultiHashMap stands.</summary>
+    public struct NativeMultiHashMapIterator<TKey>
+    {
+        internal TKey key;
+        internal int NextEntryIndex;
     }
 }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sollevik.Core.Collections;
+using Unity.Collections;
 using Sollevik.Metaball;
 using Sollevik.Metaball.Visualisation;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Sollevik.Core.Mathematics;
+using Unity.Mathematics;
 
 namespace Sollevik.Metaball {
     /// <summary>
@@ -66,7 +66,7 @@ namespace Sollevik.Metaball {
                     var h = Radius_1;
                     var r1 = Radius_2;
                     var r2 = ConeLength;
-                    d = sdCappedCone(new Ffloat3(Pos_X, Pos_Y, Pos_Z), new Ffloat3(0, 0, 0), new Ffloat3(0, 0, r2), h, r1);
+                    d = sdCappedCone(new float3(Pos_X, Pos_Y, Pos_Z), new float3(0, 0, 0), new float3(0, 0, r2), h, r1);
                     break;
             }
 
@@ -133,23 +133,23 @@ namespace Sollevik.Metaball {
         /// Signed distance to a cone segment from a to b with radius ra at a and rb at b; negative
         /// inside.
         /// </summary>
-        float sdCappedCone(Ffloat3 p, Ffloat3 a, Ffloat3 b, float ra, float rb) {
+        float sdCappedCone(float3 p, float3 a, float3 b, float ra, float rb) {
             float rba = rb - ra;
-            float baba = Fmath.dot(b - a, b - a);
-            float papa = Fmath.dot(p - a, p - a);
+            float baba = math.dot(b - a, b - a);
+            float papa = math.dot(p - a, p - a);
             // paba is the projection scaled so that 0 is at a and 1 at b.
-            float paba = Fmath.dot(p - a, b - a) / baba;
-            float x = Fmath.sqrt(papa - paba * paba * baba);
+            float paba = math.dot(p - a, b - a) / baba;
+            float x = math.sqrt(papa - paba * paba * baba);
             // Below the midpoint the cap at a is nearer, so its radius is used.
-            float cax = Fmath.max(0.0f, x - ((paba < 0.5f) ? ra : rb));
-            float cay = Fmath.abs(paba - 0.5f) - 0.5f;
+            float cax = math.max(0.0f, x - ((paba < 0.5f) ? ra : rb));
+            float cay = math.abs(paba - 0.5f) - 0.5f;
             float k2 = rba * rba + baba;
-            float f = Fmath.clamp((rba * (x - ra) + paba * baba) / k2, 0.0f, 1.0f);
+            float f = math.clamp((rba * (x - ra) + paba * baba) / k2, 0.0f, 1.0f);
             float cbx = x - ra - f * rba;
             float cby = paba - f;
             // Inside only when both the side and cap offsets are negative.
             float s = (cbx < 0.0f && cay < 0.0f) ? -1.0f : 1.0f;
-            return s * Fmath.sqrt(Fmath.min(cax * cax + cay * cay * baba, cbx * cbx + cby * cby * baba));
+            return s * math.sqrt(math.min(cax * cax + cay * cay * baba, cbx * cbx + cby * cby * baba));
         }
     }
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Sollevik.Core.Mathematics;
+using Unity.Mathematics;
 
 namespace Sollevik.Metaball {
     /// <summary>
@@ -68,11 +68,11 @@ namespace Sollevik.Metaball {
                     // With SpecialValue_A of 5, ico is about 1.618; the plane normal is its
                     // normalised direction.
                     var ico = (Mathf.Sqrt(SpecialValue_A) * 0.5f) + 0.5f;
-                    var c = (Ffloat3)new Vector3(ico, 1 / ico, 0).normalized;
+                    var c = (float3)new Vector3(ico, 1 / ico, 0).normalized;
                     var ret = 0.0f;
                     // sabs folds the point into the positive octant with rounding controlled by
                     // SpecialValue_E.
-                    var p = new Ffloat3(sabs(Pos_X), sabs(Pos_Y), sabs(Pos_Z));
+                    var p = new float3(sabs(Pos_X), sabs(Pos_Y), sabs(Pos_Z));
 
                     // smax against planes keeps the hull smooth when SpecialValue_E is above zero.
                     ret = smax(ret, Vector3.Dot(p, c));
@@ -89,9 +89,9 @@ namespace Sollevik.Metaball {
                 }
                 case PlatonicType.Dodecahedron: {
                     var ico = (Mathf.Sqrt(SpecialValue_A) * 0.5f) + 0.5f;
-                    var c = Fmath.normalize(new Ffloat3(ico, 1, 0));
+                    var c = math.normalize(new float3(ico, 1, 0));
                     var ret = 0.0f;
-                    var p = new Ffloat3(sabs(Pos_X), sabs(Pos_Y), sabs(Pos_Z));
+                    var p = new float3(sabs(Pos_X), sabs(Pos_Y), sabs(Pos_Z));
 
                     ret = smax(ret, Vector3.Dot(p, c));
                     ret = smax(ret, Vector3.Dot(p, c.yzx));
@@ -100,35 +100,35 @@ namespace Sollevik.Metaball {
                     break;
                 }
                 case PlatonicType.Tetrahedron: {
-                    var p = new Ffloat3(Pos_X, Pos_Y, Pos_Z);
+                    var p = new float3(Pos_X, Pos_Y, Pos_Z);
                     // Tetrahedron size comes only from Radius; the unit offset is fixed.
-                    var ret = (Fmath.max(Fmath.abs(p.x + p.y) - p.z, Fmath.abs(p.x - p.y) + p.z) - 1) / Fmath.sqrt(3);
+                    var ret = (math.max(math.abs(p.x + p.y) - p.z, math.abs(p.x - p.y) + p.z) - 1) / math.sqrt(3);
                     d = ret - Radius;
                     break;
                 }
                 case PlatonicType.Fraktal: {
                     // Radius of 0 makes the scale infinite.
-                    var p = new Ffloat3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
+                    var p = new float3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
 
-                    var paras = new Ffloat2(SpecialValue_A, SpecialValue_B);
-                    var n = new Ffloat3(0.707f, 0.707f, 0.0f);
+                    var paras = new float2(SpecialValue_A, SpecialValue_B);
+                    var n = new float3(0.707f, 0.707f, 0.0f);
                     var rotfloat1 = rotate(paras.x);
                     var rotfloat2 = rotate(paras.y);
                     // SpecialValue_C sets the iteration count; 0 or below gives the length of the
                     // scaled point.
                     for (float i = 0.0f; i < SpecialValue_C; i++) {
-                        p.xz = Fmath.mul(p.xz, rotfloat1);
-                        p.xy = Fmath.mul(p.xy, rotfloat2);
+                        p.xz = math.mul(p.xz, rotfloat1);
+                        p.xy = math.mul(p.xy, rotfloat2);
 
                         // Each step mirrors p across a plane through the origin when it lies on
                         // the negative side, then cycles the normal.
-                        p -= smin(0, Fmath.dot(p, n)) * n * 2;
+                        p -= smin(0, math.dot(p, n)) * n * 2;
                         n = n.zxx;
 
-                        p -= smin(0, Fmath.dot(p, n)) * n * 2;
+                        p -= smin(0, math.dot(p, n)) * n * 2;
                         n = n.zxz;
 
-                        p -= smin(0, Fmath.dot(p, n)) * n * 2;
+                        p -= smin(0, math.dot(p, n)) * n * 2;
                         n = n.xxy;
 
                         // Scaling by 1.5 and shifting each iteration builds the self-similar
@@ -137,21 +137,21 @@ namespace Sollevik.Metaball {
                         p += -0.25f;
                     }
 
-                    d = Fmath.length(p) + SpecialValue_D;
+                    d = math.length(p) + SpecialValue_D;
                     break;
                 }
                 case PlatonicType.MandelBulb: {
-                    var p = new Ffloat3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
+                    var p = new float3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
                     d = MandelBulb(p);
                     break;
                 }
                 case PlatonicType.MandelBox: {
-                    var p = new Ffloat3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
+                    var p = new float3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
                     d = MandelBox(p);
                     break;
                 }
                 case PlatonicType.Bubble: {
-                    var p = new Ffloat3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
+                    var p = new float3(Pos_X, Pos_Y, Pos_Z) * (1f / Radius);
                     d = BubbleFractal(p);
                     break;
                 }
@@ -172,84 +172,84 @@ namespace Sollevik.Metaball {
             return (a + b + sabs(a - b)) * 0.5f;
         }
 
-        Ffloat2x2 rotate(float a) {
-            var c = Fmath.cos(a);
-            var s = Fmath.sin(a);
-            return new Ffloat2x2(c, -s, s, c);
+        float2x2 rotate(float a) {
+            var c = math.cos(a);
+            var s = math.sin(a);
+            return new float2x2(c, -s, s, c);
         }
 
-        public float MandelBox(Ffloat3 pos) {
+        public float MandelBox(float3 pos) {
             var minRadius = 0.25f;
             var fixedRadius = SpecialValue_A;
             var scale = SpecialValue_B;
 
             // The minimum radius is clamped above zero so the fold divide never hits zero.
-            var mrr = Fmath.clamp(minRadius, 0.000000001f, 1.0f);
+            var mrr = math.clamp(minRadius, 0.000000001f, 1.0f);
 
-            var sss = new Ffloat4(fixedRadius, fixedRadius, fixedRadius, Fmath.abs(fixedRadius)) / mrr;
-            var aaa = Fmath.abs(fixedRadius - 1);
+            var sss = new float4(fixedRadius, fixedRadius, fixedRadius, math.abs(fixedRadius)) / mrr;
+            var aaa = math.abs(fixedRadius - 1);
             // With fixedRadius of 2, c is 2^-9, about 0.00195.
-            var c = Fmath.pow(Fmath.abs(fixedRadius), -9);
+            var c = math.pow(math.abs(fixedRadius), -9);
 
-            var p = new Ffloat4(pos * scale, 1);
+            var p = new float4(pos * scale, 1);
             var p0 = p;
 
             for (var i = 0; i < SpecialValue_C; i++) {
                 // Box fold reflects each axis back into the range -1 to 1.
-                p.xyz = Fmath.clamp(p.xyz, -1, 1) * 2 - p.xyz;
-                var r2 = Fmath.dot(p.xyz, p.xyz);
+                p.xyz = math.clamp(p.xyz, -1, 1) * 2 - p.xyz;
+                var r2 = math.dot(p.xyz, p.xyz);
                 // Sphere fold; p.w tracks the running scale for the distance estimate.
-                p *= Fmath.clamp(Fmath.max(mrr / r2, mrr), 0.0f, 1.0f);
+                p *= math.clamp(math.max(mrr / r2, mrr), 0.0f, 1.0f);
                 p = p * sss + p0;
             }
-            return ((Fmath.length(p.xyz) - aaa) / p.w - c) + SpecialValue_D;
+            return ((math.length(p.xyz) - aaa) / p.w - c) + SpecialValue_D;
         }
 
-        public float MandelBulb(Ffloat3 pos) {
-            Ffloat3 z = pos;
+        public float MandelBulb(float3 pos) {
+            float3 z = pos;
             var dr = 1.0f;
             var r = 0.0f;
             var power = SpecialValue_A;
 
             for (var i = 0; i < SpecialValue_C; i++) {
-                r = Fmath.length(z);
+                r = math.length(z);
                 // Escape radius 1.5 stops the loop before pow overflows.
                 if (r > 1.5) break;
 
                 // A point at the origin has r zero and stays there; its angle is taken as 0.
-                var theta = r > 0 ? Fmath.acos(z.z / r) : 0;
-                var phi = Fmath.atan2(z.y, z.x);
+                var theta = r > 0 ? math.acos(z.z / r) : 0;
+                var phi = math.atan2(z.y, z.x);
                 // dr accumulates the derivative used by the distance estimate.
-                dr = Fmath.pow(r, power - 1.0f) * power * dr + 1.0f;
+                dr = math.pow(r, power - 1.0f) * power * dr + 1.0f;
 
-                var zr = Fmath.pow(r, power);
+                var zr = math.pow(r, power);
                 theta = theta * power;
                 phi = phi * power;
 
-                z = pos + zr * new Ffloat3(Fmath.sin(theta) * Fmath.cos(phi), Fmath.sin(phi) * Fmath.sin(theta), Fmath.cos(theta));
+                z = pos + zr * new float3(math.sin(theta) * math.cos(phi), math.sin(phi) * math.sin(theta), math.cos(theta));
             }
 
             // r * log(r) goes to 0 with r, so an r of 0 (the origin, or a loop that never runs) adds 0.
-            return (0.5f + SpecialValue_E) * (r > 0 ? Fmath.log(r) * r : 0) / dr + SpecialValue_D;
+            return (0.5f + SpecialValue_E) * (r > 0 ? math.log(r) * r : 0) / dr + SpecialValue_D;
         }
 
-        public float BubbleFractal(Ffloat3 p) {
+        public float BubbleFractal(float3 p) {
             p *= SpecialValue_A;
 
             float k = 1;
 
             for (int i = 0; i < SpecialValue_C; i++) {
                 // Wraps p into the range -1 to 1 each iteration, repeating the pattern.
-                p = -1f + 2f * Fmath.frac(0.5f * p + SpecialValue_B);
+                p = -1f + 2f * math.frac(0.5f * p + SpecialValue_B);
 
-                float r = Fmath.dot(p, p);
+                float r = math.dot(p, p);
 
                 // r of zero makes factor infinite; k tracks the total scale for the final divide.
                 var factor = SpecialValue_E / r;
                 p *= factor;
                 k *= factor;
             }
-            return 0.25f * Fmath.abs(p.y) / k + SpecialValue_D;
+            return 0.25f * math.abs(p.y) / k + SpecialValue_D;
         }
     }
 }

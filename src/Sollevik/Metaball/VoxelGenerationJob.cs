@@ -1,4 +1,3 @@
-using Sollevik.Core.Mathematics;
 using Sollevik.Metaball.Internal;
 using Sollevik.VoxelGen;
 using Unity.Burst;
@@ -81,9 +80,9 @@ namespace Sollevik.Metaball
         [NativeDisableParallelForRestriction]
         public NativeVoxelTree data;
 
-        public Fint3 positionoffset_Inner;
-        public Ffloat3 positionoffset;
-        public Ffloat3 engineoffset;
+        public int3 positionoffset_Inner;
+        public float3 positionoffset;
+        public float3 engineoffset;
         public float voxelSize;
         public float cellSize;
         public int MaxBlocks;

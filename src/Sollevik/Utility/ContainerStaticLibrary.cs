@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sollevik.Core.Collections;
 using Unity.Collections;
 using UnityEngine;
 
@@ -37,34 +36,34 @@ namespace Sollevik.Utility
             return Get("float" + size, coreIndex, () => new NativeArray<float>(size, Allocator.Persistent));
         }
 
-        public static FNativeList<Vector3> GetVector3FNativeList(string name, int coreIndex)
+        public static NativeList<Vector3> GetVector3NativeList(string name, int coreIndex)
         {
-            return Get(name, coreIndex, () => new FNativeList<Vector3>(Allocator.Persistent));
+            return Get(name, coreIndex, () => new NativeList<Vector3>(Allocator.Persistent));
         }
 
-        public static FNativeList<Vector2> GetVector2FNativeList(string name, int coreIndex)
+        public static NativeList<Vector2> GetVector2NativeList(string name, int coreIndex)
         {
-            return Get(name, coreIndex, () => new FNativeList<Vector2>(Allocator.Persistent));
+            return Get(name, coreIndex, () => new NativeList<Vector2>(Allocator.Persistent));
         }
 
-        public static FNativeList<Vector4> GetVector4FNativeList(string name, int coreIndex)
+        public static NativeList<Vector4> GetVector4NativeList(string name, int coreIndex)
         {
-            return Get(name, coreIndex, () => new FNativeList<Vector4>(Allocator.Persistent));
+            return Get(name, coreIndex, () => new NativeList<Vector4>(Allocator.Persistent));
         }
 
-        public static FNativeList<int> GetIntFNativeList(string name, int coreIndex)
+        public static NativeList<int> GetIntNativeList(string name, int coreIndex)
         {
-            return Get(name, coreIndex, () => new FNativeList<int>(Allocator.Persistent));
+            return Get(name, coreIndex, () => new NativeList<int>(Allocator.Persistent));
         }
 
-        public static FNativeList<Color> GetColorNativeList(string name, int coreIndex)
+        public static NativeList<Color> GetColorNativeList(string name, int coreIndex)
         {
-            return Get(name, coreIndex, () => new FNativeList<Color>(Allocator.Persistent));
+            return Get(name, coreIndex, () => new NativeList<Color>(Allocator.Persistent));
         }
 
-        public static FNativeMultiHashMap<Vector3, VertexEntry> GetFNativeVector3VertexEntryDict(string name, int coreIndex)
+        public static NativeMultiHashMap<Vector3, VertexEntry> GetNativeVector3VertexEntryDict(string name, int coreIndex)
         {
-            return Get(name, coreIndex, () => new FNativeMultiHashMap<Vector3, VertexEntry>(Allocator.Persistent));
+            return Get(name, coreIndex, () => new NativeMultiHashMap<Vector3, VertexEntry>(Allocator.Persistent));
         }
     }
 }

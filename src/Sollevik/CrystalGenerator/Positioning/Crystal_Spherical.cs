@@ -1,4 +1,4 @@
-using Sollevik.Core.Collections;
+using Unity.Collections;
 using Sollevik.Core.Math;
 using UnityEngine;
 using Unity.Mathematics;

@@ -1,7 +1,7 @@
 using Unity.Collections;
 using UnityEngine;
 using static Sollevik.Metaball.Internal.MetaballExtensions;
-using static Sollevik.Core.Mathematics.Fmath;
+using static Unity.Mathematics.math;
 
 namespace Sollevik.Metaball.Internal
 {

@@ -4,7 +4,7 @@ using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
 using UnityEngine;
 
-using static Sollevik.Core.Mathematics.Fmath;
+using static Unity.Mathematics.math;
 using static Sollevik.Metaball.Internal.MetaballExtensions;
 
 namespace Sollevik.Metaball.Internal

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Sollevik.Core.Collections;
+using Unity.Collections;
 using UnityEngine;
 
 namespace Sollevik.Metaball.Visualisation
@@ -11,7 +11,7 @@ namespace Sollevik.Metaball.Visualisation
     public abstract class BasicSurfaceModifier : MonoBehaviour
     {
         public abstract bool IsSave();
-        public abstract void DefineSurface(VoxelPiece piece, FNativeList<Vector3> vertices, FNativeList<int> triangles, FNativeList<Vector3> normals, int slot);
+        public abstract void DefineSurface(VoxelPiece piece, NativeList<Vector3> vertices, NativeList<int> triangles, NativeList<Vector3> normals, int slot);
         public abstract void SetSlotDirty(int slot);
         public abstract void PrepareWorks();
         public abstract void CompleteWorks();

@@ -36,9 +36,9 @@ namespace Sollevik.Metaball.Visualisation
         [Unity.Collections.NativeDisableParallelForRestriction]
         public Sollevik.Metaball.Internal.NativeVoxelTree texturedata_layer12;
 
-        public Sollevik.Core.Mathematics.Fint3 positionoffset_Inner;
-        public Sollevik.Core.Mathematics.Ffloat3 positionoffset;
-        public Sollevik.Core.Mathematics.Ffloat3 engineoffset;
+        public Unity.Mathematics.int3 positionoffset_Inner;
+        public Unity.Mathematics.float3 positionoffset;
+        public Unity.Mathematics.float3 engineoffset;
         public float voxelSize;
         public float cellSize;
         public float Surface;
@@ -54,26 +54,26 @@ namespace Sollevik.Metaball.Visualisation
 
         // Output
 
-        public Core.Collections.FNativeList<Vector3> verticeArray;
-        public Core.Collections.FNativeList<int> triangleArray;
-        public Core.Collections.FNativeList<Vector2> uvArray;
+        public Unity.Collections.NativeList<Vector3> verticeArray;
+        public Unity.Collections.NativeList<int> triangleArray;
+        public Unity.Collections.NativeList<Vector2> uvArray;
 
-        public Core.Collections.FNativeList<Vector4> uv3Array;
-        public Core.Collections.FNativeList<Vector4> uv4Array;
-        public Core.Collections.FNativeList<Vector4> uv5Array;
-        public Core.Collections.FNativeList<Vector4> uv6Array;
+        public Unity.Collections.NativeList<Vector4> uv3Array;
+        public Unity.Collections.NativeList<Vector4> uv4Array;
+        public Unity.Collections.NativeList<Vector4> uv5Array;
+        public Unity.Collections.NativeList<Vector4> uv6Array;
 
 
-        public Core.Collections.FNativeList<Vector3> normalArray;
-        public Core.Collections.FNativeList<Vector4> tangentsArray;
-        public Core.Collections.FNativeList<Vector3> tan1;
-        public Core.Collections.FNativeList<Vector3> tan2;
-        public Core.Collections.FNativeList<Color> colorArray;
+        public Unity.Collections.NativeList<Vector3> normalArray;
+        public Unity.Collections.NativeList<Vector4> tangentsArray;
+        public Unity.Collections.NativeList<Vector3> tan1;
+        public Unity.Collections.NativeList<Vector3> tan2;
+        public Unity.Collections.NativeList<Color> colorArray;
 
-        public Core.Collections.FNativeMultiHashMap<Vector3, Sollevik.Utility.VertexEntry> normalrecalculationDictionary;
-        public Core.Collections.FNativeList<Vector3> normalrecalculationDictionaryKeys;
+        public Unity.Collections.NativeMultiHashMap<Vector3, Sollevik.Utility.VertexEntry> normalrecalculationDictionary;
+        public Unity.Collections.NativeList<Vector3> normalrecalculationDictionaryKeys;
 
-        public Core.Collections.FNativeList<Vector3> triNormals;
+        public Unity.Collections.NativeList<Vector3> triNormals;
 
         [Unity.Collections.LowLevel.Unsafe.NativeDisableContainerSafetyRestriction]
         public Unity.Collections.NativeArray<float> UniformGrid;
@@ -93,24 +93,24 @@ namespace Sollevik.Metaball.Visualisation
 
             MaxBlocks = maxblockscount;
 
-            verticeArray = Sollevik.Utility.ContainerStaticLibrary.GetVector3FNativeList("VertexList", coreIndex);
-            triangleArray = Sollevik.Utility.ContainerStaticLibrary.GetIntFNativeList("IndexList", coreIndex);
-            uvArray = Sollevik.Utility.ContainerStaticLibrary.GetVector2FNativeList("UVList", coreIndex);
+            verticeArray = Sollevik.Utility.ContainerStaticLibrary.GetVector3NativeList("VertexList", coreIndex);
+            triangleArray = Sollevik.Utility.ContainerStaticLibrary.GetIntNativeList("IndexList", coreIndex);
+            uvArray = Sollevik.Utility.ContainerStaticLibrary.GetVector2NativeList("UVList", coreIndex);
 
-            uv3Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4FNativeList("UV3List", coreIndex);
-            uv4Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4FNativeList("UV4List", coreIndex);
-            uv5Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4FNativeList("UV5List", coreIndex);
-            uv6Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4FNativeList("UV6List", coreIndex);
+            uv3Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4NativeList("UV3List", coreIndex);
+            uv4Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4NativeList("UV4List", coreIndex);
+            uv5Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4NativeList("UV5List", coreIndex);
+            uv6Array = Sollevik.Utility.ContainerStaticLibrary.GetVector4NativeList("UV6List", coreIndex);
 
-            normalArray = Sollevik.Utility.ContainerStaticLibrary.GetVector3FNativeList("NormalList", coreIndex);
-            tangentsArray = Sollevik.Utility.ContainerStaticLibrary.GetVector4FNativeList("TangentList", coreIndex);
-            tan1 = Sollevik.Utility.ContainerStaticLibrary.GetVector3FNativeList("Tangent1", coreIndex);
-            tan2 = Sollevik.Utility.ContainerStaticLibrary.GetVector3FNativeList("Tangent2", coreIndex);
+            normalArray = Sollevik.Utility.ContainerStaticLibrary.GetVector3NativeList("NormalList", coreIndex);
+            tangentsArray = Sollevik.Utility.ContainerStaticLibrary.GetVector4NativeList("TangentList", coreIndex);
+            tan1 = Sollevik.Utility.ContainerStaticLibrary.GetVector3NativeList("Tangent1", coreIndex);
+            tan2 = Sollevik.Utility.ContainerStaticLibrary.GetVector3NativeList("Tangent2", coreIndex);
 
 
-            normalrecalculationDictionary = Sollevik.Utility.ContainerStaticLibrary.GetFNativeVector3VertexEntryDict("RecalcNormal", coreIndex);
-            normalrecalculationDictionaryKeys = Sollevik.Utility.ContainerStaticLibrary.GetVector3FNativeList("RecalcNormalKeys", coreIndex);
-            triNormals = Sollevik.Utility.ContainerStaticLibrary.GetVector3FNativeList("TriNormalList", coreIndex);
+            normalrecalculationDictionary = Sollevik.Utility.ContainerStaticLibrary.GetNativeVector3VertexEntryDict("RecalcNormal", coreIndex);
+            normalrecalculationDictionaryKeys = Sollevik.Utility.ContainerStaticLibrary.GetVector3NativeList("RecalcNormalKeys", coreIndex);
+            triNormals = Sollevik.Utility.ContainerStaticLibrary.GetVector3NativeList("TriNormalList", coreIndex);
             colorArray = Sollevik.Utility.ContainerStaticLibrary.GetColorNativeList("ColorList", coreIndex);
 
         }
@@ -140,10 +140,10 @@ namespace Sollevik.Metaball.Visualisation
             return UniformGrid[localindex];
         }
 
-        private void VoxelValueWithGradient(Core.Mathematics.Fint3 i, int index, out float voxelID, out Core.Mathematics.Ffloat3 gradientID)
+        private void VoxelValueWithGradient(Unity.Mathematics.int3 i, int index, out float voxelID, out Unity.Mathematics.float3 gradientID)
         {
-            var ip1 = i - Core.Mathematics.Fint3.one;
-            var im1 = i + Core.Mathematics.Fint3.one;
+            var ip1 = i - Unity.Mathematics.int3.one;
+            var im1 = i + Unity.Mathematics.int3.one;
 
 
             float voxelid = VoxelValueFromUniformGrid(i.x, i.y, i.z);
@@ -159,45 +159,45 @@ namespace Sollevik.Metaball.Visualisation
             // This is a central difference: each component is the value one step up minus the
             // value one step down on that axis, so it points toward increasing values. ip1 is i -
             // 1 and im1 is i + 1.
-            gradientID = new Core.Mathematics.Ffloat3(voxelidsim1 - voxelidspip1, voxelidsjm1 - voxelidspjp1, voxelidskm1 - voxelidspkp1);
+            gradientID = new Unity.Mathematics.float3(voxelidsim1 - voxelidspip1, voxelidsjm1 - voxelidspjp1, voxelidskm1 - voxelidspkp1);
         }
         /// <summary>
         /// The corner order here must match the corner numbering of the MarchingCubes_Data tables,
         /// because Cube[a] and CubeNormals[a] are read with indices taken from those tables.
         /// </summary>
-        private void FillCube(int x, int y, int z, ref VoxelCorner<float> Cube, ref VoxelCorner<Core.Mathematics.Ffloat3> CubeNormals)
+        private void FillCube(int x, int y, int z, ref VoxelCorner<float> Cube, ref VoxelCorner<Unity.Mathematics.float3> CubeNormals)
         {
             float voxel;
-            Core.Mathematics.Ffloat3 normal;
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x, y, z), 0, out voxel, out normal);
+            Unity.Mathematics.float3 normal;
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x, y, z), 0, out voxel, out normal);
             Cube.Corner1 = voxel;
             CubeNormals.Corner1 = normal;
 
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x + 1, y, z), 1, out voxel, out normal);
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x + 1, y, z), 1, out voxel, out normal);
             Cube.Corner2 = voxel;
             CubeNormals.Corner2 = normal;
 
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x + 1, y + 1, z), 2, out voxel, out normal);
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x + 1, y + 1, z), 2, out voxel, out normal);
             Cube.Corner3 = voxel;
             CubeNormals.Corner3 = normal;
 
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x, y + 1, z), 3, out voxel, out normal);
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x, y + 1, z), 3, out voxel, out normal);
             Cube.Corner4 = voxel;
             CubeNormals.Corner4 = normal;
 
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x, y, z + 1), 4, out voxel, out normal);
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x, y, z + 1), 4, out voxel, out normal);
             Cube.Corner5 = voxel;
             CubeNormals.Corner5 = normal;
 
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x + 1, y, z + 1), 5, out voxel, out normal);
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x + 1, y, z + 1), 5, out voxel, out normal);
             Cube.Corner6 = voxel;
             CubeNormals.Corner6 = normal;
 
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x + 1, y + 1, z + 1), 6, out voxel, out normal);
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x + 1, y + 1, z + 1), 6, out voxel, out normal);
             Cube.Corner7 = voxel;
             CubeNormals.Corner7 = normal;
 
-            VoxelValueWithGradient(new Core.Mathematics.Fint3(x, y + 1, z + 1), 7, out voxel, out normal);
+            VoxelValueWithGradient(new Unity.Mathematics.int3(x, y + 1, z + 1), 7, out voxel, out normal);
             Cube.Corner8 = voxel;
             CubeNormals.Corner8 = normal;
         }
@@ -239,9 +239,9 @@ namespace Sollevik.Metaball.Visualisation
 
             // Generate Uniform Grid
             VoxelCorner<float> Cube = new VoxelCorner<float>();
-            VoxelCorner<Core.Mathematics.Ffloat3> CubeNormals = new VoxelCorner<Core.Mathematics.Ffloat3>();
-            VertexList<Core.Mathematics.Ffloat3> cubeEdgeVertices = new VertexList<Core.Mathematics.Ffloat3>();
-            VertexList<Core.Mathematics.Ffloat3> cubeEdgeNormals = new VertexList<Core.Mathematics.Ffloat3>();
+            VoxelCorner<Unity.Mathematics.float3> CubeNormals = new VoxelCorner<Unity.Mathematics.float3>();
+            VertexList<Unity.Mathematics.float3> cubeEdgeVertices = new VertexList<Unity.Mathematics.float3>();
+            VertexList<Unity.Mathematics.float3> cubeEdgeNormals = new VertexList<Unity.Mathematics.float3>();
 
             int index2 = 0;
 
@@ -301,7 +301,7 @@ namespace Sollevik.Metaball.Visualisation
                                     int piid = a * 3;
                                     int pjid = edgeconnectionEdge * 3;
 
-                                    Core.Mathematics.Ffloat3 point;
+                                    Unity.Mathematics.float3 point;
                                     point.x = x + (MarchingCubes_Data.ReadOnlyVertexOffset[piid + 0] + u * MarchingCubes_Data.ReadOnlyEdgeDirection[pjid + 0]);
                                     point.y = y + (MarchingCubes_Data.ReadOnlyVertexOffset[piid + 1] + u * MarchingCubes_Data.ReadOnlyEdgeDirection[pjid + 1]);
                                     point.z = z + (MarchingCubes_Data.ReadOnlyVertexOffset[piid + 2] + u * MarchingCubes_Data.ReadOnlyEdgeDirection[pjid + 2]);
@@ -317,7 +317,7 @@ namespace Sollevik.Metaball.Visualisation
                                     // The gradient is negated so the normal points toward lower
                                     // values, the side on which CalculateCubeIndex sets a bit. It
                                     // is interpolated with the same fraction u as the position.
-                                    cubeEdgeNormals[edgeconnectionEdge] = -Core.Mathematics.Fmath.lerp(a_normal, b_normal, u);
+                                    cubeEdgeNormals[edgeconnectionEdge] = -Unity.Mathematics.math.lerp(a_normal, b_normal, u);
                                 }
                             }
                             // The triangle table holds 16 entries per cube case: up to five
@@ -339,7 +339,7 @@ namespace Sollevik.Metaball.Visualisation
                                 ix = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[int16choord + edgeconnectionEdge + 1];
                                 iy = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[int16choord + edgeconnectionEdge + 2];
 
-                                Core.Mathematics.Ffloat3 pos0, pos1, pos2;
+                                Unity.Mathematics.float3 pos0, pos1, pos2;
                                 pos0 = (cubeEdgeVertices[edgeconnectionIndex] * voxelSize) + positionoffset;
                                 pos1 = (cubeEdgeVertices[ix] * voxelSize) + positionoffset;
                                 pos2 = (cubeEdgeVertices[iy] * voxelSize) + positionoffset;
@@ -567,7 +567,7 @@ namespace Sollevik.Metaball.Visualisation
                 pos = verticeArray[a1];
                 keypos1 = pos;
                 var vertEntry = new Sollevik.Utility.VertexEntry();
-                Core.Collections.FNativeMultiHashMapIterator<Vector3> iter;
+                Unity.Collections.NativeMultiHashMapIterator<Vector3> iter;
                 // Entries are keyed by exact position, so all copies of a vertex from different
                 // triangles share one bucket. A key goes into the keys list only on its first
                 // entry, so each position is visited once below.
@@ -597,8 +597,8 @@ namespace Sollevik.Metaball.Visualisation
             }
 
             //Recalculate and interpolate normals
-            Core.Collections.FNativeMultiHashMapIterator<Vector3> iterator;
-            Core.Collections.FNativeMultiHashMapIterator<Vector3> iterator2;
+            Unity.Collections.NativeMultiHashMapIterator<Vector3> iterator;
+            Unity.Collections.NativeMultiHashMapIterator<Vector3> iterator2;
 
             Sollevik.Utility.VertexEntry key, value;
             // For every entry at a position, this sums the normals of all triangles there that
@@ -704,19 +704,19 @@ namespace Sollevik.Metaball.Visualisation
             // Bit n - 1 is set when corner n is at or below surface. For example, if only corners
             // 1 and 2 are at or below, the result is 3.
             return (byte)(
-                Core.Mathematics.Fmath.select(0, 1, (voxelDensities.Corner1 <= surface)) |
-                Core.Mathematics.Fmath.select(0, 2, (voxelDensities.Corner2 <= surface)) |
-                Core.Mathematics.Fmath.select(0, 4, (voxelDensities.Corner3 <= surface)) |
-                Core.Mathematics.Fmath.select(0, 8, (voxelDensities.Corner4 <= surface)) |
-                Core.Mathematics.Fmath.select(0, 16, (voxelDensities.Corner5 <= surface)) |
-                Core.Mathematics.Fmath.select(0, 32, (voxelDensities.Corner6 <= surface)) |
-                Core.Mathematics.Fmath.select(0, 64, (voxelDensities.Corner7 <= surface)) |
-                Core.Mathematics.Fmath.select(0, 128, (voxelDensities.Corner8 <= surface))
+                Unity.Mathematics.math.select(0, 1, (voxelDensities.Corner1 <= surface)) |
+                Unity.Mathematics.math.select(0, 2, (voxelDensities.Corner2 <= surface)) |
+                Unity.Mathematics.math.select(0, 4, (voxelDensities.Corner3 <= surface)) |
+                Unity.Mathematics.math.select(0, 8, (voxelDensities.Corner4 <= surface)) |
+                Unity.Mathematics.math.select(0, 16, (voxelDensities.Corner5 <= surface)) |
+                Unity.Mathematics.math.select(0, 32, (voxelDensities.Corner6 <= surface)) |
+                Unity.Mathematics.math.select(0, 64, (voxelDensities.Corner7 <= surface)) |
+                Unity.Mathematics.math.select(0, 128, (voxelDensities.Corner8 <= surface))
             );
         }
         #endregion
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public void FillUVs(Core.Mathematics.Ffloat3 inner, bool layer1Created, bool layer2Created, bool layer3Created, bool layer4Created, bool layer5Created, bool layer6Created, bool layer7Created, bool layer8Created, bool layer9Created, bool layer10Created, bool layer11Created, bool layer12Created)
+        public void FillUVs(Unity.Mathematics.float3 inner, bool layer1Created, bool layer2Created, bool layer3Created, bool layer4Created, bool layer5Created, bool layer6Created, bool layer7Created, bool layer8Created, bool layer9Created, bool layer10Created, bool layer11Created, bool layer12Created)
         {
             // Weights for layers whose tree is not created stay 0.
             float layer1 = 0;

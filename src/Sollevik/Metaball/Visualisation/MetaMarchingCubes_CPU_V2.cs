@@ -4,8 +4,7 @@ using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Sollevik.Core.Collections;
-using Sollevik.Core.Mathematics;
+using Unity.Mathematics;
 namespace Sollevik.Metaball.Visualisation
 {
     /// <summary>
@@ -264,8 +263,8 @@ namespace Sollevik.Metaball.Visualisation
                 // For example, cellSize 8 and width 16 give a voxel size of 0.5.
                 calculators_v2[i].voxelSize = cellSize / (width);
                 calculators_v2[i].cellSize = cellSize;
-                calculators_v2[i].positionoffset = (Ffloat3)(new Vector3(x, y, z) + engine.Offset);
-                calculators_v2[i].engineoffset = (Ffloat3)engine.Offset;
+                calculators_v2[i].positionoffset = (float3)(new Vector3(x, y, z) + engine.Offset);
+                calculators_v2[i].engineoffset = (float3)engine.Offset;
                 calculators_v2[i].SmoothingAngle = SmoothAngle;
                 calculators_v2[i].Surface = SurfacePoint;
                 calculators_v2[i].UVPower = UVPower;
@@ -304,9 +303,9 @@ namespace Sollevik.Metaball.Visualisation
                 {
                     piece.Clear();
 
-                    FNativeList<Vector3> vertices;
-                    FNativeList<int> triangles;
-                    FNativeList<Vector3> normals;
+                    NativeList<Vector3> vertices;
+                    NativeList<int> triangles;
+                    NativeList<Vector3> normals;
 
 
                     finishCalculation(i, piece, out vertices, out triangles, out normals);
@@ -352,7 +351,7 @@ namespace Sollevik.Metaball.Visualisation
 
 
 
-        protected override void finishCalculation(int coreindex, VoxelPiece piece, out FNativeList<Vector3> vertices, out FNativeList<int> triangles, out FNativeList<Vector3> normals)
+        protected override void finishCalculation(int coreindex, VoxelPiece piece, out NativeList<Vector3> vertices, out NativeList<int> triangles, out NativeList<Vector3> normals)
         {
 
 

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Sollevik.Core.Collections;
+using Unity.Collections;
 using UnityEngine;
 
 namespace Sollevik.Metaball.Visualisation
@@ -87,7 +87,7 @@ namespace Sollevik.Metaball.Visualisation
 
         protected abstract void initializeCalculators();
         protected abstract IEnumerator beginCalculationasync(Queue<int> WorkerQueue, float cellSize, float voxelSize);
-        protected abstract void finishCalculation(int coreindex, VoxelPiece piece, out FNativeList<Vector3> vertices, out FNativeList<int> triangles, out FNativeList<Vector3> normals);
+        protected abstract void finishCalculation(int coreindex, VoxelPiece piece, out NativeList<Vector3> vertices, out NativeList<int> triangles, out NativeList<Vector3> normals);
         protected abstract void cleanUpCalculation();
 
         protected virtual float GetChecksum()

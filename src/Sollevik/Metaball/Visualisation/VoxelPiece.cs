@@ -1,4 +1,3 @@
-using Sollevik.Core.Collections;
 using Unity.Collections;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -47,37 +46,37 @@ namespace Sollevik.Metaball.Visualisation
             }
         }
 
-        public void SetVertices(FNativeList<Vector3> vertices)
+        public void SetVertices(NativeList<Vector3> vertices)
         {
             mesh.SetVertices((NativeArray<Vector3>)vertices);
         }
 
-        public void SetTriangles(FNativeList<int> triangles)
+        public void SetTriangles(NativeList<int> triangles)
         {
             mesh.SetTriangles((NativeArray<int>)triangles, 0);
         }
 
-        public void SetNormals(FNativeList<Vector3> normals)
+        public void SetNormals(NativeList<Vector3> normals)
         {
             mesh.SetNormals((NativeArray<Vector3>)normals);
         }
 
-        public void SetTangents(FNativeList<Vector4> tangents)
+        public void SetTangents(NativeList<Vector4> tangents)
         {
             mesh.SetTangents((NativeArray<Vector4>)tangents);
         }
 
-        public void SetUVs(int channel, FNativeList<Vector2> uvs)
+        public void SetUVs(int channel, NativeList<Vector2> uvs)
         {
             mesh.SetUVs(channel, (NativeArray<Vector2>)uvs);
         }
 
-        public void SetUVs(int channel, FNativeList<Vector4> uvs)
+        public void SetUVs(int channel, NativeList<Vector4> uvs)
         {
             mesh.SetUVs(channel, (NativeArray<Vector4>)uvs);
         }
 
-        public void SetColors(FNativeList<Color> colors)
+        public void SetColors(NativeList<Color> colors)
         {
             mesh.SetColors((NativeArray<Color>)colors);
         }

@@ -1,13 +1,12 @@
 using System;
-using Sollevik.Core.Collections;
 using Sollevik.Core.Math;
-using Sollevik.Core.Mathematics;
+using Unity.Mathematics;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
 using UnityEngine;
-using static Sollevik.Core.Mathematics.Fmath;
+using static Unity.Mathematics.math;
 
 namespace Sollevik.VoxelGen.Modify
 {
@@ -106,9 +105,9 @@ namespace Sollevik.VoxelGen.Modify
         {
             // Scaling by 1/Radius makes the fold pattern grow with Radius. A Radius of 0 gives
             // infinite coordinates.
-            var local_pos = new Ffloat3(pos.x, pos.y, pos.z) * 1.0f / (Radius * shapeScale);
-            var amp = new Ffloat2(SpecialValue_A, SpecialValue_B);
-            var n_ = new Ffloat3(0.707f, .707f, 0);
+            var local_pos = new float3(pos.x, pos.y, pos.z) * 1.0f / (Radius * shapeScale);
+            var amp = new float2(SpecialValue_A, SpecialValue_B);
+            var n_ = new float3(0.707f, .707f, 0);
             var rot_s = rotate(amp.x);
             var rot_f = rotate(amp.y);
             // SpecialValue_C is the iteration count. Because the float counter rises by 1, a value
@@ -146,7 +145,7 @@ namespace Sollevik.VoxelGen.Modify
 
         private float smax(float a, float b) { return (a + b + sabs(a - b)) * 0.5f; }
 
-        private Ffloat2x2 rotate(float a) { var s = sin(a); var c = cos(a); return new Ffloat2x2(c, -s, s, c); }
+        private float2x2 rotate(float a) { var s = sin(a); var c = cos(a); return new float2x2(c, -s, s, c); }
 
         [BurstCompile]
         public struct FractalCalculationJob : IJobParallelFor
@@ -168,7 +167,7 @@ namespace Sollevik.VoxelGen.Modify
             /// Safety checks are turned off because each index writes only its own cell.
             /// </summary>
             [NativeDisableContainerSafetyRestriction]
-            public FNativeList<NativeVoxelModificationData_Inner> template;
+            public NativeList<NativeVoxelModificationData_Inner> template;
 
             public void Execute(int index)
             {
@@ -203,9 +202,9 @@ namespace Sollevik.VoxelGen.Modify
 
 				var total_dist = 0.0f;
 				var current_dist = 0.0f;
-				var local_pos = new Ffloat3(Pos_X,Pos_Y,Pos_Z)*1.0f/Radius;
-				var amp = new Ffloat2(SpecialValue_A, SpecialValue_B);
-				var n_ = new Ffloat3(0.707f,.707f,0);
+				var local_pos = new float3(Pos_X,Pos_Y,Pos_Z)*1.0f/Radius;
+				var amp = new float2(SpecialValue_A, SpecialValue_B);
+				var n_ = new float3(0.707f,.707f,0);
 				var rot_s = rotate(amp.x);
 				var rot_f = rotate(amp.y);
 				// This must stay identical to the loop in EvaluatePreviewSDF.
@@ -235,7 +234,7 @@ namespace Sollevik.VoxelGen.Modify
 
             private float smin(float a, float b) { return (a + b - sabs(a - b)) * 0.5f; }
 
-            private Ffloat2x2 rotate(float a) { var s = sin(a); var c = cos(a); return new Ffloat2x2(c, -s, s, c); }
+            private float2x2 rotate(float a) { var s = sin(a); var c = cos(a); return new float2x2(c, -s, s, c); }
         }
     }
 }

@@ -1,12 +1,11 @@
-using Sollevik.Core.Collections;
 using Sollevik.Core.Math;
-using Sollevik.Core.Mathematics;
+using Unity.Mathematics;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
 using UnityEngine;
-using static Sollevik.Core.Mathematics.Fmath;
+using static Unity.Mathematics.math;
 namespace Sollevik.VoxelGen.Modify
 {
     /// <summary>
@@ -103,11 +102,11 @@ namespace Sollevik.VoxelGen.Modify
             // When ShapeParameter is 5, phi is about 1.618, which gives the golden-ratio plane
             // normals.
             var phi = Mathf.Sqrt(ShapeParameter) * 0.5f + .5f;
-            var n = (Ffloat3)(new Vector3(phi, 1f / phi, 0)).normalized;
+            var n = (float3)(new Vector3(phi, 1f / phi, 0)).normalized;
             var d = 0.0f;
             // Folding into the positive octant mirrors each plane across all eight octants.
             // Roundness softens the folds near the axes.
-            var p1 = new Ffloat3(sabs(pos.x), sabs(pos.y), sabs(pos.z));
+            var p1 = new float3(sabs(pos.x), sabs(pos.y), sabs(pos.z));
             d = smax(d, Vector3.Dot(p1, n));
             // The swizzles cycle the normal through the axes, giving the three symmetric plane
             // families.
@@ -147,7 +146,7 @@ namespace Sollevik.VoxelGen.Modify
             /// Safety checks are turned off because every index writes only its own cell.
             /// </summary>
             [NativeDisableContainerSafetyRestriction]
-            public FNativeList<NativeVoxelModificationData_Inner> template;
+            public NativeList<NativeVoxelModificationData_Inner> template;
 
             public void Execute(int index)
             {
@@ -178,9 +177,9 @@ namespace Sollevik.VoxelGen.Modify
                 // This must match EvaluatePreviewSDF; any divergence makes previews disagree with
                 // the grid.
                 var phi = Mathf.Sqrt(SpecialValue_A) * 0.5f + .5f;
-                var n = (Ffloat3)(new Vector3(phi, 1f / phi, 0)).normalized;
+                var n = (float3)(new Vector3(phi, 1f / phi, 0)).normalized;
                 var d = 0.0f;
-                var p1 = new Ffloat3(sabs(Pos_X), sabs(Pos_Y), sabs(Pos_Z));
+                var p1 = new float3(sabs(Pos_X), sabs(Pos_Y), sabs(Pos_Z));
                 d = smax(d, Vector3.Dot(p1, n));
                 d = smax(d, Vector3.Dot(p1, n.yzx));
                 d = smax(d, Vector3.Dot(p1, n.zxy));

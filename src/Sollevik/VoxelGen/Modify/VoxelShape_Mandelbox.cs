@@ -1,12 +1,11 @@
-using Sollevik.Core.Collections;
 using Sollevik.Core.Math;
-using Sollevik.Core.Mathematics;
+using Unity.Mathematics;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
 using UnityEngine;
-using static Sollevik.Core.Mathematics.Fmath;
+using static Unity.Mathematics.math;
 
 namespace Sollevik.VoxelGen.Modify
 {
@@ -98,7 +97,7 @@ namespace Sollevik.VoxelGen.Modify
         protected override float EvaluatePreviewSDF(Vector3 pos, float shapeScale)
         {
             // Dividing by Radius means a Radius of 0 gives infinite coordinates.
-            var local_pos = new Ffloat3(pos.x, pos.y, pos.z) * 1.0f / (Radius * shapeScale);
+            var local_pos = new float3(pos.x, pos.y, pos.z) * 1.0f / (Radius * shapeScale);
 
             float SDF = MandelBox(local_pos);
 
@@ -107,7 +106,7 @@ namespace Sollevik.VoxelGen.Modify
             return Mathf.Max(0, modifiedID);
         }
 
-        public float MandelBox(Ffloat3 pos)
+        public float MandelBox(float3 pos)
         {
             var size = SpecialValue_A;
             // The clamp of a constant always yields 0.25, so rad2 is fixed; it serves as the
@@ -115,11 +114,11 @@ namespace Sollevik.VoxelGen.Modify
             var rad2 = clamp(0.25f, 1e-9f, 1.0f);
             // The w component tracks the running derivative scale, which is used later to turn the
             // escape length into a distance.
-            Ffloat4 scale = new Ffloat4(size, size, size, abs(size)) / rad2;
+            float4 scale = new float4(size, size, size, abs(size)) / rad2;
             var Off = abs(size - 1);
             // For example, a size of 5 gives 5^-9, about 5.1e-7, so this term is almost nothing.
             var power = pow(abs(size), -9);
-            var z = new Ffloat4(pos * SpecialValue_B, 1);
+            var z = new float4(pos * SpecialValue_B, 1);
             var offset = z;
             for (int n = 0; n < Iterations; n++)
             {
@@ -159,7 +158,7 @@ namespace Sollevik.VoxelGen.Modify
             /// Safety checks are turned off because each index writes only its own cell.
             /// </summary>
             [NativeDisableContainerSafetyRestriction]
-            public FNativeList<NativeVoxelModificationData_Inner> template;
+            public NativeList<NativeVoxelModificationData_Inner> template;
 
             public void Execute(int index)
             {
@@ -185,7 +184,7 @@ namespace Sollevik.VoxelGen.Modify
                 Pos_Y = pos.y; 
                 Pos_Z = pos.z;
 
-                var local_pos = new Ffloat3(Pos_X, Pos_Y, Pos_Z) * 1.0f / Radius;
+                var local_pos = new float3(Pos_X, Pos_Y, Pos_Z) * 1.0f / Radius;
                 
                 float SDF=MandelBox(local_pos);
 
@@ -194,15 +193,15 @@ namespace Sollevik.VoxelGen.Modify
                 return Mathf.Max(0, modifiedID);
             }
 
-            public float MandelBox(Ffloat3 pos)
+            public float MandelBox(float3 pos)
             {
                 var size = SpecialValue_A;
                 // This must stay identical to MandelBox in the outer class.
                 var rad2 = clamp(0.25f, 1e-9f, 1.0f);
-                Ffloat4 scale = new Ffloat4(size, size, size, abs(size)) / rad2;
+                float4 scale = new float4(size, size, size, abs(size)) / rad2;
                 var Off = abs(size - 1);
                 var power = pow(abs(size), -9);
-                var z = new Ffloat4(pos * SpecialValue_B, 1);
+                var z = new float4(pos * SpecialValue_B, 1);
                 var offset = z;
                 // The loop also ends on a fractional SpecialValue_C, after the next whole number
                 // of passes.

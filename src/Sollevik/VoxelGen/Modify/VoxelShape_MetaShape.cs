@@ -1,5 +1,4 @@
 using System;
-using Sollevik.Core.Collections;
 using Unity.Collections;
 using UnityEngine;
 
@@ -41,7 +40,7 @@ namespace Sollevik.VoxelGen.Modify
         protected int boundaryExtension = 2;
 
         [NonSerialized]
-        public FNativeList<NativeVoxelModificationData_Inner> ModifierTemplateData;
+        public NativeList<NativeVoxelModificationData_Inner> ModifierTemplateData;
         // What the template was last calculated from.
         private object templateInputs;
 
@@ -74,7 +73,7 @@ namespace Sollevik.VoxelGen.Modify
             var inputs = (CalculateParametersChecksum(), Bounds, Radius, Rotation, InitialID, displacement, modifier.transform.rotation,
                 modifier.ShapeScale, modifier.Depth, modifier.MarchingCubesOffset, voxelsize, target.GetInnerVoxelSize(modifier.Depth));
             if (!ModifierTemplateData.IsCreated)
-                ModifierTemplateData = new FNativeList<NativeVoxelModificationData_Inner>(Allocator.Persistent);
+                ModifierTemplateData = new NativeList<NativeVoxelModificationData_Inner>(Allocator.Persistent);
             if (!inputs.Equals(templateInputs))
             {
                 calculateTemplateData(modifier, target);

@@ -1,4 +1,3 @@
-using Sollevik.Core.Collections;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;
@@ -23,11 +22,11 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
         public NativeArray<Vector3> rotationData;
         public NativeArray<Vector3> scaleData;
         public NativeArray<Vector3> icosahedronVertices;
-        public FNativeList<int> icosahedronTriangles;
+        public NativeList<int> icosahedronTriangles;
         
-        public FNativeList<Vector3> subdividedVertices;
-        public FNativeList<int> subdividedTriangles;
-        public FNativeList<int> newTriangles;
+        public NativeList<Vector3> subdividedVertices;
+        public NativeList<int> subdividedTriangles;
+        public NativeList<int> newTriangles;
 
         public void Execute()
         {
@@ -84,8 +83,8 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
         /// </summary>
         public void GenerateIcosahedron()
         {
-            subdividedTriangles = new FNativeList<int>(Allocator.Persistent);
-            subdividedVertices = new FNativeList<Vector3>(Allocator.Persistent);
+            subdividedTriangles = new NativeList<int>(Allocator.Persistent);
+            subdividedVertices = new NativeList<Vector3>(Allocator.Persistent);
             
             // The golden ratio, about 1.618. The twelve points (±1, ±t, 0) and their cyclic
             // permutations are the corners of a regular icosahedron.
@@ -106,7 +105,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
             icosahedronVertices[11] = new Vector3(-t, 0, 1);
 
             // Twenty facets, three vertex indices each, taken from the vertices above.
-            icosahedronTriangles = new FNativeList<int>(Allocator.Persistent)
+            icosahedronTriangles = new NativeList<int>(Allocator.Persistent)
             {
                 0, 11, 5,
                 0, 5, 1,
@@ -130,7 +129,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
                 9, 8, 1
             };
 
-            newTriangles = new FNativeList<int>(Allocator.Persistent);
+            newTriangles = new NativeList<int>(Allocator.Persistent);
         }
 
         /// <summary>
