@@ -96,25 +96,25 @@ namespace Sollevik.FraktalGen.Native
     {
       // The global piece number. Ids below the cutoff are never scheduled.
       int id = index + cutoffborder[0];
-      int itcount = 0;
+      int level = 0;
 
-      int childc = childCount[0];
+      int children = childCount[0];
 
 
-      int itables = iterationTable.Length;
+      int tableLength = iterationTable.Length;
       // The level of a piece is the number of table entries not above its id. For example, with 3
       // children id 0 is level 0, ids 1 to 3 are level 1 and ids 4 to 12 are level 2.
-      for (int i = 0; i < itables; i++)
+      for (int i = 0; i < tableLength; i++)
       {
         if (id >= iterationTable[i])
         {
-          itcount++;
+          level++;
         }
       }
 
       #region PathFinding
 
-      int temp = id;
+      int rest = id;
       float scaleFactor = 1;
       if (UseScaleFactor == 1)
       {
@@ -123,11 +123,11 @@ namespace Sollevik.FraktalGen.Native
 
       // Splits the id into one child choice per level. For example, id 5 with 3 children gives
       // path 2, 0. Every id of a level maps to a different path.
-      for (int i = 0; i < itcount; i++)
+      for (int i = 0; i < level; i++)
       {
-        path[index * itables + i] = temp % childc;
-        temp -= childc;
-        temp /= childc;
+        path[index * tableLength + i] = rest % children;
+        rest -= children;
+        rest /= children;
       }
       #endregion
       #region vertices
@@ -139,9 +139,9 @@ namespace Sollevik.FraktalGen.Native
 
         // Root matrix times one child matrix per level. For path 2, 0 this is slot 0 times slot 3
         // times slot 1.
-        for (int j = 0; j < itcount; j++)
+        for (int j = 0; j < level; j++)
         {
-          m = m * fraktalChildren[path[index * itables + j] + 1];
+          m = m * fraktalChildren[path[index * tableLength + j] + 1];
         }
 
         // Scaling before the transform shrinks the piece around its own origin.
