@@ -63,12 +63,12 @@ namespace Sollevik.FraktalGen.Native
     {
       // Sums childCount^i over every level from 0 to Iteration. For example, 3 children and
       // Iteration 2 give 1 + 3 + 9 = 13. A negative Iteration returns 0.
-      int temp = 0;
+      int total = 0;
       for (int i = 0; i <= Iteration; i++)
       {
-        temp += (int)Mathf.Pow(FraktalPattern.transform.childCount, i);
+        total += (int)Mathf.Pow(FraktalPattern.transform.childCount, i);
       }
-      return temp;
+      return total;
     }
 
     public int CalculateMaxIterations(int Pieces)
@@ -167,8 +167,7 @@ namespace Sollevik.FraktalGen.Native
       for (int i = 0; i < Children; i++)
       {
         Transform child = FraktalPattern.transform.GetChild(i);
-        Matrix4x4 matrix = Matrix4x4.TRS(child.localPosition, child.localRotation, child.localScale);
-        calculator.fraktalChildren[i + 1] = matrix;
+        calculator.fraktalChildren[i + 1] = Matrix4x4.TRS(child.localPosition, child.localRotation, child.localScale);
       }
 
       calculator.iterationborder[0] = Pieces;
@@ -203,7 +202,7 @@ namespace Sollevik.FraktalGen.Native
               {
                 // Samples the curve over [0, 1). For example, meshCount 4 gives 0, 0.25, 0.5 and
                 // 0.75. Without a curve the previous factors are reused.
-                ScaleFactors[i] = ScaleCurve.Evaluate((float)i / (float)meshCount);
+                ScaleFactors[i] = ScaleCurve.Evaluate((float)i / meshCount);
               }
             }
             break;
@@ -264,9 +263,9 @@ namespace Sollevik.FraktalGen.Native
         FraktalPattern.GetComponent<MeshRenderer>().enabled = State;
 
         // Also returns the root's own renderer. Renderers on inactive children are not included.
-        MeshRenderer[] t = FraktalPattern.GetComponentsInChildren<MeshRenderer>();
+        MeshRenderer[] renderers = FraktalPattern.GetComponentsInChildren<MeshRenderer>();
 
-        foreach (var item in t)
+        foreach (var item in renderers)
         {
           item.enabled = State;
         }
