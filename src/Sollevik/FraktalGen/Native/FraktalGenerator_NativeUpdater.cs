@@ -94,31 +94,30 @@ namespace Sollevik.FraktalGen.Native
           {
             Transform child = generator.FraktalPattern.transform.GetChild(i);
 
-            Matrix4x4 t1 = Matrix4x4.TRS(child.localPosition, child.localRotation, child.localScale);
-            childmatrices.Add(t1);
+            childmatrices.Add(Matrix4x4.TRS(child.localPosition, child.localRotation, child.localScale));
           }
         }
         for (int i = 0; i < childcount; i++)
         {
           Transform child = generator.FraktalPattern.transform.GetChild(i);
 
-          Matrix4x4 t1 = Matrix4x4.TRS(child.localPosition, child.localRotation, child.localScale);
+          Matrix4x4 matrix = Matrix4x4.TRS(child.localPosition, child.localRotation, child.localScale);
 
           //Used to check if initialization updating is needed, comparison of child settings
-          if (childmatrices[i] != t1)
+          if (childmatrices[i] != matrix)
           {
             changesincoming = true;
-            childmatrices[i] = t1;
+            childmatrices[i] = matrix;
           }
 
         }
 
-        Matrix4x4 m1 = Matrix4x4.TRS(generator.FraktalPattern.transform.localPosition, generator.FraktalPattern.transform.localRotation, generator.FraktalPattern.transform.localScale);
+        Matrix4x4 rootMatrix = Matrix4x4.TRS(generator.FraktalPattern.transform.localPosition, generator.FraktalPattern.transform.localRotation, generator.FraktalPattern.transform.localScale);
         // An all-zero rootmat never equals a TRS matrix, whose bottom-right entry is 1, so the
         // first check after it is cleared always triggers a build.
-        if (rootmat != m1)
+        if (rootmat != rootMatrix)
         {
-          rootmat = m1;
+          rootmat = rootMatrix;
           changesincoming = true;
         }
 
