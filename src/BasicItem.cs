@@ -382,16 +382,15 @@ public class BasicItem : ScriptableObject
     /// </summary>
     public void CreateTooltipInformation(Dictionary<string, string> tooltipInformation)
     {
-        BasicItem toolitem = this;
-        tooltipInformation["ItemName"] = toolitem.itemName;
-        tooltipInformation["ItemDescription"] = toolitem.itemDesc;
-        if (toolitem.itemEff != null)
+        tooltipInformation["ItemName"] = itemName;
+        tooltipInformation["ItemDescription"] = itemDesc;
+        if (itemEff != null)
         {
-            if (toolitem.itemEff.Length > 0)
+            if (itemEff.Length > 0)
             {
-                for (int i = 0; i < toolitem.itemEff.Length; i++)
+                for (int i = 0; i < itemEff.Length; i++)
                 {
-                    tooltipInformation["ItemEffect_" + i] = toolitem.itemEff[i];
+                    tooltipInformation["ItemEffect_" + i] = itemEff[i];
                 }
             }
         }
@@ -486,30 +485,30 @@ public class BasicItem : ScriptableObject
     {
         List<T> newlist = new List<T>();
 
-        T[] oldarray = new T[count];
+        T[] resized = new T[count];
 
         if (count <= list.Count)
         {
             for (int i = 0; i < count; i++)
             {
-                oldarray[i] = list[i];
+                resized[i] = list[i];
             }
         }
         else
         {
             for (int i = 0; i < count; i++)
             {
-                oldarray[i] = NULLOBJECT<T>();
+                resized[i] = NULLOBJECT<T>();
             }
 
             for (int i = 0; i < list.Count; i++)
             {
-                oldarray[i] = list[i];
+                resized[i] = list[i];
             }
         }
 
 
-        newlist.AddRange(oldarray);
+        newlist.AddRange(resized);
         return newlist;
     }
 
