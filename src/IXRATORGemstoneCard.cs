@@ -92,12 +92,12 @@ public class IXRATORGemstoneCard : MonoBehaviour
     {
         // Same sum as IXRATORGemstone.Rarity, e.g. 1 + 3 + 2 = 6 picks the first grading whose
         // threshold is 6 or more.
-        int reward = (int)Carat + (int)Cut + (int)Clarity;
+        int rarity = (int)Carat + (int)Cut + (int)Clarity;
 
         for (int i = 0; i < CardGradings.Length; i++)
         {
             // If the sum exceeds every threshold, the card keeps its previous sprite.
-            if (reward <= CardGradingsThreshold[i])
+            if (rarity <= CardGradingsThreshold[i])
             {
                 CardImage.sprite = CardGradings[i];
                 break;
