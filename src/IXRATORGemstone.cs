@@ -65,7 +65,7 @@ public class IXRATORGemstone : Core
                 break;
         }
         // Replaces the enum name written above with the numeric carat text, e.g. Big shows "1.1".
-        tooltipInformation["Carat"] = caratDescription ?? "";
+        tooltipInformation["Carat"] = caratDescription;
 
         string shapeDescription = Shape switch
         {
