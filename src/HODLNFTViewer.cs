@@ -35,31 +35,31 @@ public class HODLNFTViewer : MonoBehaviour
                 GemstoneInventory.AddItem(TestGemstones[i], 0);
             }
         }
-        ViewerSlot._onItemChanged += AttackSlot__onItemChanged;
+        ViewerSlot._onItemChanged += ViewerSlot__onItemChanged;
 
 
         // Left, double and right clicks all select the slot.
         for (int s = 0; s < GemstoneInventory.SlotCollection.childCount; s++)
         {
-            GemstoneInventory.GetSlot(s)._onLeftClick += HODLNFTViewer__onDoubleClick;
-            GemstoneInventory.GetSlot(s)._onDoubleClick += HODLNFTViewer__onDoubleClick;
-            GemstoneInventory.GetSlot(s)._onRightClick += HODLNFTViewer__onDoubleClick;
+            GemstoneInventory.GetSlot(s)._onLeftClick += ShowSlot;
+            GemstoneInventory.GetSlot(s)._onDoubleClick += ShowSlot;
+            GemstoneInventory.GetSlot(s)._onRightClick += ShowSlot;
         }
         // Slot 0 is shown at start.
-        HODLNFTViewer__onDoubleClick(GemstoneInventory.GetSlot(0));
+        ShowSlot(GemstoneInventory.GetSlot(0));
         MultiPageInventory.OnInventoryCreated += MultiPageInventory_OnInventoryCreated;
     }
 
-    private void IXRATORRestService_OnRetrieveWalletData(IXRATORRestService.RequestResponse obj)
+    private void IXRATORRestService_OnRetrieveWalletData(IXRATORRestService.RequestResponse response)
     {
         // Other asset types are ignored without clearing the current inventory.
-        if (obj.assetType != "Gem Fighter")
+        if (response.assetType != "Gem Fighter")
             return;
         // Cleared before adding, so a repeated response never duplicates gems.
         GemstoneInventory.RemoveAllItems();
-        if (obj.success || obj.message == "ok")
+        if (response.success || response.message == "ok")
         {
-            var gems = obj.GetAssetList();
+            var gems = response.GetAssetList();
             if (gems.Count == 0)
             {
                 NoGemLayer.Show();
@@ -68,9 +68,9 @@ public class HODLNFTViewer : MonoBehaviour
             foreach (var gem in gems)
             {
                 var key = gem.Key;
-                var gemder = gem.Value as Dictionary<string, object>;
+                var asset = gem.Value as Dictionary<string, object>;
                 // An unknown attribute throws here, which stops adding the remaining gems.
-                var newGem = IXRATORGemstoneConverter.ConvertToIXRATORGemstone(key, gemder);
+                var newGem = IXRATORGemstoneConverter.ConvertToIXRATORGemstone(key, asset);
                 GemstoneInventory.AddItem(newGem, 0);
             }
         }
@@ -83,17 +83,17 @@ public class HODLNFTViewer : MonoBehaviour
     /// <summary>
     /// Pages created later get the same click handlers as the first inventory.
     /// </summary>
-    private void MultiPageInventory_OnInventoryCreated(Inventory obj)
+    private void MultiPageInventory_OnInventoryCreated(Inventory page)
     {
-        for (int s = 0; s < obj.SlotCollection.childCount; s++)
+        for (int s = 0; s < page.SlotCollection.childCount; s++)
         {
-            obj.GetSlot(s)._onLeftClick += HODLNFTViewer__onDoubleClick;
-            obj.GetSlot(s)._onDoubleClick += HODLNFTViewer__onDoubleClick;
-            obj.GetSlot(s)._onRightClick += HODLNFTViewer__onDoubleClick;
+            page.GetSlot(s)._onLeftClick += ShowSlot;
+            page.GetSlot(s)._onDoubleClick += ShowSlot;
+            page.GetSlot(s)._onRightClick += ShowSlot;
         }
     }
 
-    private void HODLNFTViewer__onDoubleClick(InventorySlot caller)
+    private void ShowSlot(InventorySlot caller)
     {
         var item = ViewerSlot.ITEM;
 
@@ -110,7 +110,7 @@ public class HODLNFTViewer : MonoBehaviour
         }
     }
 
-    private void AttackSlot__onItemChanged(InventorySlot caller)
+    private void ViewerSlot__onItemChanged(InventorySlot caller)
     {
         ViewerPoint.Item = caller.ITEM;
     }
@@ -119,6 +119,6 @@ public class HODLNFTViewer : MonoBehaviour
     {
         // Out-of-range indexes fall back to slot 0.
         var index = slot >= 0 && slot < GemstoneInventory.SlotCollection.childCount ? slot : 0;
-        HODLNFTViewer__onDoubleClick(GemstoneInventory.GetSlot(index));
+        ShowSlot(GemstoneInventory.GetSlot(index));
     }
 }
