@@ -23,8 +23,8 @@ public class ChatNode : ServerNode
     {
         // Checked again on the server, because RPC input does not pass through the client's check.
         if (string.IsNullOrWhiteSpace(message)) return;
-        var User = ServerManager.Instance.GetClient(senderId);
+        var client = ServerManager.Instance.GetClient(senderId);
         // The displayed name comes from the server's client record, not from the sender.
-        ChatNetworkBridge.Instance.BroadcastMessage(User.UserInformation.Username, message);
+        ChatNetworkBridge.Instance.BroadcastMessage(client.UserInformation.Username, message);
     }
 }
