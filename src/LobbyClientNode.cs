@@ -58,9 +58,9 @@ public class LobbyClientNode : ClientNode
         StartCoroutine(PrepareWorld());
     }
 
-    private void Bridge_OnKillMessage(KillFeedPacket obj)
+    private void Bridge_OnKillMessage(KillFeedPacket killdata)
     {
-        KillFeedManager.Instance.AddMessage(obj);
+        KillFeedManager.Instance.AddMessage(killdata);
     }
 
     private IEnumerator PrepareWorld()
