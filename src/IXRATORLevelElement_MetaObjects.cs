@@ -85,13 +85,13 @@ public class IXRATORLevelElement_MetaObjects : IXRATORLevelElement, IProceduralL
             MetaBall_GameObject prefab = Prefabs[proceduralLevelGenerator.GetRandomNumber(0, Prefabs.Count)];
             if (prefab != null)
             {
-                GameObject valueGO = CreateProceduralEntity(prefab.gameObject, Generator.MetaObjectsRoot, position, rotation, scale);
-                CreatedObjects.Add(valueGO);
+                GameObject copy = CreateProceduralEntity(prefab.gameObject, Generator.MetaObjectsRoot, position, rotation, scale);
+                CreatedObjects.Add(copy);
 
                 // The copy binds to whichever generator owns MetaObjectsRoot, which includes a
                 // shared engine swapped in by ApplyBlending.
-                var metaObject = valueGO.GetComponent<Sollevik.Metaball.MetaBall_GameObject>();
-                metaObject.generator = valueGO.GetComponentInParent<Sollevik.Metaball.MetaballGenerator>();
+                var metaObject = copy.GetComponent<Sollevik.Metaball.MetaBall_GameObject>();
+                metaObject.generator = copy.GetComponentInParent<Sollevik.Metaball.MetaballGenerator>();
                 // The copy stays inactive while its data is randomized, so SetEnabled only sees
                 // the final values.
                 metaObject.gameObject.SetActive(false);

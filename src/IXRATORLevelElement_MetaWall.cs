@@ -69,11 +69,11 @@ public class IXRATORLevelElement_MetaWall : IXRATORLevelElement, IProceduralLeve
                 MetaBall_GameObject prefab = Prefabs[proceduralLevelGenerator.GetRandomNumber(0, Prefabs.Count)];
                 if (prefab != null)
                 {
-                    GameObject valueGO = CreateProceduralEntity(prefab.gameObject, Generator.MetaObjectsRoot, position, rotation, scale);
-                    CreatedObjects.Add(valueGO);
+                    GameObject copy = CreateProceduralEntity(prefab.gameObject, Generator.MetaObjectsRoot, position, rotation, scale);
+                    CreatedObjects.Add(copy);
 
-                    MetaBall_GameObject metaObject = valueGO.GetComponent<Sollevik.Metaball.MetaBall_GameObject>();
-                    metaObject.generator = valueGO.GetComponentInParent<Sollevik.Metaball.MetaballGenerator>();
+                    MetaBall_GameObject metaObject = copy.GetComponent<Sollevik.Metaball.MetaBall_GameObject>();
+                    metaObject.generator = copy.GetComponentInParent<Sollevik.Metaball.MetaballGenerator>();
                     // The copy is deactivated before randomizing so SetEnabled runs with the
                     // randomized data.
                     metaObject.gameObject.SetActive(false);

@@ -54,11 +54,11 @@ public class IXRATORLevelElement_VoxelObjects : IXRATORLevelElement, IProcedural
                 position = position + transform.rotation * offset;
 
 
-                var wrot = PlacementInfo._GetRotation(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
-                var trot = Quaternion.Euler(wrot);
+                var eulerAngles = PlacementInfo._GetRotation(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
+                var localRotation = Quaternion.Euler(eulerAngles);
                 // Local rotation is applied after the element's rotation, so the random angles are
                 // relative to the element.
-                rotation = transform.rotation * trot;
+                rotation = transform.rotation * localRotation;
 
                 scale = PlacementInfo._GetScale(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
 
@@ -67,10 +67,10 @@ public class IXRATORLevelElement_VoxelObjects : IXRATORLevelElement, IProcedural
                 if (prefab != null)
                 {
                     // Copies are parented to this element rather than to a generator root.
-                    GameObject valueGO = CreateProceduralEntity(prefab.gameObject, transform, position, rotation, scale);
-                    CreatedObjects.Add(valueGO);
+                    GameObject copy = CreateProceduralEntity(prefab.gameObject, transform, position, rotation, scale);
+                    CreatedObjects.Add(copy);
 
-                    var voxelmodifierList = valueGO.GetComponentsInChildren<VoxelModifier_V2>();
+                    var voxelmodifierList = copy.GetComponentsInChildren<VoxelModifier_V2>();
                     for (int j = 0; j < voxelmodifierList.Length; j++)
                     {
                         var voxelModifier = voxelmodifierList[j];

@@ -82,9 +82,9 @@ public class IXRATORLevelElement_VoxelWall : IXRATORLevelElement, IProceduralLev
                 position = position + transform.rotation * offset;
 
 
-                var wrot = PlacementInfo._GetRotation(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
-                var trot = Quaternion.Euler(wrot);
-                rotation = transform.rotation * trot;
+                var eulerAngles = PlacementInfo._GetRotation(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
+                var localRotation = Quaternion.Euler(eulerAngles);
+                rotation = transform.rotation * localRotation;
 
                 scale = PlacementInfo._GetScale(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
 
@@ -92,10 +92,10 @@ public class IXRATORLevelElement_VoxelWall : IXRATORLevelElement, IProceduralLev
                 VoxelModifier_V2 prefab = Prefabs[proceduralLevelGenerator.GetRandomNumber(0, Prefabs.Count)];
                 if (prefab != null)
                 {
-                    GameObject valueGO = CreateProceduralEntity(prefab.gameObject, transform, position, rotation, scale);
-                    CreatedObjects.Add(valueGO);
+                    GameObject copy = CreateProceduralEntity(prefab.gameObject, transform, position, rotation, scale);
+                    CreatedObjects.Add(copy);
 
-                    var voxelmodifierList = valueGO.GetComponentsInChildren<VoxelModifier_V2>();
+                    var voxelmodifierList = copy.GetComponentsInChildren<VoxelModifier_V2>();
                     for (int j = 0; j < voxelmodifierList.Length; j++)
                     {
                         var voxelModifier = voxelmodifierList[j];
