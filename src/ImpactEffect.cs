@@ -30,7 +30,6 @@ public class ImpactEffect : MonoBehaviour
     bool EffectActive;
     int life;
     ParticleSystem[] particleSystems;
-    float defaultMainRate;
     float[] defaultRates;
     ParticleSystem.Burst[][] defaultBursts;
     ParticleSystem.MinMaxGradient[] defaultStartColors;

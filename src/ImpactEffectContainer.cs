@@ -94,8 +94,7 @@ public class ImpactEffectContainer : ScriptableObject
 
         // Taken after the enqueue, so the new effect counts; with QualityMaxImpacts 10 and 5
         // active, t is 0.5 and the multiplier 0.505.
-        float qualityMultiplier = GetQualityMultiplier();
-        effect.ApplyQuality(qualityMultiplier);
+        effect.ApplyQuality(GetQualityMultiplier());
 
         InactiveBulletListcount = InactiveEffectsList.Count;
         ActiveBulletListcount = ActiveEffectsList.Count;

@@ -70,15 +70,15 @@ public class ImpactEffectPoolManager : MonoBehaviour
     int layer,
     ImpactEffectOptions options)
     {
-        ImpactEffect newShot = impactEffectContainer.GenerateImpactEffect();
+        ImpactEffect effect = impactEffectContainer.GenerateImpactEffect();
 
-        var t = newShot.MainTransform;
+        var t = effect.MainTransform;
         t.position = position;
         t.rotation = rotation;
         t.localScale = scale;
 
-        newShot.MainGameObject.layer = layer;
-        newShot.Activate(options);
+        effect.MainGameObject.layer = layer;
+        effect.Activate(options);
     }
     void FixedUpdate()
     {
