@@ -67,15 +67,15 @@ public class Brachner : MonoBehaviour
     }
 
     /// <summary>
-    /// Fires the branch for NR, then restores Value, so listeners reading Value during the call see
-    /// NR.
+    /// Fires the given branch, then restores Value, so listeners reading Value during the call see
+    /// branch.
     /// </summary>
-    public void TriggerBranch(int NR)
+    public void TriggerBranch(int branch)
     {
-        int c = Value;
-        Value = NR;
+        int previousValue = Value;
+        Value = branch;
         TriggerIt(); 
-        Value = c;
+        Value = previousValue;
     }
     public void SetValue(int Value)
     {

@@ -17,7 +17,7 @@ public class CodeSequence : MonoBehaviour
 
     public void AddValue(int Value)
     {
-        int correctInt = 0;
+        int matchCount = 0;
         // A full list restarts input with this value as the first entry.
         if (entries.Count >= CorrectEntry.Length)
         {
@@ -33,19 +33,19 @@ public class CodeSequence : MonoBehaviour
 
         if (ignoreOrder)
         {
-            List<int> entriesTemp = new List<int>();
-            entriesTemp.AddRange(CorrectEntry);
+            List<int> sortedCode = new List<int>();
+            sortedCode.AddRange(CorrectEntry);
 
-            entriesTemp.Sort();
+            sortedCode.Sort();
             // Sorting reorders the stored entries in place.
             entries.Sort();
 
             // With order ignored, code {3,1,2} matches input {2,1,3} because both sort to {1,2,3}.
             for (int i = 0; i < entries.Count; i++)
             {
-                if (entriesTemp[i] == entries[i])
+                if (sortedCode[i] == entries[i])
                 {
-                    correctInt++;
+                    matchCount++;
                 }
             }
         }
@@ -55,14 +55,14 @@ public class CodeSequence : MonoBehaviour
             {
                 if (CorrectEntry[i] == entries[i])
                 {
-                    correctInt++;
+                    matchCount++;
                 }
             }
         }
 
 
         // Only a full-length entry can match every position.
-        if (correctInt == CorrectEntry.Length)
+        if (matchCount == CorrectEntry.Length)
         {
             OnCorrect.Invoke();
         }
