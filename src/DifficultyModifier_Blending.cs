@@ -19,15 +19,15 @@ public class DifficultyModifier_Blending : MonoBehaviour, IModifierLevelElement
     {
         get
         {
-            float density_increase_Min = BlendFactor_IncreaseMin * Difficulty;
-            float density_increase_Max = BlendFactor_IncreaseMax * Difficulty;
+            float factor_increase_Min = BlendFactor_IncreaseMin * Difficulty;
+            float factor_increase_Max = BlendFactor_IncreaseMax * Difficulty;
 
             float blend_increase_Min = BlendProbability_IncreaseMin * Difficulty;
             float blend_increase_Max = BlendProbability_IncreaseMax * Difficulty;
 
             // Shown as percentages, so at difficulty 10 with 1 and 3 this reads 10.00% to 30.00%.
             return $"Dimension has {blend_increase_Min:F2}% to {blend_increase_Max:F2}% chance to contain content from other dimensions.\n" +
-                $"Dimensions will mix with a factor between {density_increase_Min:F2}% to {density_increase_Max:F2}%";
+                $"Dimensions will mix with a factor between {factor_increase_Min:F2}% to {factor_increase_Max:F2}%";
         }
     }
 
@@ -41,22 +41,22 @@ public class DifficultyModifier_Blending : MonoBehaviour, IModifierLevelElement
             // Only blend containers are touched; other element kinds pass through unchanged.
             if (level_element.Classifier == IProceduralLevelElement.LevelElementClassifier.Blend)
             {
-                var container_genericblend = level_element as ProceduralLevelElement_BlendContainer;
+                var blendContainer = level_element as ProceduralLevelElement_BlendContainer;
 
-                if (container_genericblend == null)
+                if (blendContainer == null)
                     continue;
 
                 // Scales percent to a fraction. For example, difficulty 10 with 1 and 3 gives 0.1
                 // to 0.3.
-                var increaseMin = BlendProbability_IncreaseMin * Difficulty * 0.01f;
-                var increaseMax = BlendProbability_IncreaseMax * Difficulty * 0.01f;
-                container_genericblend.BlendProbability = UnityEngine.Random.Range(increaseMin, increaseMax);
+                var probabilityMin = BlendProbability_IncreaseMin * Difficulty * 0.01f;
+                var probabilityMax = BlendProbability_IncreaseMax * Difficulty * 0.01f;
+                blendContainer.BlendProbability = UnityEngine.Random.Range(probabilityMin, probabilityMax);
 
 
-                var increaseMin2 = BlendFactor_IncreaseMin * Difficulty * 0.01f;
-                var increaseMax2 = BlendFactor_IncreaseMax * Difficulty * 0.01f;
+                var factorMin = BlendFactor_IncreaseMin * Difficulty * 0.01f;
+                var factorMax = BlendFactor_IncreaseMax * Difficulty * 0.01f;
                 // Drawn separately from the probability above, from the factor's own range.
-                container_genericblend.BlendFactor = UnityEngine.Random.Range(increaseMin2, increaseMax2);
+                blendContainer.BlendFactor = UnityEngine.Random.Range(factorMin, factorMax);
             }
         }
     }
