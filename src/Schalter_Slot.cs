@@ -28,7 +28,7 @@ public class Schalter_Slot : MonoBehaviour
 
             // Activate is called only while the switch is off and the object is within 0.1 units,
             // so it does not repeat every stay.
-            if (schalter && schalter.State == false && MathUtilities.IsInRange((Vector2)col.transform.position, (Vector2)transform.position, 0.1f))
+            if (schalter && schalter.State == false && MathUtilities.IsInRange(col.transform.position, transform.position, 0.1f))
             {
                 schalter.Activate();
             }

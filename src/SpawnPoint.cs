@@ -57,7 +57,6 @@ public class SpawnPoint : MonoBehaviour, IOwnable
 
         NewObject.transform.position = newpos;
         NewObject.transform.rotation = transform.rotation;
-        NewObject.transform.rotation = transform.rotation;
 
         NewObject.transform.SetParent(transform);
         // The object must be active before _Spawn, because its effects start coroutines.
