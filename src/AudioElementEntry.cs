@@ -1,5 +1,3 @@
-using UnityEngine.Pool;
-
 /// <summary>
 /// A list of audio element entries to be used in the game.
 /// The entries are organized into categories: UI, Sound, and Voice.

@@ -1,4 +1,3 @@
-using Sollevik.Core.Math;
 using UnityEngine;
 using UnityEngine.Events;
 

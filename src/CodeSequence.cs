@@ -1,4 +1,3 @@
-using Sollevik.Core.Math;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
