@@ -53,15 +53,15 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             }
 
             //Float value between two vertices
-            float test = ((I * 100.0f) * Step) * ResolitionDistance;
+            float pointPosition = ((I * 100.0f) * Step) * ResolitionDistance;
 
             //Calculate beginning Index and end Index
-            float firstIndex_f = (test) % Points.Count;
+            float firstIndex_f = (pointPosition) % Points.Count;
 
             //Cast to Integer
             int firstIndex_i = (int)firstIndex_f;
             // Wraps past the last point back to the first, so the curve is treated as closed; e.g.
-            // with 4 points, test = 3.5 blends point 3 into point 0.
+            // with 4 points, pointPosition = 3.5 blends point 3 into point 0.
             int secondIndex_i = (firstIndex_i + 1) % Points.Count;
 
             //Get Reference to Vectors
@@ -70,7 +70,7 @@ namespace Sollevik.OrnamentGenerator.Algorithm
 
             //Performs linear interpolation ontop of the existing curve
             //This will dynamic up the resolution so that the meshes are alway spaced out equally.
-            Vector3 finalPos = Vector3.Lerp(firstPosition, secondPosition, test % 1.0f);
+            Vector3 finalPos = Vector3.Lerp(firstPosition, secondPosition, pointPosition % 1.0f);
 
             //Result will be the local position, because we are inside a model
             Result.Position = Generator.transform.InverseTransformDirection(finalPos);

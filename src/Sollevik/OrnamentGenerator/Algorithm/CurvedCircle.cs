@@ -17,12 +17,12 @@ namespace Sollevik.OrnamentGenerator.Algorithm
 
         public override TransRotScale ApplyAlgorithm(float I, OrnamentCrystal Generator)
         {
-            float prev = Radius;
-            prev *= curve.Evaluate(I * curvepower);
+            float radius = Radius;
+            radius *= curve.Evaluate(I * curvepower);
 
             TransRotScale Result = new TransRotScale();
-            Result.Position.x = Mathf.Sin(I * Step) * prev;
-            Result.Position.z = Mathf.Cos(I * Step) * prev;
+            Result.Position.x = Mathf.Sin(I * Step) * radius;
+            Result.Position.z = Mathf.Cos(I * Step) * radius;
             Result.Position.y = Ascension * I;
 
             return Result;

@@ -16,12 +16,12 @@ namespace Sollevik.OrnamentGenerator.Algorithm
 
         public override TransRotScale ApplyAlgorithm(float I, OrnamentCrystal Generator)
         {
-            float prev = Radius;
-            prev += I * SpiralPower;
+            float radius = Radius;
+            radius += I * SpiralPower;
 
             TransRotScale Result = new TransRotScale();
-            Result.Position.x = Mathf.Sin(I * Step) * prev;
-            Result.Position.z = Mathf.Cos(I * Step) * prev;
+            Result.Position.x = Mathf.Sin(I * Step) * radius;
+            Result.Position.z = Mathf.Cos(I * Step) * radius;
             Result.Position.y = Ascension * I;
 
             return Result;
