@@ -100,7 +100,7 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             if (count >= MeshLineDensity)
             {
                 //Update Iterator
-                Iteration += Step * 0.01745329251f;
+                Iteration += Step * Mathf.Deg2Rad;
 
                 //Calculate curve position
                 float angle = Iteration * StarStep * Anti_Volatile;
@@ -123,12 +123,10 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             Result.Position = oldPosition;
             // Advances the start position by one sub-step; after MeshLineDensity calls it reaches
             // the current curve point.
-            oldPosition += step / (float)MeshLineDensity;
-
-            Vector3 normalizedWayPoint = step;
+            oldPosition += step / MeshLineDensity;
 
             //Apply some Yaw
-            Result.EulerRotation.y = Quaternion.FromToRotation(Vector3.forward, normalizedWayPoint).eulerAngles.y + (RotationAlternator.y * Alternator);
+            Result.EulerRotation.y = Quaternion.FromToRotation(Vector3.forward, step).eulerAngles.y + (RotationAlternator.y * Alternator);
 
             //Apply some Alternator;
             Result.EulerRotation.x += (Alternator * RotationAlternator.x);

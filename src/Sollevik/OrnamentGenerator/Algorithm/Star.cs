@@ -86,7 +86,7 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             if (count >= MeshLineDensity)
             {
                 //Update Iterator
-                Iteration += Step * 0.01745329251f;
+                Iteration += Step * Mathf.Deg2Rad;
 
                 //Calculate curve position
                 currentPosition.x = Mathf.Sin(Iteration * StarStep * Anti_Volatile) * Radius;
@@ -103,12 +103,10 @@ namespace Sollevik.OrnamentGenerator.Algorithm
 
             Result.Position = oldPosition;
             // Moves one sub-step along the segment, so MeshLineDensity calls cover it fully.
-            oldPosition += step / (float)MeshLineDensity;
-
-            Vector3 normalizedWayPoint = step;
+            oldPosition += step / MeshLineDensity;
 
             //Apply some Yaw
-            Result.EulerRotation.y = Quaternion.FromToRotation(Vector3.forward, normalizedWayPoint).eulerAngles.y + (RotationAlternator.y*Alternator);
+            Result.EulerRotation.y = Quaternion.FromToRotation(Vector3.forward, step).eulerAngles.y + (RotationAlternator.y*Alternator);
 
             //Apply some Alternator;
             Result.EulerRotation.x += (Alternator * RotationAlternator.x);
