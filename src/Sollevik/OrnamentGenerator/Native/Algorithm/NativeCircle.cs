@@ -104,7 +104,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
             NativeGenerator_Data generator = gdata[0];
             float It = 0;
             if (generator.ClampRange == 1)
-                It = ((float)Index / (float)generator.MeshCount) * generator.IterStep;
+                It = ((float)Index / generator.MeshCount) * generator.IterStep;
             else
                 It = Index * generator.IterStep;
 

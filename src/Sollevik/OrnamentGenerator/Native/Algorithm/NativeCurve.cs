@@ -109,24 +109,24 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
 
             float It = 0;
             if (generator.ClampRange == 1)
-                It = ((float)Index / (float)generator.MeshCount) * generator.IterStep;
+                It = ((float)Index / generator.MeshCount) * generator.IterStep;
             else
                 It = Index * generator.IterStep;
 
             It = Mathf.Abs(It);
 
-            // P2 is a position in point units. With 4 points and P2 = 5.3, it lerps point 1 toward
-            // point 2 by 0.3; the modulo wraps the last point back to the first.
-            float P2 = It * d.Step * d.ResolitionDistance;
-            float P = P2 % curveData.Length;
-            int Pf = (int)P;
-            int Pf2 = (Pf + 1) % curveData.Length;
+            // pointPosition is a position in point units. With 4 points and pointPosition = 5.3, it
+            // lerps point 1 toward point 2 by 0.3; the modulo wraps the last point back to the first.
+            float pointPosition = It * d.Step * d.ResolitionDistance;
+            float wrappedPosition = pointPosition % curveData.Length;
+            int firstIndex = (int)wrappedPosition;
+            int secondIndex = (firstIndex + 1) % curveData.Length;
 
-            Vector3 a = curveData[Pf];
-            Vector3 b = curveData[Pf2];
-            Vector3 K = Vector3.Lerp(a, b, P2 % 1);
+            Vector3 a = curveData[firstIndex];
+            Vector3 b = curveData[secondIndex];
+            Vector3 position = Vector3.Lerp(a, b, pointPosition % 1);
 
-            positionData[Index] += K;
+            positionData[Index] += position;
 
         }
 
