@@ -140,7 +140,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
         public NativeArray<Vector3> scaleData;
     
         /// <summary>
-        /// The start point is computed at Iteration 0, where pow is 0. That gives x =
+        /// The start point is computed at Iteration 0, where angle is 0. That gives x =
         /// Radius·cos(0)… R = Radius and cos(0) = 1, so the point is (Radius, Ascension, 0). It
         /// seeds oldPosition, and count is set to MeshLineDensity so the first copy starts a segment.
         /// </summary>
@@ -149,18 +149,18 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
             var pos = data[0];
 
             pos.Alternator = 1;
-            var pow = pos.Iteration * pos.StarStep * pos.Anti_Volatile;
+            var angle = pos.Iteration * pos.StarStep * pos.Anti_Volatile;
             float R = 0; // Radius
 
             // The radius is scaled by a cosine of the angle. MagicValue_A is divided by 1000, so
             // the default of 1000 gives a divisor of 1. A MagicValue_A of 0 makes this a division
             // by zero.
-            float a = Mathf.Cos((pow * pos.MagicValue_B * 0.1f) / (pos.MagicValue_A / 1000f));
+            float a = Mathf.Cos((angle * pos.MagicValue_B * 0.1f) / (pos.MagicValue_A / 1000f));
             float b = 1 * a;
             R = pos.Radius * b;
 
-            pos.currentPosition.x = R * Mathf.Cos(pow);
-            pos.currentPosition.z = R * Mathf.Sin(pow);
+            pos.currentPosition.x = R * Mathf.Cos(angle);
+            pos.currentPosition.z = R * Mathf.Sin(angle);
             pos.currentPosition.y = pos.Ascension * a;
             pos.oldPosition = pos.currentPosition;
             pos.count = pos.MeshLineDensity;
@@ -182,17 +182,17 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
                 {
                     pos.Iteration += pos.Step * Mathf.Deg2Rad;
 
-                    float powerIteration = pos.Iteration *
-                                           pos.StarStep * pos.Anti_Volatile;
+                    float angle = pos.Iteration *
+                                  pos.StarStep * pos.Anti_Volatile;
 
                     float R = 0; // Radius
 
-                    float a = Mathf.Cos((powerIteration * pos.MagicValue_B * 0.1f) / (pos.MagicValue_A / 1000f));
+                    float a = Mathf.Cos((angle * pos.MagicValue_B * 0.1f) / (pos.MagicValue_A / 1000f));
                     float b = 1 * a;
                     R = pos.Radius * b;
 
-                    pos.currentPosition.x = R * Mathf.Cos(powerIteration);
-                    pos.currentPosition.z = R * Mathf.Sin(powerIteration);
+                    pos.currentPosition.x = R * Mathf.Cos(angle);
+                    pos.currentPosition.z = R * Mathf.Sin(angle);
                     pos.currentPosition.y = pos.Ascension *
                                             a;
 
