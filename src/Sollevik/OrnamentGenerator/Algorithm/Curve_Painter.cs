@@ -49,13 +49,12 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             // the leftover part shorter than one spacing is dropped until a later call covers it.
             if (ConstantDistance && MinDrawDistance >0.01f)
             {
-                Vector3 currentPos = localPosition;
                 Vector3 oldPos = lastPoint;
-                Vector3 directionPos = currentPos - oldPos;
-                float distance = directionPos.sqrMagnitude;
+                Vector3 offset = localPosition - oldPos;
+                float sqrDistance = offset.sqrMagnitude;
                 // Squared distance is compared with squared step lengths, avoiding a square root
                 // in the loop.
-                Vector3 direction = (directionPos.normalized) * MinDrawDistance;
+                Vector3 direction = (offset.normalized) * MinDrawDistance;
 
                 // The new position equals the last point, so there is no direction to step along.
                 if (direction == Vector3.zero)
@@ -65,7 +64,7 @@ namespace Sollevik.OrnamentGenerator.Algorithm
 
                 Vector3 WayPointPos = oldPos + direction;
 
-                while ((WayPointPos - oldPos).sqrMagnitude <= distance)
+                while ((WayPointPos - oldPos).sqrMagnitude <= sqrDistance)
                 {
                     Points.Add(WayPointPos);
                     WayPointPos += direction;
