@@ -80,8 +80,7 @@ namespace Sollevik.OrnamentGenerator.Native
 
 
 
-            var stat = gameObject.isStatic;
-            if (stat)
+            if (gameObject.isStatic)
             {
                 enabled = false;
                 Debug.LogWarning("Ornament Native animator on static objects is forbidden due to static batching!");
@@ -99,22 +98,22 @@ namespace Sollevik.OrnamentGenerator.Native
 
             if (generator && generator.Algorithms != null)
             {
-                bool data = false;
+                bool changed = false;
                 // Every algorithm is polled with no early exit, because ValueChanged also updates
                 // each checksum.
                 for (int i = 0; i < generator.Algorithms.Length; i++)
                 {
                     if (generator.Algorithms[i].ValueChanged())
                     {
-                        data = true;
+                        changed = true;
                     }
                 }
 
                 //To much updates will slow down the system
-                if (data)
+                if (changed)
                 {
                     generator.CreatePattern();
-                    data = false;
+                    changed = false;
                 }
             }
         }
@@ -137,17 +136,17 @@ namespace Sollevik.OrnamentGenerator.Native
                 n.Target = target.GetType().Name;
                 // Reflection finds public instance fields by exact name; fields of another type
                 // than float are reported, not set.
-                var varS = target.GetType().GetField(n.FieldKey);
-                if (varS != null && varS.FieldType == typeof(float))
+                var field = target.GetType().GetField(n.FieldKey);
+                if (field != null && field.FieldType == typeof(float))
                 {
                     float time = n.speed * Time.time;
                     float value = n.start + n.curve.Evaluate(time) * n.curvepower;
-                    varS.SetValue(target, value);
-                    n.Field = "Exists, Type = " + varS.FieldType.Name;
+                    field.SetValue(target, value);
+                    n.Field = "Exists, Type = " + field.FieldType.Name;
                 }
                 else
                 {
-                    n.Field = varS == null ? "Field does not exist" : "Not a float field, Type = " + varS.FieldType.Name;
+                    n.Field = field == null ? "Field does not exist" : "Not a float field, Type = " + field.FieldType.Name;
                 }
             }
         }
