@@ -81,10 +81,7 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             {
                 // Applies eulerRotation inside the look rotation before scaling, then returns
                 // early so eulerRotation is not added a second time below.
-                var Rotationx = Quaternion.LookRotation((Result.Position + RotateToCenter_Offset), transform.forward);
-                var Rotationy = Quaternion.Euler(eulerRotation);
-                var Resulting = Rotationx * Rotationy;
-                Vector3 LookRotation = Resulting.eulerAngles;
+                Vector3 LookRotation = (Quaternion.LookRotation((Result.Position + RotateToCenter_Offset), transform.forward) * Quaternion.Euler(eulerRotation)).eulerAngles;
                 LookRotation.Scale(alignInfluence);
                 Result.EulerRotation = LookRotation;
                 return Result;
