@@ -74,9 +74,8 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             // The cosine frequency is MagicValue_B * 0.1 / (MagicValue_A / 1000); with both at
             // 1000 it is 100 times the angle.
             float k = Mathf.Cos((angle * MagicValue_B * 0.1f) / (MagicValue_A / 1000.0f));
-            float r = 1.0f*k;
 
-            Bump = Radius * r;
+            Bump = Radius * k;
 
             currentPosition.x = Bump * Mathf.Cos(angle);
             currentPosition.z = Bump * Mathf.Sin(angle);
@@ -106,9 +105,8 @@ namespace Sollevik.OrnamentGenerator.Algorithm
                 float angle = Iteration * StarStep * Anti_Volatile;
                 float Bump = 0.0f;
                 float k = Mathf.Cos((angle * MagicValue_B *0.1f )/(MagicValue_A / 1000.0f));
-                float r = 1.0f * k;
 
-                Bump = Radius * r;
+                Bump = Radius * k;
 
                 currentPosition.x = Bump * Mathf.Cos(angle);
                 currentPosition.z = Bump * Mathf.Sin(angle);

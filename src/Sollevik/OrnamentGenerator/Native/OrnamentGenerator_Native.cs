@@ -200,7 +200,7 @@ namespace Sollevik.OrnamentGenerator.Native
         {
             if (!ClampRange)
             {
-                return 1f * IterStep * 0.01f;
+                return IterStep * 0.01f;
             }
             else
             {

@@ -156,8 +156,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
             // the default of 1000 gives a divisor of 1. A MagicValue_A of 0 makes this a division
             // by zero.
             float a = Mathf.Cos((angle * pos.MagicValue_B * 0.1f) / (pos.MagicValue_A / 1000f));
-            float b = 1 * a;
-            R = pos.Radius * b;
+            R = pos.Radius * a;
 
             pos.currentPosition.x = R * Mathf.Cos(angle);
             pos.currentPosition.z = R * Mathf.Sin(angle);
@@ -188,8 +187,7 @@ namespace Sollevik.OrnamentGenerator.Native.Algorithm
                     float R = 0; // Radius
 
                     float a = Mathf.Cos((angle * pos.MagicValue_B * 0.1f) / (pos.MagicValue_A / 1000f));
-                    float b = 1 * a;
-                    R = pos.Radius * b;
+                    R = pos.Radius * a;
 
                     pos.currentPosition.x = R * Mathf.Cos(angle);
                     pos.currentPosition.z = R * Mathf.Sin(angle);
