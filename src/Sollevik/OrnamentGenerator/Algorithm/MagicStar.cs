@@ -74,9 +74,8 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             // The cosine frequency is MagicValue_B * 0.1 / (MagicValue_A / 1000); with both at
             // 1000 it is 100 times the angle.
             float k = Mathf.Cos((angle * MagicValue_B * 0.1f) / (MagicValue_A / 1000.0f));
-            float r = 1.0f*k;
 
-            Bump = Radius * r;
+            Bump = Radius * k;
 
             currentPosition.x = Bump * Mathf.Cos(angle);
             currentPosition.z = Bump * Mathf.Sin(angle);
@@ -100,15 +99,14 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             if (count >= MeshLineDensity)
             {
                 //Update Iterator
-                Iteration += Step * 0.01745329251f;
+                Iteration += Step * Mathf.Deg2Rad;
 
                 //Calculate curve position
                 float angle = Iteration * StarStep * Anti_Volatile;
                 float Bump = 0.0f;
                 float k = Mathf.Cos((angle * MagicValue_B *0.1f )/(MagicValue_A / 1000.0f));
-                float r = 1.0f * k;
 
-                Bump = Radius * r;
+                Bump = Radius * k;
 
                 currentPosition.x = Bump * Mathf.Cos(angle);
                 currentPosition.z = Bump * Mathf.Sin(angle);
@@ -123,12 +121,10 @@ namespace Sollevik.OrnamentGenerator.Algorithm
             Result.Position = oldPosition;
             // Advances the start position by one sub-step; after MeshLineDensity calls it reaches
             // the current curve point.
-            oldPosition += step / (float)MeshLineDensity;
-
-            Vector3 normalizedWayPoint = step;
+            oldPosition += step / MeshLineDensity;
 
             //Apply some Yaw
-            Result.EulerRotation.y = Quaternion.FromToRotation(Vector3.forward, normalizedWayPoint).eulerAngles.y + (RotationAlternator.y * Alternator);
+            Result.EulerRotation.y = Quaternion.FromToRotation(Vector3.forward, step).eulerAngles.y + (RotationAlternator.y * Alternator);
 
             //Apply some Alternator;
             Result.EulerRotation.x += (Alternator * RotationAlternator.x);
