@@ -28,7 +28,7 @@ namespace Sollevik.VoxelGen.Modify
         
         protected override void calculateTemplateData(VoxelModifier_V2 modifier, VoxelGenerator target)
         {
-            var ShapeScale = Bounds * modifier.ShapeScale;
+            var scaledBounds = Bounds * modifier.ShapeScale;
             var ShapeRadius = Radius * modifier.ShapeScale;
             innervoxelsize = target.GetInnerVoxelSize(modifier.Depth);
             var voxelsize = target.GetVoxelSize(modifier.Depth);
@@ -37,7 +37,7 @@ namespace Sollevik.VoxelGen.Modify
             var rotation = calculateRotation(Rotation, modifier);
 
             //Handle Size & Offset
-            var rotatedBoundaries = MathUtilities.RotateBoundary(ShapeScale, rotation);
+            var rotatedBoundaries = MathUtilities.RotateBoundary(scaledBounds, rotation);
             int col = (int)(rotatedBoundaries.x / voxelsize) + boundaryExtension;
             // Adding col % 2 rounds an odd count up to even, so the grid splits evenly around its
             // centre; 7 becomes 8 and 8 stays 8.

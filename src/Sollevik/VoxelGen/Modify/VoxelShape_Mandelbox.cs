@@ -30,7 +30,7 @@ namespace Sollevik.VoxelGen.Modify
 
         protected override void calculateTemplateData(VoxelModifier_V2 modifier, VoxelGenerator target)
         {
-            var ShapeScale = Bounds * modifier.ShapeScale;
+            var scaledBounds = Bounds * modifier.ShapeScale;
             var ShapeRadius = Radius * modifier.ShapeScale;
             innervoxelsize = target.GetInnerVoxelSize(modifier.Depth);
             var voxelsize = target.GetVoxelSize(modifier.Depth);
@@ -39,7 +39,7 @@ namespace Sollevik.VoxelGen.Modify
             var rotation = calculateRotation(Rotation, modifier);
 
             //Handle Size & Offset
-            var rotatedBoundaries = MathUtilities.RotateBoundary(ShapeScale, rotation);
+            var rotatedBoundaries = MathUtilities.RotateBoundary(scaledBounds, rotation);
             int col = (int)(rotatedBoundaries.x / voxelsize) + boundaryExtension;
             col += (col % 2);
             int depth = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
