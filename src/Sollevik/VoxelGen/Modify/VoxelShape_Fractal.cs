@@ -42,14 +42,14 @@ namespace Sollevik.VoxelGen.Modify
             // Adding col % 2 rounds an odd count up to even, so the grid splits evenly around its
             // centre; 7 becomes 8 and 8 stays 8.
             col += (col % 2);
-            int depth = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
-            depth += (depth % 2);
+            int layers = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
+            layers += (layers % 2);
             int row = (int)(rotatedBoundaries.z / voxelsize) + boundaryExtension;
             row += (row % 2);
 
             // Half the grid's extent, used to move cell 0 so that the grid is centred on the
             // shape's origin.
-            offset = new Vector3(col, depth, row) * voxelsize * 0.5f;
+            offset = new Vector3(col, layers, row) * voxelsize * 0.5f;
 
             //Handle Position Translation
             float decentral = 0;
@@ -66,7 +66,7 @@ namespace Sollevik.VoxelGen.Modify
             {
                 Rotation = Quaternion.Inverse(rotation),
                 Offset = MinPosition,
-                rows = new Vector3Int(col, depth, row),
+                rows = new Vector3Int(col, layers, row),
                 innervoxelsize = innervoxelsize,
                 voxelsize = voxelsize,
                 initialID = InitialID,
@@ -80,7 +80,7 @@ namespace Sollevik.VoxelGen.Modify
                 SpecialValue_E = SpecialValue_E
             };
 
-            int TotalWorkLoad = col * depth * row;
+            int TotalWorkLoad = col * layers * row;
 
             // The list is resized only when the cell count changes. Uninitialized memory is
             // acceptable because Execute writes every field it uses on each cell.
@@ -172,7 +172,7 @@ namespace Sollevik.VoxelGen.Modify
             public void Execute(int index)
             {
                 NativeVoxelModificationData_Inner voxel = this.template[index];
-                // The flat index is split into grid coordinates over the col, depth and row
+                // The flat index is split into grid coordinates over the col, layers and row
                 // extents.
                 Vector3Int featureindex = MathUtilities.Convert1DTo3D(index, rows.x, rows.y, rows.z);
 

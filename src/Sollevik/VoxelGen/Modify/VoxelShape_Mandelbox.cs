@@ -42,12 +42,12 @@ namespace Sollevik.VoxelGen.Modify
             var rotatedBoundaries = MathUtilities.RotateBoundary(scaledBounds, rotation);
             int col = (int)(rotatedBoundaries.x / voxelsize) + boundaryExtension;
             col += (col % 2);
-            int depth = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
-            depth += (depth % 2);
+            int layers = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
+            layers += (layers % 2);
             int row = (int)(rotatedBoundaries.z / voxelsize) + boundaryExtension;
             row += (row % 2);
 
-            offset = new Vector3(col, depth, row) * voxelsize * 0.5f;
+            offset = new Vector3(col, layers, row) * voxelsize * 0.5f;
 
             //Handle Position Translation
             float decentral = 0;
@@ -62,7 +62,7 @@ namespace Sollevik.VoxelGen.Modify
             {
                 Rotation = Quaternion.Inverse(rotation),
                 Offset = MinPosition,
-                rows = new Vector3Int(col, depth, row),
+                rows = new Vector3Int(col, layers, row),
                 innervoxelsize = innervoxelsize,
                 voxelsize = voxelsize,
                 initialID = InitialID,
@@ -75,7 +75,7 @@ namespace Sollevik.VoxelGen.Modify
                 SpecialValue_D = SpecialValue_D,
             };
 
-            int TotalWorkLoad = col * depth * row;
+            int TotalWorkLoad = col * layers * row;
 
             if (ModifierTemplateData.Length != TotalWorkLoad)
                 ModifierTemplateData.Resize(TotalWorkLoad, NativeArrayOptions.UninitializedMemory);
