@@ -167,11 +167,6 @@ namespace Sollevik.VoxelGen.Modify
 
             public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
             {
-                var pos = new Vector3(Pos_X, Pos_Y, Pos_Z);
-                Pos_X = pos.x; 
-                Pos_Y = pos.y; 
-                Pos_Z = pos.z;
-
                 float SDF = 0;
 
                 // This must match EvaluatePreviewSDF; any divergence makes previews disagree with

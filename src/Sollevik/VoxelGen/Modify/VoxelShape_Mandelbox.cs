@@ -179,11 +179,6 @@ namespace Sollevik.VoxelGen.Modify
 
             public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
             {
-                var pos = new Vector3(Pos_X, Pos_Y, Pos_Z);
-                Pos_X = pos.x; 
-                Pos_Y = pos.y; 
-                Pos_Z = pos.z;
-
                 var local_pos = new float3(Pos_X, Pos_Y, Pos_Z) * 1.0f / Radius;
                 
                 float SDF=MandelBox(local_pos);
