@@ -193,10 +193,6 @@ namespace Sollevik.VoxelGen.Modify
 
             public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
             {
-				float SDF=0;
-
-				var total_dist = 0.0f;
-				var current_dist = 0.0f;
 				var local_pos = new float3(Pos_X,Pos_Y,Pos_Z)*1.0f/Radius;
 				var amp = new float2(SpecialValue_A, SpecialValue_B);
 				var n_ = new float3(0.707f,.707f,0);
@@ -213,10 +209,7 @@ namespace Sollevik.VoxelGen.Modify
 					local_pos = local_pos*1.5f-0.25f;
                 }
 				
-				current_dist = length(local_pos) + SpecialValue_D;
-				total_dist += current_dist;
-
-				SDF=total_dist;
+				var SDF = length(local_pos) + SpecialValue_D;
 
 				var modifiedID = initialID - initialID * SDF;
 

@@ -167,8 +167,6 @@ namespace Sollevik.VoxelGen.Modify
 
             public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
             {
-                float SDF = 0;
-
                 // This must match EvaluatePreviewSDF; any divergence makes previews disagree with
                 // the grid.
                 var phi = Mathf.Sqrt(SpecialValue_A) * 0.5f + .5f;
@@ -180,7 +178,7 @@ namespace Sollevik.VoxelGen.Modify
                 d = smax(d, Vector3.Dot(p1, n.zxy));
                 d = smax(d, Vector3.Dot(p1, new Vector3(SpecialValue_B, SpecialValue_C, SpecialValue_D).normalized));
 
-                SDF= (d - Radius);
+                var SDF = d - Radius;
 
                 var modifiedID = initialID - (initialID * SDF);
 
