@@ -28,7 +28,7 @@ namespace Sollevik.VoxelGen.Modify
         
         protected override void calculateTemplateData(VoxelModifier_V2 modifier, VoxelGenerator target)
         {
-            var ShapeScale = Bounds * modifier.ShapeScale;
+            var scaledBounds = Bounds * modifier.ShapeScale;
             var ShapeRadius = Radius * modifier.ShapeScale;
             innervoxelsize = target.GetInnerVoxelSize(modifier.Depth);
             var voxelsize = target.GetVoxelSize(modifier.Depth);
@@ -37,19 +37,19 @@ namespace Sollevik.VoxelGen.Modify
             var rotation = calculateRotation(Rotation, modifier);
 
             //Handle Size & Offset
-            var rotatedBoundaries = MathUtilities.RotateBoundary(ShapeScale, rotation);
+            var rotatedBoundaries = MathUtilities.RotateBoundary(scaledBounds, rotation);
             int col = (int)(rotatedBoundaries.x / voxelsize) + boundaryExtension;
             // Adding col % 2 rounds an odd count up to even, so the grid splits evenly around its
             // centre; 7 becomes 8 and 8 stays 8.
             col += (col % 2);
-            int depth = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
-            depth += (depth % 2);
+            int layers = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
+            layers += (layers % 2);
             int row = (int)(rotatedBoundaries.z / voxelsize) + boundaryExtension;
             row += (row % 2);
 
             // Half the grid's extent, used to move cell 0 so that the grid is centred on the
             // shape's origin.
-            offset = new Vector3(col, depth, row) * voxelsize * 0.5f;
+            offset = new Vector3(col, layers, row) * voxelsize * 0.5f;
 
             //Handle Position Translation
             float decentral = 0;
@@ -66,7 +66,7 @@ namespace Sollevik.VoxelGen.Modify
             {
                 Rotation = Quaternion.Inverse(rotation),
                 Offset = MinPosition,
-                rows = new Vector3Int(col, depth, row),
+                rows = new Vector3Int(col, layers, row),
                 innervoxelsize = innervoxelsize,
                 voxelsize = voxelsize,
                 initialID = InitialID,
@@ -80,7 +80,7 @@ namespace Sollevik.VoxelGen.Modify
                 SpecialValue_E = SpecialValue_E
             };
 
-            int TotalWorkLoad = col * depth * row;
+            int TotalWorkLoad = col * layers * row;
 
             // The list is resized only when the cell count changes. Uninitialized memory is
             // acceptable because Execute writes every field it uses on each cell.
@@ -172,7 +172,7 @@ namespace Sollevik.VoxelGen.Modify
             public void Execute(int index)
             {
                 NativeVoxelModificationData_Inner voxel = this.template[index];
-                // The flat index is split into grid coordinates over the col, depth and row
+                // The flat index is split into grid coordinates over the col, layers and row
                 // extents.
                 Vector3Int featureindex = MathUtilities.Convert1DTo3D(index, rows.x, rows.y, rows.z);
 
@@ -193,15 +193,6 @@ namespace Sollevik.VoxelGen.Modify
 
             public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
             {
-                var pos = new Vector3(Pos_X, Pos_Y, Pos_Z); 
-                Pos_X = pos.x; 
-                Pos_Y = pos.y; 
-                Pos_Z = pos.z;
-
-				float SDF=0;
-
-				var total_dist = 0.0f;
-				var current_dist = 0.0f;
 				var local_pos = new float3(Pos_X,Pos_Y,Pos_Z)*1.0f/Radius;
 				var amp = new float2(SpecialValue_A, SpecialValue_B);
 				var n_ = new float3(0.707f,.707f,0);
@@ -218,10 +209,7 @@ namespace Sollevik.VoxelGen.Modify
 					local_pos = local_pos*1.5f-0.25f;
                 }
 				
-				current_dist = length(local_pos) + SpecialValue_D;
-				total_dist += current_dist;
-
-				SDF=total_dist;
+				var SDF = length(local_pos) + SpecialValue_D;
 
 				var modifiedID = initialID - initialID * SDF;
 

@@ -32,7 +32,7 @@ namespace Sollevik.VoxelGen.Modify
 
         protected override void calculateTemplateData(VoxelModifier_V2 modifier, VoxelGenerator target)
         {
-            var ShapeScale = Bounds * modifier.ShapeScale;
+            var scaledBounds = Bounds * modifier.ShapeScale;
             var ShapeRadius = Radius * modifier.ShapeScale;
 
             innervoxelsize = target.GetInnerVoxelSize(modifier.Depth);
@@ -42,15 +42,15 @@ namespace Sollevik.VoxelGen.Modify
             var rotation = calculateRotation(Rotation, modifier);
 
             //Handle Size & Offset
-            var rotatedBoundaries = MathUtilities.RotateBoundary(ShapeScale, rotation);
+            var rotatedBoundaries = MathUtilities.RotateBoundary(scaledBounds, rotation);
             int col = (int)(rotatedBoundaries.x / voxelsize) + boundaryExtension;
             col += (col % 2);
-            int depth = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
-            depth += (depth % 2);
+            int layers = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
+            layers += (layers % 2);
             int row = (int)(rotatedBoundaries.z / voxelsize) + boundaryExtension;
             row += (row % 2);
 
-            offset = new Vector3(col, depth, row) * voxelsize * 0.5f;
+            offset = new Vector3(col, layers, row) * voxelsize * 0.5f;
 
             //Handle Position Translation
             float decentral = 0;
@@ -65,7 +65,7 @@ namespace Sollevik.VoxelGen.Modify
             {
                 Rotation = Quaternion.Inverse(rotation),
                 Offset = MinPosition,
-                rows = new Vector3Int(col, depth, row),
+                rows = new Vector3Int(col, layers, row),
                 innervoxelsize = innervoxelsize,
                 voxelsize = voxelsize,
                 initialID = InitialID,
@@ -79,7 +79,7 @@ namespace Sollevik.VoxelGen.Modify
                 SpecialValue_E = Roundness
                 
             };
-            int TotalWorkLoad = col * depth * row;
+            int TotalWorkLoad = col * layers * row;
             if (ModifierTemplateData.Length != TotalWorkLoad)
                 ModifierTemplateData.Resize(TotalWorkLoad, NativeArrayOptions.UninitializedMemory);
                 
@@ -167,13 +167,6 @@ namespace Sollevik.VoxelGen.Modify
 
             public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
             {
-                var pos = new Vector3(Pos_X, Pos_Y, Pos_Z);
-                Pos_X = pos.x; 
-                Pos_Y = pos.y; 
-                Pos_Z = pos.z;
-
-                float SDF = 0;
-
                 // This must match EvaluatePreviewSDF; any divergence makes previews disagree with
                 // the grid.
                 var phi = Mathf.Sqrt(SpecialValue_A) * 0.5f + .5f;
@@ -185,7 +178,7 @@ namespace Sollevik.VoxelGen.Modify
                 d = smax(d, Vector3.Dot(p1, n.zxy));
                 d = smax(d, Vector3.Dot(p1, new Vector3(SpecialValue_B, SpecialValue_C, SpecialValue_D).normalized));
 
-                SDF= (d - Radius);
+                var SDF = d - Radius;
 
                 var modifiedID = initialID - (initialID * SDF);
 

@@ -30,7 +30,7 @@ namespace Sollevik.VoxelGen.Modify
 
         protected override void calculateTemplateData(VoxelModifier_V2 modifier, VoxelGenerator target)
         {
-            var ShapeScale = Bounds * modifier.ShapeScale;
+            var scaledBounds = Bounds * modifier.ShapeScale;
             var ShapeRadius = Radius * modifier.ShapeScale;
             innervoxelsize = target.GetInnerVoxelSize(modifier.Depth);
             var voxelsize = target.GetVoxelSize(modifier.Depth);
@@ -39,15 +39,15 @@ namespace Sollevik.VoxelGen.Modify
             var rotation = calculateRotation(Rotation, modifier);
 
             //Handle Size & Offset
-            var rotatedBoundaries = MathUtilities.RotateBoundary(ShapeScale, rotation);
+            var rotatedBoundaries = MathUtilities.RotateBoundary(scaledBounds, rotation);
             int col = (int)(rotatedBoundaries.x / voxelsize) + boundaryExtension;
             col += (col % 2);
-            int depth = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
-            depth += (depth % 2);
+            int layers = (int)(rotatedBoundaries.y / voxelsize) + boundaryExtension;
+            layers += (layers % 2);
             int row = (int)(rotatedBoundaries.z / voxelsize) + boundaryExtension;
             row += (row % 2);
 
-            offset = new Vector3(col, depth, row) * voxelsize * 0.5f;
+            offset = new Vector3(col, layers, row) * voxelsize * 0.5f;
 
             //Handle Position Translation
             float decentral = 0;
@@ -62,7 +62,7 @@ namespace Sollevik.VoxelGen.Modify
             {
                 Rotation = Quaternion.Inverse(rotation),
                 Offset = MinPosition,
-                rows = new Vector3Int(col, depth, row),
+                rows = new Vector3Int(col, layers, row),
                 innervoxelsize = innervoxelsize,
                 voxelsize = voxelsize,
                 initialID = InitialID,
@@ -75,7 +75,7 @@ namespace Sollevik.VoxelGen.Modify
                 SpecialValue_D = SpecialValue_D,
             };
 
-            int TotalWorkLoad = col * depth * row;
+            int TotalWorkLoad = col * layers * row;
 
             if (ModifierTemplateData.Length != TotalWorkLoad)
                 ModifierTemplateData.Resize(TotalWorkLoad, NativeArrayOptions.UninitializedMemory);
@@ -179,11 +179,6 @@ namespace Sollevik.VoxelGen.Modify
 
             public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
             {
-                var pos = new Vector3(Pos_X, Pos_Y, Pos_Z);
-                Pos_X = pos.x; 
-                Pos_Y = pos.y; 
-                Pos_Z = pos.z;
-
                 var local_pos = new float3(Pos_X, Pos_Y, Pos_Z) * 1.0f / Radius;
                 
                 float SDF=MandelBox(local_pos);
