@@ -206,14 +206,14 @@ namespace Sollevik.CrystalGenerator.Native
             // meshcount. Example: 24 vertices, 36 indices and 10 crystals give 240 vertex slots
             // and 360 index slots. Buffers are TempJob and uninitialized, and CleanUp must release
             // them within a few frames.
-            int num1 = mesh_verticeArray.Length;
+            int vertexCount = mesh_verticeArray.Length;
             int triangleIndexCount = mesh_triangleArray.Length;
 
-            verticeArray = new NativeArray<Vector3>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            verticeArray = new NativeArray<Vector3>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
             triangleArray = new NativeArray<int>(triangleIndexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            uvArray = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            tangentsArray = new NativeArray<Vector4>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            normalsArray = new NativeArray<Vector3>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uvArray = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            tangentsArray = new NativeArray<Vector4>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            normalsArray = new NativeArray<Vector3>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
             meshCount = new NativeArray<int>(1, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
             meshCount[0] = meshcount;
 
@@ -223,13 +223,13 @@ namespace Sollevik.CrystalGenerator.Native
 
             // These are allocated at full size even when the shape lacks the channel. The slots of
             // a missing channel are never written and keep uninitialized memory.
-            uv2Array = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            uv3Array = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            uv4Array = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            uv5Array = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            uv6Array = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            uv7Array = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
-            uv8Array = new NativeArray<Vector2>(num1 * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uv2Array = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uv3Array = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uv4Array = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uv5Array = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uv6Array = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uv7Array = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
+            uv8Array = new NativeArray<Vector2>(vertexCount * meshcount, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
         }
         /// <summary>
         /// Copy number index owns vertex slots index*V to index*V+V-1 and index slots index*T to
@@ -244,7 +244,7 @@ namespace Sollevik.CrystalGenerator.Native
             // Calculate Mesh Sizes
             // verts has to be one array for always k_crystalmeshcount meshes
             int k_meshvertexcount = mesh_verticeArray.Length;
-            int vertextCountTotal = 0;
+            int vertexIndex = 0;
 
             // calculate new vertex positions
             for (int i = 0; i < k_meshvertexcount; i++)
@@ -253,9 +253,9 @@ namespace Sollevik.CrystalGenerator.Native
                 Vector3 newposition = crystalPosition.MultiplyPoint3x4(mesh_verticeArray[i]);
 
                 // save it
-                vertextCountTotal = index * k_meshvertexcount + i;
-                verticeArray[vertextCountTotal] = newposition;
-                uvArray[vertextCountTotal] = mesh_uvArray[i];
+                vertexIndex = index * k_meshvertexcount + i;
+                verticeArray[vertexIndex] = newposition;
+                uvArray[vertexIndex] = mesh_uvArray[i];
 
                 // Rotating goes through the implicit Vector3 conversion, which returns w as 0. The
                 // original w (the tangent's handedness sign) is saved and restored afterwards.
@@ -265,40 +265,40 @@ namespace Sollevik.CrystalGenerator.Native
                 newtangents = rotation * newtangents;
                 // correct w
                 newtangents.w = Wtmp;
-                tangentsArray[vertextCountTotal] = newtangents;
+                tangentsArray[vertexIndex] = newtangents;
 
                 // save normals
-                normalsArray[vertextCountTotal] = rotation * mesh_normalsArray[i];
+                normalsArray[vertexIndex] = rotation * mesh_normalsArray[i];
 
                 // A Length above 0 marks a channel present in the shape. It must then have one
                 // entry per vertex.
                 if (mesh_uv2Array.Length > 0)
                 {
-                    uv2Array[vertextCountTotal] = mesh_uv2Array[i];
+                    uv2Array[vertexIndex] = mesh_uv2Array[i];
                 }
                 if (mesh_uv3Array.Length > 0)
                 {
-                    uv3Array[vertextCountTotal] = mesh_uv3Array[i];
+                    uv3Array[vertexIndex] = mesh_uv3Array[i];
                 }
                 if (mesh_uv4Array.Length > 0)
                 {
-                    uv4Array[vertextCountTotal] = mesh_uv4Array[i];
+                    uv4Array[vertexIndex] = mesh_uv4Array[i];
                 }
                 if (mesh_uv5Array.Length > 0)
                 {
-                    uv5Array[vertextCountTotal] = mesh_uv5Array[i];
+                    uv5Array[vertexIndex] = mesh_uv5Array[i];
                 }
                 if (mesh_uv6Array.Length > 0)
                 {
-                    uv6Array[vertextCountTotal] = mesh_uv6Array[i];
+                    uv6Array[vertexIndex] = mesh_uv6Array[i];
                 }
                 if (mesh_uv7Array.Length > 0)
                 {
-                    uv7Array[vertextCountTotal] = mesh_uv7Array[i];
+                    uv7Array[vertexIndex] = mesh_uv7Array[i];
                 }
                 if (mesh_uv8Array.Length > 0)
                 {
-                    uv8Array[vertextCountTotal] = mesh_uv8Array[i];
+                    uv8Array[vertexIndex] = mesh_uv8Array[i];
                 }
             }
 
