@@ -417,24 +417,24 @@ namespace Sollevik.CrystalGenerator
         {
             Hints = "";
             // True means at least one hint was added; a missing module is not an error.
-            bool valid = false;
+            bool hasHints = false;
             //hints
             //positioning empty
             if (!NewPositioning)
             {
                 Hints += "- No CrystalPosition component found\n";
                 Hints += "Crystals will always spawn in the center\n\n";
-                valid = true;
+                hasHints = true;
             }
             //layer invlaid
             if (CollisionLayer.value == 0)
             {
                 Hints += "- Collision Layer is Nothing!\n";
                 Hints += "No Crystals may spawn if Positioning requires solid world geometry!\n\n";
-                valid = true;
+                hasHints = true;
             }
 
-            return valid;
+            return hasHints;
 
         }
         #region Generation_Functions

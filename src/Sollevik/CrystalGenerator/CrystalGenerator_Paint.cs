@@ -150,7 +150,7 @@ namespace Sollevik.CrystalGenerator
         public override bool CheckHints()
         {
             Hints = "";
-            bool valid = false;
+            bool hasHints = false;
             //hints
             
             //layer invlaid
@@ -158,10 +158,10 @@ namespace Sollevik.CrystalGenerator
             {
                 Hints += "- Collision Layer is Nothing!\n";
                 Hints += "No Crystals may spawn if 3D Painting\n\n";
-                valid = true;
+                hasHints = true;
             }
 
-            return valid;
+            return hasHints;
 
         }
         #region Generation_Functions

@@ -475,22 +475,22 @@ namespace Sollevik.CrystalGenerator.Native
         public override bool CheckHints()
         {
             Hints = "";
-            bool wtf = false;
+            bool hasHints = false;
 
             if (!NewPositioning)
             {
                 Hints += "- No CrystalPosition component found\n";
                 Hints += "Crystals will always spawn in the center\n\n";
-                wtf = true;
+                hasHints = true;
             }
             if (CollisionLayer.value == 0)
             {
                 Hints += "- Collision Layer is Nothing!\n";
                 Hints += "No Crystals may spawn if Positioning requires solid world geometry!\n\n";
-                wtf = true;
+                hasHints = true;
             }
             
-            return wtf;
+            return hasHints;
         }
 
         private void OnDestroy()
