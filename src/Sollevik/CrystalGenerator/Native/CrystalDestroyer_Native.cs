@@ -70,15 +70,15 @@ namespace Sollevik.CrystalGenerator.Native
                         break;
                     case CrystalDestructionMode.ShatterIndividuals:
 
-                        var polygons = generator.DestroyCrystalAtPos(worldposition, radius);
+                        var removedCrystals = generator.DestroyCrystalAtPos(worldposition, radius);
 
                         // Returns early when nothing was hit, so no empty fragment object is
                         // created.
-                        if (polygons.Count == 0) { return new List<NativeMeshPiece>(); }
+                        if (removedCrystals.Count == 0) { return new List<NativeMeshPiece>(); }
 
                         // Every crystal removed in this call is merged into one fragment mesh and
                         // one rigidbody.
-                        Mesh mesh = generator.BuildCrystalMesh(polygons);
+                        Mesh mesh = generator.BuildCrystalMesh(removedCrystals);
 
                         // The fragment's mesh is in the generator's local space, so the piece is made
                         // under the generator and then moved under this destroyer, keeping its world place.
