@@ -57,7 +57,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                     QRotation = DirectionObject.transform.rotation;
                 }
 
-                Vector3 direction = generator.Crystals[index].position;
+                Vector3 crystalPosition = generator.Crystals[index].position;
                 Ray ray;
 
                 if (OutwardDirection)
@@ -66,7 +66,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                     // according to orientation. Only position where the orientation points away from the surface
                     //are valid.
 
-                    ray = new Ray(direction + generator.transform.position, QRotation * Vector3.right);
+                    ray = new Ray(crystalPosition + generator.transform.position, QRotation * Vector3.right);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         if (Vector3.Angle(hit.normal - ray.direction, Vector3.up) >= Vector3.Angle(Vector3.up, generator.transform.right))
@@ -76,7 +76,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                         }
                     }
 
-                    ray = new Ray(direction + generator.transform.position, QRotation * Vector3.left);
+                    ray = new Ray(crystalPosition + generator.transform.position, QRotation * Vector3.left);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         if (Vector3.Angle(hit.normal - ray.direction, Vector3.up) >= Vector3.Angle(Vector3.up, -generator.transform.right))
@@ -86,7 +86,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                         }
                     }
 
-                    ray = new Ray(direction + generator.transform.position, QRotation * Vector3.back);
+                    ray = new Ray(crystalPosition + generator.transform.position, QRotation * Vector3.back);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         if (Vector3.Angle(hit.normal - ray.direction, Vector3.up) >= Vector3.Angle(Vector3.up, -generator.transform.forward))
@@ -96,7 +96,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                         }
                     }
 
-                    ray = new Ray(direction + generator.transform.position, QRotation * Vector3.forward);
+                    ray = new Ray(crystalPosition + generator.transform.position, QRotation * Vector3.forward);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         if (Vector3.Angle(hit.normal - ray.direction, Vector3.up) >= Vector3.Angle(Vector3.up, generator.transform.forward))
@@ -106,7 +106,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                         }
                     }
 
-                    ray = new Ray(direction + generator.transform.position, QRotation * Vector3.up);
+                    ray = new Ray(crystalPosition + generator.transform.position, QRotation * Vector3.up);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         if (Vector3.Angle(hit.normal - ray.direction, Vector3.up) >= Vector3.Angle(Vector3.up, generator.transform.up))
@@ -116,7 +116,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                         }
                     }
 
-                    ray = new Ray(direction + generator.transform.position, QRotation * Vector3.down);
+                    ray = new Ray(crystalPosition + generator.transform.position, QRotation * Vector3.down);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         if (Vector3.Angle(hit.normal - ray.direction, Vector3.up) >= Vector3.Angle(Vector3.up, -generator.transform.up))
@@ -144,28 +144,28 @@ namespace Sollevik.CrystalGenerator.Positioning
                 {
                     //Similar to the above except that the check is done towards the outside of the generator autside.
 
-                    ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.right) * MaxSize, QRotation * Vector3.right);
+                    ray = new Ray(generator.transform.position + crystalPosition - (QRotation * Vector3.right) * MaxSize, QRotation * Vector3.right);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
-                    ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.left) * MaxSize, QRotation * Vector3.left);
+                    ray = new Ray(generator.transform.position + crystalPosition - (QRotation * Vector3.left) * MaxSize, QRotation * Vector3.left);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
-                    ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.back) * MaxSize, QRotation * Vector3.back);
+                    ray = new Ray(generator.transform.position + crystalPosition - (QRotation * Vector3.back) * MaxSize, QRotation * Vector3.back);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
-                    ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.forward) * MaxSize, QRotation * Vector3.forward);
+                    ray = new Ray(generator.transform.position + crystalPosition - (QRotation * Vector3.forward) * MaxSize, QRotation * Vector3.forward);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         CreateNestedCrystal(generator);
@@ -173,14 +173,14 @@ namespace Sollevik.CrystalGenerator.Positioning
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
-                    ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.up) * MaxSize, QRotation * Vector3.up);
+                    ray = new Ray(generator.transform.position + crystalPosition - (QRotation * Vector3.up) * MaxSize, QRotation * Vector3.up);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         CreateNestedCrystal(generator);
                         generator.OverrideRotation = Quaternion.LookRotation(hit.normal + ray.direction).eulerAngles + randompart;
                         return hit.point - generator.transform.position + offset;
                     }
-                    ray = new Ray(generator.transform.position + direction - (QRotation * Vector3.down) * MaxSize, QRotation * Vector3.down);
+                    ray = new Ray(generator.transform.position + crystalPosition - (QRotation * Vector3.down) * MaxSize, QRotation * Vector3.down);
                     if (Physics.Raycast(ray, out hit, MaxSize, generator.CollisionLayer))
                     {
                         CreateNestedCrystal(generator);
@@ -213,15 +213,15 @@ namespace Sollevik.CrystalGenerator.Positioning
                     QRotation = DirectionObject.transform.rotation;
                 }
 
-                Vector3 direction = generator.Crystals[index].position;
+                Vector3 crystalPosition = generator.Crystals[index].position;
 
                 Gizmos.color = Color.cyan;
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * (MaxSize * Vector3.up));
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * (MaxSize * Vector3.up));
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * (MaxSize * Vector3.forward));
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * (MaxSize * Vector3.forward));
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction + QRotation * (MaxSize * Vector3.right));
-                Gizmos.DrawLine(generator.transform.position + direction, generator.transform.position + direction - QRotation * (MaxSize * Vector3.right));
+                Gizmos.DrawLine(generator.transform.position + crystalPosition, generator.transform.position + crystalPosition + QRotation * (MaxSize * Vector3.up));
+                Gizmos.DrawLine(generator.transform.position + crystalPosition, generator.transform.position + crystalPosition - QRotation * (MaxSize * Vector3.up));
+                Gizmos.DrawLine(generator.transform.position + crystalPosition, generator.transform.position + crystalPosition + QRotation * (MaxSize * Vector3.forward));
+                Gizmos.DrawLine(generator.transform.position + crystalPosition, generator.transform.position + crystalPosition - QRotation * (MaxSize * Vector3.forward));
+                Gizmos.DrawLine(generator.transform.position + crystalPosition, generator.transform.position + crystalPosition + QRotation * (MaxSize * Vector3.right));
+                Gizmos.DrawLine(generator.transform.position + crystalPosition, generator.transform.position + crystalPosition - QRotation * (MaxSize * Vector3.right));
             }
             
         }
