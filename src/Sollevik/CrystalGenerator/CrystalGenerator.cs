@@ -169,14 +169,14 @@ namespace Sollevik.CrystalGenerator
         /// Set via OverrideRotation by a positioning module and cleared after the next crystal uses
         /// it, so an override affects exactly one crystal.
         /// </summary>
-        protected bool SupressRotation = false;
+        protected bool HasOverrideRotation = false;
         protected Vector3 overriderot;
 
         /// <summary>
         /// Overridedes the rotation.
         /// </summary>
         /// <value>The override rotation.</value>
-        public Vector3 OverrideRotation { set { SupressRotation = true; overriderot = value; } }
+        public Vector3 OverrideRotation { set { HasOverrideRotation = true; overriderot = value; } }
 
         #region Unity_Events
         private void OnDrawGizmosSelected()
@@ -317,12 +317,12 @@ namespace Sollevik.CrystalGenerator
             }
 
             //fix of override from module and current parameters
-            if (SupressRotation == true)
+            if (HasOverrideRotation)
             {
                 // The override is added to the random rotation rather than replacing it, so keep
                 // RandomRotation ranges at zero for a pure override.
                 randompart += overriderot;
-                SupressRotation = false;    
+                HasOverrideRotation = false;    
             }
 
 

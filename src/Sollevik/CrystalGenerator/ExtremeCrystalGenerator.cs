@@ -68,10 +68,10 @@ namespace Sollevik.CrystalGenerator
             
                 // The override rotation is added on top of the random one, not used instead of it,
                 // and applies to a single crystal only.
-                if (SupressRotation)
+                if (HasOverrideRotation)
                 {
                     rotation += overriderot;
-                    SupressRotation = false;
+                    HasOverrideRotation = false;
                 }
                 CrystalCount++;
                 Vector3 scale = Sollevik.Core.Math.MathUtilities.RandomVector (NewCrystalScaleMin, NewCrystalScaleMax);

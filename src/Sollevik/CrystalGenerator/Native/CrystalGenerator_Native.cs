@@ -208,10 +208,10 @@ namespace Sollevik.CrystalGenerator.Native
                 return;
             }
 
-            if (SupressRotation)
+            if (HasOverrideRotation)
             {
                 Crystal_Rotation += overriderot;
-                SupressRotation = false;
+                HasOverrideRotation = false;
             }
 
             Vector3 Crystal_Scale = MathUtilities.RandomVector(NewCrystalScaleMin, NewCrystalScaleMax);
