@@ -205,19 +205,19 @@ namespace Sollevik.CrystalGenerator.Positioning
                 LastPoints.Add(new Vector3(0, 0, 0));
                 LastPoint = new Vector3(0, 0, 0);
                 localProjectedPos = GetDirection();
-                Vector3 os = GetDirection();
+                Vector3 startDirection = GetDirection();
                 for (int i = 0; i < 1000; i++)
                 {
 
-                    os = GetDirection();
-                    float angleInit = Vector3.Angle(os, transform.up);
+                    startDirection = GetDirection();
+                    float angleInit = Vector3.Angle(startDirection, transform.up);
 
                     if ((!NegateInitialAngle == (angleInit > InitialMinAngle && angleInit < InitialMaxAngle)))
                     {
                         break;
                     }
                 }
-                LastPoints.Add((os + worldOffset) * Random.Range(InitialSpawnZone_Min, InitialSpawnZone_Max));
+                LastPoints.Add((startDirection + worldOffset) * Random.Range(InitialSpawnZone_Min, InitialSpawnZone_Max));
             }
 
 
@@ -249,14 +249,14 @@ namespace Sollevik.CrystalGenerator.Positioning
                 }
                 Vector3 NewLastPoint = LastPoints[LastPoints.Count - 1 - setIndex];
 
-                Vector3 os = GetDirection();
+                Vector3 startDirection = GetDirection();
                 for (int i = 0; i < 1000; i++)
                 {
 
-                    os = GetDirection();
+                    startDirection = GetDirection();
                     // The restart direction uses the initial angle limits, measured against the
                     // vector from LastPoint to the backtrack point.
-                    float angleInit = Vector3.Angle(os, NewLastPoint - LastPoint);
+                    float angleInit = Vector3.Angle(startDirection, NewLastPoint - LastPoint);
 
                     if ((!NegateInitialAngle == (angleInit > InitialMinAngle && angleInit < InitialMaxAngle)))
                     {
@@ -267,7 +267,7 @@ namespace Sollevik.CrystalGenerator.Positioning
                 // the sampled direction plus offset.
                 LastPoint = NewLastPoint;
                 LastPoints.Clear();
-                LastPoints.Add(NewLastPoint + (os + worldOffset) / 100);
+                LastPoints.Add(NewLastPoint + (startDirection + worldOffset) / 100);
             }
 
 
