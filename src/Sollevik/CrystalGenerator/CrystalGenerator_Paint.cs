@@ -31,7 +31,7 @@ namespace Sollevik.CrystalGenerator
 
 
         /// <summary>
-        /// These paint plane and spread settings are not read by the methods shown here.
+        /// These paint plane and spread settings are not read by this class.
         /// </summary>
         public bool Paint_2D;
         public bool PaintPlane_XY;
