@@ -309,8 +309,7 @@ namespace Sollevik.CrystalGenerator.Native
                 {
                     // Shifts indices to this copy's first vertex. Example: V = 24, copy 3, index 5
                     // becomes 77.
-                    int newpoint = mesh_triangleArray[i] + index * k_meshvertexcount;
-                    triangleArray[index * k_meshtrianglecount + i] = newpoint;
+                    triangleArray[index * k_meshtrianglecount + i] = mesh_triangleArray[i] + index * k_meshvertexcount;
                 }
             }
         }

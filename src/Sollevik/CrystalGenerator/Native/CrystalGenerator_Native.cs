@@ -143,8 +143,7 @@ namespace Sollevik.CrystalGenerator.Native
                                     // Right-multiplying by a uniform scale multiplies the
                                     // crystal's scale and keeps its position and rotation; with
                                     // Growthspeed 1.05 a scale of 1 becomes 1.05.
-                                    Matrix4x4 Growthform = Matrix4x4.Scale(new Vector3(Growthspeed, Growthspeed, Growthspeed));
-                                    Growthtransform *= Growthform;
+                                    Growthtransform *= Matrix4x4.Scale(new Vector3(Growthspeed, Growthspeed, Growthspeed));
                                 }
                                 Growthsectorlist[i] = Growthtransform;
 

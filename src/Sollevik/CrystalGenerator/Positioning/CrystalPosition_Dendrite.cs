@@ -318,8 +318,7 @@ namespace Sollevik.CrystalGenerator.Positioning
             if (OverideRotation)
             {
                 // Crystals are rotated so their up axis follows the last step.
-                Vector3 Rotation = Quaternion.FromToRotation(Vector3.up, direction).eulerAngles;
-                Generator.OverrideRotation = Rotation;
+                Generator.OverrideRotation = Quaternion.FromToRotation(Vector3.up, direction).eulerAngles;
             }
 
 
