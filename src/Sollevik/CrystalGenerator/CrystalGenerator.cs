@@ -169,14 +169,14 @@ namespace Sollevik.CrystalGenerator
         /// Set via OverrideRotation by a positioning module and cleared after the next crystal uses
         /// it, so an override affects exactly one crystal.
         /// </summary>
-        protected bool SupressRotation = false;
+        protected bool HasOverrideRotation = false;
         protected Vector3 overriderot;
 
         /// <summary>
         /// Overridedes the rotation.
         /// </summary>
         /// <value>The override rotation.</value>
-        public Vector3 OverrideRotation { set { SupressRotation = true; overriderot = value; } }
+        public Vector3 OverrideRotation { set { HasOverrideRotation = true; overriderot = value; } }
 
         #region Unity_Events
         private void OnDrawGizmosSelected()
@@ -317,12 +317,12 @@ namespace Sollevik.CrystalGenerator
             }
 
             //fix of override from module and current parameters
-            if (SupressRotation == true)
+            if (HasOverrideRotation)
             {
                 // The override is added to the random rotation rather than replacing it, so keep
                 // RandomRotation ranges at zero for a pure override.
                 randompart += overriderot;
-                SupressRotation = false;    
+                HasOverrideRotation = false;    
             }
 
 
@@ -417,24 +417,24 @@ namespace Sollevik.CrystalGenerator
         {
             Hints = "";
             // True means at least one hint was added; a missing module is not an error.
-            bool valid = false;
+            bool hasHints = false;
             //hints
             //positioning empty
             if (!NewPositioning)
             {
                 Hints += "- No CrystalPosition component found\n";
                 Hints += "Crystals will always spawn in the center\n\n";
-                valid = true;
+                hasHints = true;
             }
             //layer invlaid
             if (CollisionLayer.value == 0)
             {
                 Hints += "- Collision Layer is Nothing!\n";
                 Hints += "No Crystals may spawn if Positioning requires solid world geometry!\n\n";
-                valid = true;
+                hasHints = true;
             }
 
-            return valid;
+            return hasHints;
 
         }
         #region Generation_Functions

@@ -143,8 +143,7 @@ namespace Sollevik.CrystalGenerator.Native
                                     // Right-multiplying by a uniform scale multiplies the
                                     // crystal's scale and keeps its position and rotation; with
                                     // Growthspeed 1.05 a scale of 1 becomes 1.05.
-                                    Matrix4x4 Growthform = Matrix4x4.Scale(new Vector3(Growthspeed, Growthspeed, Growthspeed));
-                                    Growthtransform *= Growthform;
+                                    Growthtransform *= Matrix4x4.Scale(new Vector3(Growthspeed, Growthspeed, Growthspeed));
                                 }
                                 Growthsectorlist[i] = Growthtransform;
 
@@ -208,10 +207,10 @@ namespace Sollevik.CrystalGenerator.Native
                 return;
             }
 
-            if (SupressRotation)
+            if (HasOverrideRotation)
             {
                 Crystal_Rotation += overriderot;
-                SupressRotation = false;
+                HasOverrideRotation = false;
             }
 
             Vector3 Crystal_Scale = MathUtilities.RandomVector(NewCrystalScaleMin, NewCrystalScaleMax);
@@ -475,22 +474,22 @@ namespace Sollevik.CrystalGenerator.Native
         public override bool CheckHints()
         {
             Hints = "";
-            bool wtf = false;
+            bool hasHints = false;
 
             if (!NewPositioning)
             {
                 Hints += "- No CrystalPosition component found\n";
                 Hints += "Crystals will always spawn in the center\n\n";
-                wtf = true;
+                hasHints = true;
             }
             if (CollisionLayer.value == 0)
             {
                 Hints += "- Collision Layer is Nothing!\n";
                 Hints += "No Crystals may spawn if Positioning requires solid world geometry!\n\n";
-                wtf = true;
+                hasHints = true;
             }
             
-            return wtf;
+            return hasHints;
         }
 
         private void OnDestroy()
