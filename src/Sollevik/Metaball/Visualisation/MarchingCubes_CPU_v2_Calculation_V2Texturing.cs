@@ -140,26 +140,25 @@ namespace Sollevik.Metaball.Visualisation
             return UniformGrid[localindex];
         }
 
-        private void VoxelValueWithGradient(Unity.Mathematics.int3 i, int index, out float voxelID, out Unity.Mathematics.float3 gradientID)
+        private void VoxelValueWithGradient(Unity.Mathematics.int3 i, int index, out float value, out Unity.Mathematics.float3 gradient)
         {
-            var ip1 = i - Unity.Mathematics.int3.one;
-            var im1 = i + Unity.Mathematics.int3.one;
+            var below = i - Unity.Mathematics.int3.one;
+            var above = i + Unity.Mathematics.int3.one;
 
 
             float voxelid = VoxelValueFromUniformGrid(i.x, i.y, i.z);
 
-            var voxelidspip1 = VoxelValueFromUniformGrid(ip1.x, i.y, i.z);
-            var voxelidsim1 = VoxelValueFromUniformGrid(im1.x, i.y, i.z);
-            var voxelidspjp1 = VoxelValueFromUniformGrid(i.x, ip1.y, i.z);
-            var voxelidsjm1 = VoxelValueFromUniformGrid(i.x, im1.y, i.z);
-            var voxelidspkp1 = VoxelValueFromUniformGrid(i.x, i.y, ip1.z);
-            var voxelidskm1 = VoxelValueFromUniformGrid(i.x, i.y, im1.z);
+            var valueBelowX = VoxelValueFromUniformGrid(below.x, i.y, i.z);
+            var valueAboveX = VoxelValueFromUniformGrid(above.x, i.y, i.z);
+            var valueBelowY = VoxelValueFromUniformGrid(i.x, below.y, i.z);
+            var valueAboveY = VoxelValueFromUniformGrid(i.x, above.y, i.z);
+            var valueBelowZ = VoxelValueFromUniformGrid(i.x, i.y, below.z);
+            var valueAboveZ = VoxelValueFromUniformGrid(i.x, i.y, above.z);
 
-            voxelID = voxelid;
+            value = voxelid;
             // This is a central difference: each component is the value one step up minus the
-            // value one step down on that axis, so it points toward increasing values. ip1 is i -
-            // 1 and im1 is i + 1.
-            gradientID = new Unity.Mathematics.float3(voxelidsim1 - voxelidspip1, voxelidsjm1 - voxelidspjp1, voxelidskm1 - voxelidspkp1);
+            // value one step down on that axis, so it points toward increasing values.
+            gradient = new Unity.Mathematics.float3(valueAboveX - valueBelowX, valueAboveY - valueBelowY, valueAboveZ - valueBelowZ);
         }
         /// <summary>
         /// The corner order here must match the corner numbering of the MarchingCubes_Data tables,
@@ -323,26 +322,26 @@ namespace Sollevik.Metaball.Visualisation
                             // The triangle table holds 16 entries per cube case: up to five
                             // triangles of three edge indices, then -1. For example, case 3 starts
                             // at entry 48.
-                            int int16choord = (cubeindex << 4);
+                            int caseTableStart = (cubeindex << 4);
 
                             for (edgeconnectionEdge = 0; edgeconnectionEdge < 15; edgeconnectionEdge += 3)
                             {
-                                edgeconnectionIndex = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[int16choord + edgeconnectionEdge];
+                                edgeconnectionIndex = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[caseTableStart + edgeconnectionEdge];
 
                                 if (edgeconnectionIndex == -1)
                                 {
                                     break;
                                 }
 
-                                int ix, iy;
+                                int secondEdge, thirdEdge;
 
-                                ix = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[int16choord + edgeconnectionEdge + 1];
-                                iy = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[int16choord + edgeconnectionEdge + 2];
+                                secondEdge = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[caseTableStart + edgeconnectionEdge + 1];
+                                thirdEdge = MarchingCubes_Data.ReadOnlyTriangleConnectionTable[caseTableStart + edgeconnectionEdge + 2];
 
                                 Unity.Mathematics.float3 pos0, pos1, pos2;
                                 pos0 = (cubeEdgeVertices[edgeconnectionIndex] * voxelSize) + positionoffset;
-                                pos1 = (cubeEdgeVertices[ix] * voxelSize) + positionoffset;
-                                pos2 = (cubeEdgeVertices[iy] * voxelSize) + positionoffset;
+                                pos1 = (cubeEdgeVertices[secondEdge] * voxelSize) + positionoffset;
+                                pos2 = (cubeEdgeVertices[thirdEdge] * voxelSize) + positionoffset;
 
                                 // A triangle with two coinciding corners is dropped; this happens
                                 // when crossings land on the same cube corner. Nothing is emitted
@@ -353,8 +352,8 @@ namespace Sollevik.Metaball.Visualisation
                                 else
                                 {
                                     var currentnormal1 = cubeEdgeNormals[edgeconnectionIndex];
-                                    var currentnormal2 = cubeEdgeNormals[ix];
-                                    var currentnormal3 = cubeEdgeNormals[iy];
+                                    var currentnormal2 = cubeEdgeNormals[secondEdge];
+                                    var currentnormal3 = cubeEdgeNormals[thirdEdge];
 
                                     // Vertices are never shared. Each triangle appends three new
                                     // entries to every per-vertex list, so triangleArray holds 0,
@@ -557,7 +556,7 @@ namespace Sollevik.Metaball.Visualisation
                 // This is the unit face normal from the winding order a1, a2, a3.
                 Vector3 normal = Vector3.Cross(side1, side2).normalized;
 
-                int index = (int)(a / 3);
+                int index = a / 3;
 
                 triNormals[index] = normal;
 
@@ -654,11 +653,11 @@ namespace Sollevik.Metaball.Visualisation
                 var v1 = verticeArray[i + 1];
                 var v2 = verticeArray[i + 2];
 
-                var WorldPos = (Vector3.Cross(v1 - v0, v2 - v0)).normalized;
+                var faceNormal = (Vector3.Cross(v1 - v0, v2 - v0)).normalized;
 
-                float x = (WorldPos.x < 0 ? -WorldPos.x : WorldPos.x);
-                float y = (WorldPos.y < 0 ? -WorldPos.y : WorldPos.y);
-                float z = (WorldPos.z < 0 ? -WorldPos.z : WorldPos.z);
+                float x = (faceNormal.x < 0 ? -faceNormal.x : faceNormal.x);
+                float y = (faceNormal.y < 0 ? -faceNormal.y : faceNormal.y);
+                float z = (faceNormal.z < 0 ? -faceNormal.z : faceNormal.z);
 
                 int yface, xface, zface;
                 yface = 0;
