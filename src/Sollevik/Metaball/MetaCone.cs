@@ -63,10 +63,10 @@ namespace Sollevik.Metaball {
                 case ConeType.CappedCone:
                     // For the capped cone the fields are reused: Radius_1 and Radius_2 become the
                     // two end radii and ConeLength the axis length.
-                    var h = Radius_1;
-                    var r1 = Radius_2;
-                    var r2 = ConeLength;
-                    d = sdCappedCone(new float3(Pos_X, Pos_Y, Pos_Z), new float3(0, 0, 0), new float3(0, 0, r2), h, r1);
+                    var ra = Radius_1;
+                    var rb = Radius_2;
+                    var length = ConeLength;
+                    d = sdCappedCone(new float3(Pos_X, Pos_Y, Pos_Z), new float3(0, 0, 0), new float3(0, 0, length), ra, rb);
                     break;
             }
 

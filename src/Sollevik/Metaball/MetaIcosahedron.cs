@@ -28,7 +28,7 @@ namespace Sollevik.Metaball {
         public float SpecialValue_D;
         public float SpecialValue_E;
 
-        public PlatonicType Dodecahedron;
+        public PlatonicType PlatonicVariant;
 
         public MetaIcosahedron(MetaBall_GameObject container) {
             Vector3 pos = container.generator.GetMetaPosition(container);
@@ -48,7 +48,7 @@ namespace Sollevik.Metaball {
             SpecialValue_C = container.SpecialValue_C;
             SpecialValue_D = container.SpecialValue_D;
             SpecialValue_E = container.SpecialValue_E;
-            Dodecahedron = (PlatonicType)(int)container.SpecialValue_F;
+            PlatonicVariant = (PlatonicType)(int)container.SpecialValue_F;
 
             OrderID = 0;
         }
@@ -63,7 +63,7 @@ namespace Sollevik.Metaball {
 
             float d = 0;
 
-            switch (Dodecahedron) {
+            switch (PlatonicVariant) {
                 case PlatonicType.Icosahedron: {
                     // With SpecialValue_A of 5, ico is about 1.618; the plane normal is its
                     // normalised direction.
@@ -81,7 +81,7 @@ namespace Sollevik.Metaball {
 
                     // The extra plane normal comes from SpecialValue_B to D; all three zero
                     // normalises to a zero vector and that plane adds nothing.
-                    var c2 = ((Vector3)new Vector3(SpecialValue_B, SpecialValue_C, SpecialValue_D)).normalized;
+                    var c2 = new Vector3(SpecialValue_B, SpecialValue_C, SpecialValue_D).normalized;
                     ret = smax(ret, Vector3.Dot(p, c2));
 
                     d = ret - Radius;

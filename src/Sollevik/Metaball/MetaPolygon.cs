@@ -10,7 +10,7 @@ namespace Sollevik.Metaball {
         public float Center_Y;
         public float Center_Z;
         public float InitialValue;
-        public float Radius2;
+        public float Radius;
 
         public float FinalMultiplier;
         public Vector3 AxisMultiplier;
@@ -34,7 +34,7 @@ namespace Sollevik.Metaball {
             Rotation = container.generator.GetMetaRotation(container);
             InitialValue = container.InitialValue;
             FinalMultiplier = container.FinalMultiplier;
-            Radius2 = container.Radius;
+            Radius = container.Radius;
 
             n11 = container.SpecialValue_A;
             n21 = container.SpecialValue_B;
@@ -78,7 +78,7 @@ namespace Sollevik.Metaball {
             float dist = x * x + y * y + z * z;
 
             // The cutoff uses the unscaled position, before AxisMultiplier.
-            if (dist > Radius2 * Radius2) {
+            if (dist > Radius * Radius) {
                 return 0;
             }
 
@@ -89,7 +89,7 @@ namespace Sollevik.Metaball {
 
             float theta = Mathf.Atan2(y, x);
 
-            float f1 = superShape(theta * factor2 + factor1, n11, n21) * Radius2 * 0.5f;
+            float f1 = superShape(theta * factor2 + factor1, n11, n21) * Radius * 0.5f;
             float f2 = 0;
 
             // The Z falloff uses the rotated Z before AxisMultiplier, scaled by height.

@@ -11,9 +11,9 @@ namespace Sollevik.Metaball {
         public float Center_Z;
         public float InitialValue;
         /// <summary>
-        /// Radius2 is both the cutoff radius and the size scale.
+        /// Radius is both the cutoff radius and the size scale.
         /// </summary>
-        public float Radius2;
+        public float Radius;
 
         public float FinalMultiplier;
         public float a1;
@@ -22,7 +22,7 @@ namespace Sollevik.Metaball {
         public float n11;
         public float n21;
         public float n31;
-        public float phiaddition;
+        public float thetaOffset;
         public float r1Multiplier;
 
         public float a2;
@@ -31,7 +31,7 @@ namespace Sollevik.Metaball {
         public float n12;
         public float n22;
         public float n32;
-        public float thetaaddition;
+        public float phiOffset;
         public float r2Multiplier;
 
         public Quaternion Rotation;
@@ -44,7 +44,7 @@ namespace Sollevik.Metaball {
             Rotation = container.generator.GetMetaRotation(container);
             InitialValue = container.InitialValue;
             FinalMultiplier = container.FinalMultiplier;
-            Radius2 = container.Radius;
+            Radius = container.Radius;
 
             a1 = container.SpecialValue_A;
             b1 = container.SpecialValue_B;
@@ -52,7 +52,7 @@ namespace Sollevik.Metaball {
             n11 = container.SpecialValue_D;
             n21 = container.SpecialValue_E;
             n31 = container.SpecialValue_F;
-            phiaddition = container.SpecialValue_G;
+            thetaOffset = container.SpecialValue_G;
             r1Multiplier = container.SpecialValue_P;
 
             a2 = container.SpecialValue_H;
@@ -61,7 +61,7 @@ namespace Sollevik.Metaball {
             n12 = container.SpecialValue_K;
             n22 = container.SpecialValue_L;
             n32 = container.SpecialValue_M;
-            thetaaddition = container.SpecialValue_N;
+            phiOffset = container.SpecialValue_N;
             r2Multiplier = container.SpecialValue_O;
 
 
@@ -93,7 +93,7 @@ namespace Sollevik.Metaball {
 
 
             // Compared squared to avoid a root for points outside the bound.
-            if (dist > Radius2 * Radius2) {
+            if (dist > Radius * Radius) {
                 return 0;
             }
 
@@ -104,8 +104,8 @@ namespace Sollevik.Metaball {
             float theta = Mathf.Atan2(y, x);
             float phi = r > 0 ? (float)System.Math.Acos(z / r) : 0;
 
-            float f1 = superShape((theta + phiaddition), m1, n11, n21, n31, a1, b1) * Radius2 / 2 * r1Multiplier;
-            float f2 = superShape((phi + thetaaddition), m2, n12, n22, n32, a2, b2) * Radius2 / 2 * r2Multiplier;
+            float f1 = superShape((theta + thetaOffset), m1, n11, n21, n31, a1, b1) * Radius / 2 * r1Multiplier;
+            float f2 = superShape((phi + phiOffset), m2, n12, n22, n32, a2, b2) * Radius / 2 * r2Multiplier;
 
             // Squared distance over the summed squared radii; at f1 = f2 = 1 and distance 1,
             // InitialValue 1 gives 0.5.

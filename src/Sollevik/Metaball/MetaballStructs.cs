@@ -63,15 +63,15 @@ namespace Sollevik.Metaball
         /// </summary>
         public float EvaluateCellValue(float Pos_X, float Pos_Y, float Pos_Z)
         {
-            float X2 = Pos_X - Center_X;
-            float Y2 = Pos_Y - Center_Y;
-            float Z2 = Pos_Z - Center_Z;
+            float dx = Pos_X - Center_X;
+            float dy = Pos_Y - Center_Y;
+            float dz = Pos_Z - Center_Z;
 
-            float Actual = X2 * X2 + Y2 * Y2 + Z2 * Z2;
+            float distanceSquared = dx * dx + dy * dy + dz * dz;
             // Density falls off with squared distance. With InitialValue 1, it reaches 0 exactly
             // at the radius. For example, with radius 2 and distance 1, the result is 1 - 1/4 =
             // 0.75.
-            float density = InitialValue - (Actual / Radius2);
+            float density = InitialValue - (distanceSquared / Radius2);
             // Negative density is clamped to 0 before the multiplier is applied, so a negative
             // FinalMultiplier can only subtract.
             return Mathf.Max(0, (density)) * FinalMultiplier;
