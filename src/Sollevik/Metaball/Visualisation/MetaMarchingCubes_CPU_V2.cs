@@ -263,8 +263,8 @@ namespace Sollevik.Metaball.Visualisation
                 // For example, cellSize 8 and width 16 give a voxel size of 0.5.
                 calculators_v2[i].voxelSize = cellSize / (width);
                 calculators_v2[i].cellSize = cellSize;
-                calculators_v2[i].positionoffset = (float3)(new Vector3(x, y, z) + engine.Offset);
-                calculators_v2[i].engineoffset = (float3)engine.Offset;
+                calculators_v2[i].positionoffset = new Vector3(x, y, z) + engine.Offset;
+                calculators_v2[i].engineoffset = engine.Offset;
                 calculators_v2[i].SmoothingAngle = SmoothAngle;
                 calculators_v2[i].Surface = SurfacePoint;
                 calculators_v2[i].UVPower = UVPower;
@@ -278,13 +278,13 @@ namespace Sollevik.Metaball.Visualisation
             // This frame counter is shared by every job in the batch. Once frameBudgetPerCell
             // frames have passed in total, the remaining jobs are no longer polled and Complete
             // blocks the main thread instead.
-            int synchronity = 0;
+            int framesWaited = 0;
 
             for (int i = 0; i < works; i++)
             {
-                while (!jobhandles[i].IsCompleted && synchronity < frameBudgetPerCell)
+                while (!jobhandles[i].IsCompleted && framesWaited < frameBudgetPerCell)
                 {
-                    synchronity++;
+                    framesWaited++;
                     yield return new YieldInstruction();
                 }
 
@@ -294,7 +294,7 @@ namespace Sollevik.Metaball.Visualisation
                 int j = currentWorkTable[i];
                 // The slot is marked as no longer pending before the null check, so a removed
                 // piece does not keep its cell flagged.
-                Haschset[j] = false;
+                CellQueued[j] = false;
 
 
 

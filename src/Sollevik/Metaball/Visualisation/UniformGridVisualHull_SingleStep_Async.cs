@@ -42,7 +42,7 @@ namespace Sollevik.Metaball.Visualisation
         /// <summary>
         /// Per cell: waiting to be calculated.
         /// </summary>
-        protected bool[] Haschset;
+        protected bool[] CellQueued;
         protected VoxelPiece[] VoxelMeshes;
 
         Queue<int> workerQueue;
@@ -62,7 +62,7 @@ namespace Sollevik.Metaball.Visualisation
         {
             CleanVisualisation();
             int cells = Cell_Subdivision * Cell_Subdivision * Cell_Subdivision;
-            Haschset = new bool[cells];
+            CellQueued = new bool[cells];
             VoxelMeshes = new VoxelPiece[cells];
             for (int i = 0; i < cells; i++)
                 VoxelMeshes[i] = VoxelPiece.Create(transform, "__PIECE_" + i);
@@ -110,9 +110,9 @@ namespace Sollevik.Metaball.Visualisation
                     for (int x = Mathf.Max(0, min.x); x < Mathf.Min(Cell_Subdivision, max.x); x++)
                     {
                         int cell = x + y * Cell_Subdivision + z * Cell_Subdivision * Cell_Subdivision;
-                        if (!Haschset[cell])
+                        if (!CellQueued[cell])
                         {
-                            Haschset[cell] = true;
+                            CellQueued[cell] = true;
                             workerQueue.Enqueue(cell);
                         }
                     }
@@ -135,8 +135,8 @@ namespace Sollevik.Metaball.Visualisation
             cleanUpCalculation();
             if (workerQueue != null)
                 workerQueue.Clear();
-            if (Haschset != null)
-                System.Array.Clear(Haschset, 0, Haschset.Length);
+            if (CellQueued != null)
+                System.Array.Clear(CellQueued, 0, CellQueued.Length);
         }
 
         public override void CleanVisualisation()
