@@ -123,7 +123,7 @@ namespace Sollevik.Metaball
             {
                 // Nine queues per dimension, one for each value of the metaball type cast to int;
                 // a type whose value is 9 or more would index out of range.
-                removedmetaobjects[i] = new Queue<int>[9];
+                removedmetaobjects[i] = new Queue<int>[(int)MetaType.COUNT];
                 for (int j = 0; j < removedmetaobjects[i].Length; j++)
                 {
                     removedmetaobjects[i][j] = new Queue<int>();

@@ -299,65 +299,65 @@ namespace Sollevik.Metaball.Internal
         {
             // Captured before the ordered entry is appended, so it becomes that entry's index; the
             // first primitive gets OrderID 0.
-            int pos = OrderedMetaList.Length;
+            int orderID = OrderedMetaList.Length;
 
-            int actionpos = -1;
+            int objectID = -1;
 
             switch (metaObject.MetaObjectType)
             {
                 case MetaType.Sphere:
-                    actionpos = MetaObjectList_Ball.Length;
+                    objectID = MetaObjectList_Ball.Length;
                     MetaBall item = new MetaBall(metaObject);
-                    item.OrderID = pos;
+                    item.OrderID = orderID;
                     MetaObjectList_Ball.Add(item);
                     Balls++;
                     break;
                 case MetaType.Ellypse:
-                    actionpos = MetaObjectList_Ellipse.Length;
+                    objectID = MetaObjectList_Ellipse.Length;
                     MetaEllipse item2 = new MetaEllipse(metaObject); 
-                    item2.OrderID = pos; 
+                    item2.OrderID = orderID; 
                     MetaObjectList_Ellipse.Add(item2);
                     Ellipses++;
                     break;
                 case MetaType.Diamond:
-                    actionpos = MetaObjectList_Diamond.Length;
+                    objectID = MetaObjectList_Diamond.Length;
                     MetaDiamond item3 = new MetaDiamond(metaObject);
-                    item3.OrderID = pos;
+                    item3.OrderID = orderID;
                     MetaObjectList_Diamond.Add(item3);
                     Diamonds++;
                     break;
                 case MetaType.Cone:
-                    actionpos = MetaObjectList_Cone.Length;
+                    objectID = MetaObjectList_Cone.Length;
                     MetaCone item4 = new MetaCone(metaObject);
-                    item4.OrderID = pos;
+                    item4.OrderID = orderID;
                     MetaObjectList_Cone.Add(item4);
                     Cones++;
                     break;
                 case MetaType.Box:
-                    actionpos = MetaObjectList_Box.Length;
+                    objectID = MetaObjectList_Box.Length;
                     MetaBox item5= new MetaBox(metaObject);
-                    item5.OrderID = pos;
+                    item5.OrderID = orderID;
                     MetaObjectList_Box.Add(item5);
                     Boxes++;
                     break;
                 case MetaType.Super:
-                    actionpos = MetaObjectList_Super.Length;
+                    objectID = MetaObjectList_Super.Length;
                     MetaSuper item6 = new MetaSuper(metaObject);
-                    item6.OrderID = pos;
+                    item6.OrderID = orderID;
                     MetaObjectList_Super.Add(item6);
                     Supers++;
                     break;
                 case MetaType.Polygon:
-                    actionpos = MetaObjectList_Polygon.Length;
+                    objectID = MetaObjectList_Polygon.Length;
                     MetaPolygon item7 = new MetaPolygon(metaObject);
-                    item7.OrderID = pos;
+                    item7.OrderID = orderID;
                     MetaObjectList_Polygon.Add(item7);
                     Polygons++;
                     break;
                 case MetaType.Icosahedron:
-                    actionpos = MetaObjectList_Icosahedron.Length;
+                    objectID = MetaObjectList_Icosahedron.Length;
                     MetaIcosahedron item8 = new MetaIcosahedron(metaObject);
-                    item8.OrderID = pos;
+                    item8.OrderID = orderID;
                     MetaObjectList_Icosahedron.Add(item8);
                     Icosahedrons++;
                     break;
@@ -370,11 +370,11 @@ namespace Sollevik.Metaball.Internal
             {
                 MetaEntry ctl = new MetaEntry();
                 ctl.MetaObjectType = metaObject.MetaObjectType;
-                ctl.ObjectID = actionpos;
+                ctl.ObjectID = objectID;
                 OrderedMetaList.Add(ctl);
             }
 
-            return actionpos;
+            return objectID;
         }
 
         /// <summary>
