@@ -659,24 +659,24 @@ namespace Sollevik.Metaball.Visualisation
                 float y = (faceNormal.y < 0 ? -faceNormal.y : faceNormal.y);
                 float z = (faceNormal.z < 0 ? -faceNormal.z : faceNormal.z);
 
-                int yface, xface, zface;
-                yface = 0;
-                xface = 0;
-                zface = 0;
+                int xDominant, yDominant, zDominant;
+                xDominant = 0;
+                yDominant = 0;
+                zDominant = 0;
 
                 // On ties, an x and y tie projects onto (x, z), and any tie involving z projects
                 // onto (x, y).
                 if (x > y && x > z)
                 {
-                    yface = 1;
+                    xDominant = 1;
                 }
                 else if (y > z)
                 {
-                    xface = 1;
+                    yDominant = 1;
                 }
                 else
                 {
-                    zface = 1;
+                    zDominant = 1;
                 }
 
 
@@ -684,15 +684,15 @@ namespace Sollevik.Metaball.Visualisation
                 // Faces dominated by x take (z, y), faces dominated by y take (x, z), and all
                 // others take (x, y), scaled by UVPower. For example, UVPower 0.5 at (4, 2, 6) on
                 // an x-dominated face gives (3, 1).
-                var uv0 = ((new Vector2(pos.z, pos.y)) * yface + (new Vector2(pos.x, pos.z)) * xface + (new Vector2(pos.x, pos.y)) * zface) * UVPower;
+                var uv0 = ((new Vector2(pos.z, pos.y)) * xDominant + (new Vector2(pos.x, pos.z)) * yDominant + (new Vector2(pos.x, pos.y)) * zDominant) * UVPower;
                 uvArray.Add(uv0);
 
                 pos = v1;
-                var uv1 = ((new Vector2(pos.z, pos.y)) * yface + (new Vector2(pos.x, pos.z)) * xface + (new Vector2(pos.x, pos.y)) * zface) * UVPower;
+                var uv1 = ((new Vector2(pos.z, pos.y)) * xDominant + (new Vector2(pos.x, pos.z)) * yDominant + (new Vector2(pos.x, pos.y)) * zDominant) * UVPower;
                 uvArray.Add(uv1);
 
                 pos = v2;
-                var uv2 = ((new Vector2(pos.z, pos.y)) * yface + (new Vector2(pos.x, pos.z)) * xface + (new Vector2(pos.x, pos.y)) * zface) * UVPower;
+                var uv2 = ((new Vector2(pos.z, pos.y)) * xDominant + (new Vector2(pos.x, pos.z)) * yDominant + (new Vector2(pos.x, pos.y)) * zDominant) * UVPower;
                 uvArray.Add(uv2);
             }
         }
