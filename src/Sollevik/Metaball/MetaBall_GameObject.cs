@@ -209,8 +209,8 @@ namespace Sollevik.Metaball
                     MetaType.Cone => Mathf.Max(SpecialValue_A, SpecialValue_B) + Mathf.Abs(SpecialValue_C) + Mathf.Max(0, InitialValue),
                     _ => Radius,
                 };
-                Vector3 MAX = Vector3.one * Mathf.Max(Radius, reach);
-                generator.WorldPositionToGenerators(transform.position, MAX, MAX, FetchedGenerators);
+                Vector3 extents = Vector3.one * Mathf.Max(Radius, reach);
+                generator.WorldPositionToGenerators(transform.position, extents, extents, FetchedGenerators);
 
                 for (int i = 0; i < FetchedGenerators.Count; i++)
                 {

@@ -125,7 +125,7 @@ namespace Sollevik.Metaball
                         float Y = positionoffset.y + iY * voxelSize;
                         float Z = positionoffset.z + iZ * voxelSize;
 
-                        float dist = data._PeekVoxelId(X, Y, Z, 0, 0);
+                        float density = data._PeekVoxelId(X, Y, Z, 0, 0);
 
                         // Positions are written relative to the chunk offset and not in world
                         // space.
@@ -134,7 +134,7 @@ namespace Sollevik.Metaball
 
 
                         // Clamped to 0..255 so the cast to byte does not wrap.
-                        float id = Mathf.Clamp(dist, 0, 255);
+                        float id = Mathf.Clamp(density, 0, 255);
 
                         ModificationData[target] = new NativeVoxelModificationData { Depth = depth, X = pos.x, Y = pos.y, Z = pos.z, ID = (byte)(id) };
 

@@ -368,10 +368,10 @@ namespace Sollevik.Metaball.Internal
 
             if (metaObject.MetaObjectType != MetaType.Disabled)
             {
-                MetaEntry ctl = new MetaEntry();
-                ctl.MetaObjectType = metaObject.MetaObjectType;
-                ctl.ObjectID = objectID;
-                OrderedMetaList.Add(ctl);
+                MetaEntry entry = new MetaEntry();
+                entry.MetaObjectType = metaObject.MetaObjectType;
+                entry.ObjectID = objectID;
+                OrderedMetaList.Add(entry);
             }
 
             return objectID;
@@ -426,10 +426,10 @@ namespace Sollevik.Metaball.Internal
 
             // MetaGeneratorChunk.UpdateMetaObject turns a Disabled shape back before this, so
             // i_order is always this primitive's own entry.
-            MetaEntry ctl = OrderedMetaList.ElementAt(i_order);
-            ctl.MetaObjectType = metaObject.MetaObjectType;
-            ctl.ObjectID = ObjectID;
-            OrderedMetaList[i_order] = ctl;
+            MetaEntry entry = OrderedMetaList.ElementAt(i_order);
+            entry.MetaObjectType = metaObject.MetaObjectType;
+            entry.ObjectID = ObjectID;
+            OrderedMetaList[i_order] = entry;
 
         }
 
